@@ -330,7 +330,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		List<Fleet> list = new List<Fleet>();
+		List<Fleet> fleetsToMerge = new List<Fleet>();
 		Fleet fleet = null;
 		float totalCommandPoints = 0f;
 		int heroLevel = -1;
@@ -379,7 +379,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				return false;
 			}
-			list.Add(currentFleet);
+			fleetsToMerge.Add(currentFleet);
 			totalCommandPoints += currentFleet.CommandPoints;
 			if (order.DestinationFleetGUID == GameEntityGUID.Zero)
 			{
@@ -420,7 +420,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (order.DestinationFleetGUID == GameEntityGUID.Zero)
 		{
-			order.DestinationFleetGUID = ((fleet != null) ? fleet.GUID : list[0].GUID);
+			order.DestinationFleetGUID = ((fleet != null) ? fleet.GUID : fleetsToMerge[0].GUID);
 		}
 		if (totalCommandPoints > fleet.MaximumCommandPoints)
 		{
@@ -602,7 +602,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		List<Ship> list = new List<Ship>();
+		List<Ship> shipsToRepair = new List<Ship>();
 		for (int i = 0; i < order.ShipsGUID.Length; i++)
 		{
 			IGameEntity gameEntity;
@@ -627,11 +627,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				return false;
 			}
-			list.Add(ship);
+			shipsToRepair.Add(ship);
 		}
 		List<FailureInfo> failures = new List<FailureInfo>();
 		float repairCost;
-		if (!DepartmentOfDefense.CanRepairShips(this.empire, list, out repairCost, failures))
+		if (!DepartmentOfDefense.CanRepairShips(this.empire, shipsToRepair, out repairCost, failures))
 		{
 			string reason = (failures != null) ? failures[0].ToString() : "(no failures)";
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[]
@@ -649,7 +649,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		Game.AssertNotNull(order);
 		order.Log();
-		List<Ship> list = new List<Ship>();
+		List<Ship> shipsToRepair = new List<Ship>();
 		for (int i = 0; i < order.ShipsGUID.Length; i++)
 		{
 			IGameEntity gameEntity;
@@ -674,11 +674,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				yield break;
 			}
-			list.Add(ship);
+			shipsToRepair.Add(ship);
 		}
 		List<FailureInfo> failures = new List<FailureInfo>();
 		float repairCost;
-		if (!DepartmentOfDefense.CanRepairShips(this.empire, list, out repairCost, failures))
+		if (!DepartmentOfDefense.CanRepairShips(this.empire, shipsToRepair, out repairCost, failures))
 		{
 			string reason = (failures != null) ? failures[0].ToString() : "(no failures)";
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2}", new object[]
@@ -703,9 +703,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		else
 		{
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < shipsToRepair.Count; j++)
 			{
-				list[j].SetHealth(1f);
+				shipsToRepair[j].SetHealth(1f);
 			}
 		}
 		yield break;
@@ -818,7 +818,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		List<RetrofitCost> list = new List<RetrofitCost>();
+		List<RetrofitCost> combinedRetrofitCosts = new List<RetrofitCost>();
 		for (int i = 0; i < order.ShipsToRetrofit.Count; i++)
 		{
 			OrderRetrofitShips.ShipRetrofitData shipRetrofitData = order.ShipsToRetrofit[i];
@@ -852,7 +852,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				order.ShipsToRetrofit[i] = new OrderRetrofitShips.ShipRetrofitData(order.ShipsToRetrofit[i].ShipGUID, latestShipDesignOfModel.GUID);
 				List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(this.empire, fromShip, latestShipDesignOfModel);
-				RetrofitCost.Combine(ref list, retrofitCosts);
+				RetrofitCost.Combine(ref combinedRetrofitCosts, retrofitCosts);
 			}
 		}
 		if (order.ShipsToRetrofit.Count == 0)
@@ -867,9 +867,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 		if (departmentOfTheTreasury != null)
 		{
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < combinedRetrofitCosts.Count; j++)
 			{
-				RetrofitCost retrofitCost = list[j];
+				RetrofitCost retrofitCost = combinedRetrofitCosts[j];
 				float distantReserveContribution = -retrofitCost.Value;
 				if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire.SimulationObject, retrofitCost.ResourceName, ref distantReserveContribution))
 				{
@@ -882,7 +882,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 			}
 		}
-		order.RetrofitCosts = list;
+		order.RetrofitCosts = combinedRetrofitCosts;
 		return true;
 	}
 }
