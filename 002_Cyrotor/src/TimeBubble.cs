@@ -260,12 +260,12 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
     {
         context = new Cyrotor.Unity.Framework.InterpreterContext();
         context.Register("GUID", GUID);
-        string text = (string)Definition.Name;
+        string definitionName = (string)Definition.Name;
         string str = "TimeBubble";
         // Definition names must start with "TimeBubble", and the rest is registered as Name. For
         // example, "TimeBubbleX" gives "X".
-        Data.Assert(text.StartsWith(str));
-        string value = text.Substring(str.Length);
+        Data.Assert(definitionName.StartsWith(str));
+        string value = definitionName.Substring(str.Length);
         context.Register("Name", value);
         return true;
     }
