@@ -538,9 +538,9 @@ public class QuestVariable : ISerializable, ICloneable
             {
                 List<GameEntityGUID> guids = new List<GameEntityGUID>();
 
-                foreach (object obj in objects)
+                foreach (object referencedObject in objects)
                 {
-                    IGameEntity entity = obj as IGameEntity;
+                    IGameEntity entity = referencedObject as IGameEntity;
 
                     if (entity != null)
                     {
@@ -548,7 +548,7 @@ public class QuestVariable : ISerializable, ICloneable
                     }
                     else
                     {
-                        Quest.LogError("[Quests] quest variable {0} could not be serialized because {1} is not a game entity!", this.Name, obj.ToString());
+                        Quest.LogError("[Quests] quest variable {0} could not be serialized because {1} is not a game entity!", this.Name, referencedObject.ToString());
                     }
                 }
 
@@ -681,10 +681,10 @@ public class QuestVariable : ISerializable, ICloneable
         if (this.Object is IEnumerable && !(this.Object is string))
         {
             IEnumerable enumerableValue = (this.Object as IEnumerable);
-            IEnumerator enumerator = enumerableValue.GetEnumerator();
-            if (enumerator.MoveNext())
+            IEnumerator valueEnumerator = enumerableValue.GetEnumerator();
+            if (valueEnumerator.MoveNext())
             {
-                objectValue = enumerator.Current;
+                objectValue = valueEnumerator.Current;
             }
             else
             {
@@ -753,8 +753,8 @@ public class QuestVariable : ISerializable, ICloneable
                 {
                     // Cast is lazy, so the sequence is walked once here to bring any cast
                     // exception into this try block. The caller will walk it again.
-                    IEnumerator<T> enumerator = convertedValue.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    IEnumerator<T> castEnumerator = convertedValue.GetEnumerator();
+                    while (castEnumerator.MoveNext())
                     { }
 
                     value = convertedValue;
