@@ -181,10 +181,10 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 
 	private void RefreshPlays()
 	{
-		GroundBattleSpawnReportAvailableStrategy[] array = null;
+		GroundBattleSpawnReportAvailableStrategy[] availableStrategies = null;
 		if (IsAttacker)
 		{
-			array = GroundBattle.SpawnReport.AvailableStrategies[0];
+			availableStrategies = GroundBattle.SpawnReport.AvailableStrategies[0];
 		}
 		else
 		{
@@ -194,10 +194,10 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 				Diagnostics.LogError("Left Empire is neither the attacker nor the defender. Wtf ?");
 				return;
 			}
-			array = GroundBattle.SpawnReport.AvailableStrategies[1];
+			availableStrategies = GroundBattle.SpawnReport.AvailableStrategies[1];
 		}
-		GroundBattlePlayCardTable.ReserveChildren(array.Length, GroundBattlePlayCardPrefab, "GroundBattlePlayCard");
-		GroundBattlePlayCardTable.RefreshChildrenIList(array, BindPlayCard);
+		GroundBattlePlayCardTable.ReserveChildren(availableStrategies.Length, GroundBattlePlayCardPrefab, "GroundBattlePlayCard");
+		GroundBattlePlayCardTable.RefreshChildrenIList(availableStrategies, BindPlayCard);
 		GroundBattlePlayCardTable.ArrangeChildren(false);
 	}
 
