@@ -1854,13 +1854,13 @@ public class DepartmentOfIndustry : Agency
         {
             throw new ArgumentNullException("handler");
         }
-        List<ConstructionChangeEventHandler> list;
-        if (!this.constructibleElementTypeHandlers.TryGetValue(typeof(T), out list))
+        List<ConstructionChangeEventHandler> typeHandlers;
+        if (!this.constructibleElementTypeHandlers.TryGetValue(typeof(T), out typeHandlers))
         {
-            list = new List<ConstructionChangeEventHandler>();
-            this.constructibleElementTypeHandlers.Add(typeof(T), list);
+            typeHandlers = new List<ConstructionChangeEventHandler>();
+            this.constructibleElementTypeHandlers.Add(typeof(T), typeHandlers);
         }
-        list.Add(handler);
+        typeHandlers.Add(handler);
     }
 
     /// <summary>
@@ -1872,10 +1872,10 @@ public class DepartmentOfIndustry : Agency
         {
             throw new ArgumentNullException("handler");
         }
-        List<ConstructionChangeEventHandler> list;
-        if (this.constructibleElementTypeHandlers.TryGetValue(typeof(T), out list))
+        List<ConstructionChangeEventHandler> typeHandlers;
+        if (this.constructibleElementTypeHandlers.TryGetValue(typeof(T), out typeHandlers))
         {
-            list.Remove(handler);
+            typeHandlers.Remove(handler);
         }
     }
 
@@ -2583,15 +2583,15 @@ public class DepartmentOfIndustry : Agency
             throw new ArgumentNullException("context");
         }
 
-        List<ConstructionChangeEventHandler> list;
+        List<ConstructionChangeEventHandler> typeHandlers;
         // The lookup uses the element's concrete type, so only handlers registered for that exact
         // type run.
-        if (this.constructibleElementTypeHandlers.TryGetValue(construction.ConstructibleElement.GetType(), out list))
+        if (this.constructibleElementTypeHandlers.TryGetValue(construction.ConstructibleElement.GetType(), out typeHandlers))
         {
             ConstructionChangeEventArgs e = new ConstructionChangeEventArgs(action, context, construction);
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < typeHandlers.Count; i++)
             {
-                list[i](this, e);
+                typeHandlers[i](this, e);
             }
         }
         switch (action)
