@@ -36,17 +36,17 @@ public class QuestSorterConstellationByDistance
 	/// </summary>
 	public IEnumerable<Constellation> Check(IEnumerable<Constellation> constellations, Constellation origin)
 	{
-		List<Constellation> list = new List<Constellation>(constellations);
+		List<Constellation> sortedConstellations = new List<Constellation>(constellations);
 		if (this.SortBy == SortingType.Farthest)
 		{
-			list.Sort((Constellation left, Constellation right) => -1 * (origin.GalaxyPosition - left.GalaxyPosition).SquareMagnitude.CompareTo((origin.GalaxyPosition - right.GalaxyPosition).SquareMagnitude));
+			sortedConstellations.Sort((Constellation left, Constellation right) => -1 * (origin.GalaxyPosition - left.GalaxyPosition).SquareMagnitude.CompareTo((origin.GalaxyPosition - right.GalaxyPosition).SquareMagnitude));
 		}
 		else
 		{
-			list.Sort((Constellation left, Constellation right) => (origin.GalaxyPosition - left.GalaxyPosition).SquareMagnitude.CompareTo((origin.GalaxyPosition - right.GalaxyPosition).SquareMagnitude));
+			sortedConstellations.Sort((Constellation left, Constellation right) => (origin.GalaxyPosition - left.GalaxyPosition).SquareMagnitude.CompareTo((origin.GalaxyPosition - right.GalaxyPosition).SquareMagnitude));
 		}
 		// The origin is removed after sorting; List.Remove drops only its first occurrence.
-		list.Remove(origin);
-		return list;
+		sortedConstellations.Remove(origin);
+		return sortedConstellations;
 	}
 }
