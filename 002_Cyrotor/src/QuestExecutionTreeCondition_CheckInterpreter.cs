@@ -92,14 +92,14 @@ public class QuestExecutionTreeCondition_CheckInterpreter : QuestExecutionTreeCo
             return QuestExecutionState.Failure;
         }
         Cyrotor.Unity.Framework.InterpreterContext interpreterContext = context.BuildInterpreterContext(simulationObject);
-        object[] array;
-        object obj;
+        object[] tokens;
+        object evaluationResult;
         // Tokenizing and evaluation errors are caught and logged with the variable name, then
         // turned into Failure instead of escaping the quest tree.
         try
         {
-            array = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(expression);
-            obj = Cyrotor.Unity.Framework.Interpreter.Execute(array, interpreterContext);
+            tokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(expression);
+            evaluationResult = Cyrotor.Unity.Framework.Interpreter.Execute(tokens, interpreterContext);
         }
         catch (Exception ex)
         {
@@ -113,13 +113,13 @@ public class QuestExecutionTreeCondition_CheckInterpreter : QuestExecutionTreeCo
             return QuestExecutionState.Failure;
         }
         // Only a bool result is accepted. A number, a string or null gives Failure.
-        if (obj == null || !(obj is bool))
+        if (evaluationResult == null || !(evaluationResult is bool))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node's expression was evaluated to an invalid type! (Type : {2})", new object[]
 			{
 				context.QuestDefinition.Name, 
 				base.GetType(),
-				obj != null ? obj.GetType().ToString() : "null"
+				evaluationResult != null ? evaluationResult.GetType().ToString() : "null"
 			});
             return QuestExecutionState.Failure;
         }
@@ -130,11 +130,11 @@ public class QuestExecutionTreeCondition_CheckInterpreter : QuestExecutionTreeCo
 				context.QuestDefinition.Name, 
 				base.GetType(),
 				expression,
-				obj.ToString()
+				evaluationResult.ToString()
 			});
         }
         // False gives Failure, and this node never returns Running.
-        bool value = (bool)obj;
+        bool value = (bool)evaluationResult;
         if (value)
         {
             return QuestExecutionState.Success;
