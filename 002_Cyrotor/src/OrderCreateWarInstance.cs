@@ -86,12 +86,12 @@ public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 		if (this.AttackerWarExhaustCompensation != null)
 		{
 			writer.Write(this.AttackerWarExhaustCompensation.Count);
-			foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in this.AttackerWarExhaustCompensation)
+			foreach (KeyValuePair<GameEntityGUID, float> compensation in this.AttackerWarExhaustCompensation)
 			{
 				// Each entry is 12 bytes: an 8-byte GUID and a 4-byte float. For example, three
 				// entries plus the count take 4 + 36 = 40 bytes.
-				writer.Write((ulong)keyValuePair.Key);
-				writer.Write(keyValuePair.Value);
+				writer.Write((ulong)compensation.Key);
+				writer.Write(compensation.Value);
 			}
 		}
 		else
@@ -101,10 +101,10 @@ public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 		if (this.DefenderWarExhaustCompensation != null)
 		{
 			writer.Write(this.DefenderWarExhaustCompensation.Count);
-			foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in this.DefenderWarExhaustCompensation)
+			foreach (KeyValuePair<GameEntityGUID, float> compensation in this.DefenderWarExhaustCompensation)
 			{
-				writer.Write((ulong)keyValuePair.Key);
-				writer.Write(keyValuePair.Value);
+				writer.Write((ulong)compensation.Key);
+				writer.Write(compensation.Value);
 			}
 			// The early return ensures the 0 count below is written only for a null dictionary.
 			return;
