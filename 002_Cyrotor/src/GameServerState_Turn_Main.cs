@@ -67,10 +67,10 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 
         if (this.ServerEncounterRepositoryService.Target.ServerEncountersCount > 0)
         {
-            var enumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
-            while (enumerator.MoveNext())
+            var encounterEnumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
+            while (encounterEnumerator.MoveNext())
             {
-                ServerEncounter serverEncounter = enumerator.Current;
+                ServerEncounter serverEncounter = encounterEnumerator.Current;
                 serverEncounter.Update();
             }
         }
@@ -85,10 +85,10 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 
         if (this.ServerGroundBattleRepositoryService.Target.ServerGroundBattlesCount > 0)
         {
-            var enumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
-            while (enumerator.MoveNext())
+            var groundBattleEnumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
+            while (groundBattleEnumerator.MoveNext())
             {
-                ServerGroundBattle battle = enumerator.Current;
+                ServerGroundBattle battle = groundBattleEnumerator.Current;
                 battle.Update();
             }
         }
