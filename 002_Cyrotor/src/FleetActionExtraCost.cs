@@ -88,11 +88,11 @@ public class FleetActionExtraCost : IActionExtraCost, ICost
 		set
 		{
 			// Splits on any of the separators, not only the one used for joining.
-			string[] array = (!string.IsNullOrEmpty(value)) ? value.Split(Cyrotor.String.Separators) : new string[0];
-			this.Flags = new StaticString[array.Length];
-			for (int i = 0; i < array.Length; i++)
+			string[] flagNames = (!string.IsNullOrEmpty(value)) ? value.Split(Cyrotor.String.Separators) : new string[0];
+			this.Flags = new StaticString[flagNames.Length];
+			for (int i = 0; i < flagNames.Length; i++)
 			{
-				this.Flags[i] = array[i];
+				this.Flags[i] = flagNames[i];
 			}
 		}
 	}
@@ -115,7 +115,7 @@ public class FleetActionExtraCost : IActionExtraCost, ICost
 	/// </summary>
 	public static FleetActionExtraCost[] Double(FleetActionExtraCost[] baseCosts)
 	{
-		List<FleetActionExtraCost> list = new List<FleetActionExtraCost>();
+		List<FleetActionExtraCost> doubledCosts = new List<FleetActionExtraCost>();
 		if (baseCosts != null)
 		{
 			for (int i = 0; i < baseCosts.Length; i++)
@@ -128,19 +128,19 @@ public class FleetActionExtraCost : IActionExtraCost, ICost
 					{
 						// Two separate instances, so changing one does not affect the other.
 						FleetActionExtraCost item = new FleetActionExtraCost(fleetActionExtraCost.ResourceName, fleetActionExtraCost.Value, fleetActionExtraCost.Location);
-						list.Add(item);
+						doubledCosts.Add(item);
 						item = new FleetActionExtraCost(fleetActionExtraCost.ResourceName, fleetActionExtraCost.Value, fleetActionExtraCost.Location);
-						list.Add(item);
+						doubledCosts.Add(item);
 					}
 				}
 				else
 				{
 					FleetActionExtraCost item = new FleetActionExtraCost(fleetActionExtraCost.ResourceName, fleetActionExtraCost.Value * 2f, fleetActionExtraCost.Location);
-					list.Add(item);
+					doubledCosts.Add(item);
 				}
 			}
 		}
-		return list.ToArray();
+		return doubledCosts.ToArray();
 	}
 
 	/// <summary>
