@@ -254,11 +254,11 @@ public class ResourceExportPanel : GuiPanel, IJob
         ResourcesExportScreen.Dirty = true;
         OpenExportFolderButton.Visible = false;
         int textureIndex = 0;
-        using (Dictionary<string, ResourceTexture>.Enumerator enumerator = texturesByTextureName.GetEnumerator())
+        using (Dictionary<string, ResourceTexture>.Enumerator textureEnumerator = texturesByTextureName.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (textureEnumerator.MoveNext())
             {
-                KeyValuePair<string, ResourceTexture> pair = enumerator.Current;
+                KeyValuePair<string, ResourceTexture> pair = textureEnumerator.Current;
                 ResourceTexture resourceTexture = pair.Value;
                 lastMessage = Gui.Localize("%TexturesExportPreparationDescription", new object[3]
                 {
@@ -740,14 +740,14 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteAttributeString("id", "Root");
             for (int n = 0; n < meshExportData.RendererNames.Count; n++)
             {
-                string text = meshExportData.RendererNames[n];
+                string rootRendererName = meshExportData.RendererNames[n];
                 xmlWriter.WriteStartElement("node");
-                xmlWriter.WriteAttributeString("id", text + "-rootnode");
-                xmlWriter.WriteAttributeString("name", text + "-rootnode");
+                xmlWriter.WriteAttributeString("id", rootRendererName + "-rootnode");
+                xmlWriter.WriteAttributeString("name", rootRendererName + "-rootnode");
                 // Identity transform, so the baked vertices are placed as written.
                 xmlWriter.WriteElementString("matrix", "1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1");
                 xmlWriter.WriteStartElement("instance_node");
-                xmlWriter.WriteAttributeString("url", "#" + text + "-node");
+                xmlWriter.WriteAttributeString("url", "#" + rootRendererName + "-node");
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
             }
@@ -758,7 +758,7 @@ public class ResourceExportPanel : GuiPanel, IJob
             {
                 string nodeRendererName = meshExportData.RendererNames[rendererIndex];
                 string meshName = meshExportData.MeshNamesByRendererName[nodeRendererName];
-                List<string> list = meshExportData.MaterialNamesByRendererName[nodeRendererName];
+                List<string> nodeMaterialNames = meshExportData.MaterialNamesByRendererName[nodeRendererName];
                 xmlWriter.WriteStartElement("node");
                 xmlWriter.WriteAttributeString("id", nodeRendererName + "-node");
                 xmlWriter.WriteAttributeString("name", nodeRendererName + "-node");
@@ -766,9 +766,9 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteAttributeString("url", "#" + nodeRendererName + "-mesh");
                 xmlWriter.WriteStartElement("bind_material");
                 xmlWriter.WriteStartElement("technique_common");
-                for (int materialIndex = 0; materialIndex < list.Count; materialIndex++)
+                for (int materialIndex = 0; materialIndex < nodeMaterialNames.Count; materialIndex++)
                 {
-                    string nodeMaterialName = list[materialIndex];
+                    string nodeMaterialName = nodeMaterialNames[materialIndex];
                     xmlWriter.WriteStartElement("instance_material");
                     xmlWriter.WriteAttributeString("symbol", nodeMaterialName + "-sharedmaterial");
                     xmlWriter.WriteAttributeString("target", "#" + nodeMaterialName + "-sharedmaterial");
@@ -830,25 +830,25 @@ public class ResourceExportPanel : GuiPanel, IJob
                 {
                     texturesByMaterialName[material.name] = new List<ResourceTexture>();
                 }
-                List<ResourceTexture> list = texturesByMaterialName[material.name];
+                List<ResourceTexture> materialTextures = texturesByMaterialName[material.name];
                 for (int k = 0; k < prefabMaterialProperties.Length; k++)
                 {
-                    string text = prefabMaterialProperties[k];
-                    if (!material.HasProperty(text))
+                    string texturePropertyName = prefabMaterialProperties[k];
+                    if (!material.HasProperty(texturePropertyName))
                     {
                         continue;
                     }
-                    Texture2D texture2D = material.GetTexture(text) as Texture2D;
+                    Texture2D texture2D = material.GetTexture(texturePropertyName) as Texture2D;
                     if (texture2D == null)
                     {
                         continue;
                     }
                     if (!textures.TryGetValue(texture2D.name, out var value))
                     {
-                        value = new ResourceTexture(texture2D, text);
+                        value = new ResourceTexture(texture2D, texturePropertyName);
                         textures.Add(texture2D.name, value);
                     }
-                    list.Add(value);
+                    materialTextures.Add(value);
                 }
             }
         }
@@ -875,26 +875,26 @@ public class ResourceExportPanel : GuiPanel, IJob
         {
             texturesByMaterialName[material.name] = new List<ResourceTexture>();
         }
-        List<ResourceTexture> list = texturesByMaterialName[material.name];
+        List<ResourceTexture> materialTextures = texturesByMaterialName[material.name];
         for (int i = 0; i < planetMaterialProperties.Length; i++)
         {
-            string text = planetMaterialProperties[i];
-            if (!material.HasProperty(text))
+            string texturePropertyName = planetMaterialProperties[i];
+            if (!material.HasProperty(texturePropertyName))
             {
                 continue;
             }
-            Texture2D texture2D = material.GetTexture(text) as Texture2D;
+            Texture2D texture2D = material.GetTexture(texturePropertyName) as Texture2D;
             if (texture2D == null)
             {
                 continue;
             }
             if (!textures.TryGetValue(texture2D.name, out var value))
             {
-                value = new ResourceTexture(texture2D, text);
+                value = new ResourceTexture(texture2D, texturePropertyName);
                 textures.Add(texture2D.name, value);
                 texturesCount++;
             }
-            list.Add(value);
+            materialTextures.Add(value);
         }
         for (int j = 0; j < planetMaterialColors.Length; j++)
         {
@@ -948,12 +948,12 @@ public class ResourceExportPanel : GuiPanel, IJob
         xmlWriter.WriteAttributeString("Name", selectedResourceName);
         for (int i = 0; i < meshExportData.RendererNames.Count; i++)
         {
-            string text = meshExportData.RendererNames[i];
-            string meshName = meshExportData.MeshNamesByRendererName[text];
-            List<string> list = meshExportData.MaterialNamesByRendererName[text];
-            for (int j = 0; j < list.Count; j++)
+            string rendererName = meshExportData.RendererNames[i];
+            string meshName = meshExportData.MeshNamesByRendererName[rendererName];
+            List<string> materialNames = meshExportData.MaterialNamesByRendererName[rendererName];
+            for (int j = 0; j < materialNames.Count; j++)
             {
-                string materialName = list[j];
+                string materialName = materialNames[j];
                 if (!materialCommentWritten)
                 {
                     xmlWriter.WriteComment(" Add one MaterialData for each material you want to modify. ");
@@ -1028,15 +1028,15 @@ public class ResourceExportPanel : GuiPanel, IJob
         // A battle material also yields the matching galaxy-view definition: a name such as
         // X_BattleMat becomes X_Mat. Replace changes every occurrence of BattleMat. A material
         // whose name lacks BattleMat yields one definition only.
-        string[] array = ((!selectedResourceName.Contains("BattleMat")) ? new string[1] { selectedResourceName } : new string[2]
+        string[] definitionNames = ((!selectedResourceName.Contains("BattleMat")) ? new string[1] { selectedResourceName } : new string[2]
         {
             selectedResourceName,
             selectedResourceName.Replace("BattleMat", "Mat")
         });
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < definitionNames.Length; i++)
         {
             xmlWriter.WriteStartElement("PlanetRemappingDefinition");
-            xmlWriter.WriteAttributeString("Name", array[i]);
+            xmlWriter.WriteAttributeString("Name", definitionNames[i]);
             for (int j = 0; j < materialColorDatas.Count; j++)
             {
                 if (!colorCommentWritten)
@@ -1067,7 +1067,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 ResourceTexture value = texturesByTextureName.Value;
                 xmlWriter.WriteStartElement("MaterialTextureProperty");
                 xmlWriter.WriteAttributeString("Name", value.PropertyName);
-                string text = value.TextureName;
+                string textureName = value.TextureName;
                 string sizeInName = null;
                 int sizeIndex = -1;
                 if (!lodCommentWritten)
@@ -1078,8 +1078,8 @@ public class ResourceExportPanel : GuiPanel, IJob
                     lodCommentWritten = true;
                 }
                 xmlWriter.WriteStartElement("TextureReplacement");
-                xmlWriter.WriteAttributeString("TextureName", text);
-                xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(text, ".png")));
+                xmlWriter.WriteAttributeString("TextureName", textureName);
+                xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(textureName, ".png")));
                 xmlWriter.WriteEndElement();
                 // The first listed size found anywhere in the name, as a plain substring, is taken
                 // as the texture's size. Names for every size listed after it are derived by
@@ -1088,7 +1088,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 // listed size gets only its own entry.
                 for (int k = 0; k < planetTextureSizes.Length; k++)
                 {
-                    if (text.Contains(planetTextureSizes[k]))
+                    if (textureName.Contains(planetTextureSizes[k]))
                     {
                         sizeInName = planetTextureSizes[k];
                         sizeIndex = k;
@@ -1099,7 +1099,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 {
                     for (int l = sizeIndex + 1; l < planetTextureSizes.Length; l++)
                     {
-                        string largerSizeTextureName = text.Replace(sizeInName, planetTextureSizes[l]);
+                        string largerSizeTextureName = textureName.Replace(sizeInName, planetTextureSizes[l]);
                         xmlWriter.WriteStartElement("TextureReplacement");
                         xmlWriter.WriteAttributeString("TextureName", largerSizeTextureName);
                         xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(largerSizeTextureName, ".png")));
