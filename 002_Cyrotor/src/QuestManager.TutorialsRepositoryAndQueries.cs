@@ -45,13 +45,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     bool IQuestManagementService.TryTriggerTutorials(Tags tags, Empire empire)
     {
         // The loop works on a copy of mainTutorials, not on the field itself.
-        List<TutorialDefinition> list = new List<TutorialDefinition>(this.mainTutorials);
+        List<TutorialDefinition> mainTutorialsCopy = new List<TutorialDefinition>(this.mainTutorials);
         StaticString[] activeKeys = TutorialManagementService.ActiveKeys;
         if (empire == playerControllerRepositoryService.Target.ActivePlayerController.Empire)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < mainTutorialsCopy.Count; i++)
             {
-                TutorialDefinition tutorialDefinition = list[i];
+                TutorialDefinition tutorialDefinition = mainTutorialsCopy[i];
                 while (true)
                 {
                     if (this.questManagementService.Target.TryTriggerTutorial(tutorialDefinition, tags, activeKeys, empire, false))
@@ -114,12 +114,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 return false;
             }
         }
-        Empire[] array = new Empire[]
+        Empire[] participantEmpires = new Empire[]
         {
             empire
         };
         State.QuestDefinition = definition;
-        this.questManagementService.Target.InitState(array, null, null, null, null);
+        this.questManagementService.Target.InitState(participantEmpires, null, null, null, null);
         if (!force)
         {
             // A null tags or keys argument skips that check instead of failing it.
@@ -158,11 +158,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
             return false;
         }
-        List<QuestVariable> list = new List<QuestVariable>();
+        List<QuestVariable> questVariableList = new List<QuestVariable>();
         List<QuestVariable> globalVariableList = new List<QuestVariable>();
         List<QuestInstruction> pendingInstructionList = new List<QuestInstruction>();
         List<IQuestTarget> questTargetsToLock = new List<IQuestTarget>();
-        if (definition.Variables != null && !this.CheckVariables(definition.Variables.Variables, list, globalVariableList, pendingInstructionList, questTargetsToLock, null, null))
+        if (definition.Variables != null && !this.CheckVariables(definition.Variables.Variables, questVariableList, globalVariableList, pendingInstructionList, questTargetsToLock, null, null))
         {
             if (GameManager.Preferences.QuestVerboseMode)
             {
@@ -188,8 +188,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
             return false;
         }
-        this.GetStaticRewards(definition, pendingInstructionList, array);
-        QuestVariable[] questVariables = list.ToArray();
+        this.GetStaticRewards(definition, pendingInstructionList, participantEmpires);
+        QuestVariable[] questVariables = questVariableList.ToArray();
         QuestVariable[] reference = globalVariableList.ToArray();
         QuestInstruction[] pendingInstructions = pendingInstructionList.ToArray();
         if (GameManager.Preferences.QuestVerboseMode)
@@ -208,7 +208,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         }
         // The only participant is the triggering empire, and the array of other empires is empty.
         // The returned instance id is used to find the quests this call created.
-        ulong instanceId = this.Trigger(array, empire, null, new Empire[0], definition, questVariables, reference, pendingInstructions, null);
+        ulong instanceId = this.Trigger(participantEmpires, empire, null, new Empire[0], definition, questVariables, reference, pendingInstructions, null);
         List<Quest> questsByInstanceId = this.questManagementService.Target.GetQuestsByInstanceId(instanceId);
         for (int j = 0; j < questsByInstanceId.Count; j++)
         {
@@ -231,23 +231,23 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             Game.LogError("Server-only function", new object[0]);
             return false;
         }
-        foreach (KeyValuePair<ulong, QuestExecutable> keyValuePair in this.questExecutables)
+        foreach (KeyValuePair<ulong, QuestExecutable> questExecutableEntry in this.questExecutables)
         {
-            QuestExecutable value = keyValuePair.Value;
-            if (keyValuePair.Value.QuestDefinition.Name == questName)
+            QuestExecutable value = questExecutableEntry.Value;
+            if (questExecutableEntry.Value.QuestDefinition.Name == questName)
             {
-                Quest[] quests = keyValuePair.Value.Quests;
+                Quest[] quests = questExecutableEntry.Value.Quests;
                 for (int i = 0; i < quests.Length; i++)
                 {
                     Quest quest = quests[i];
                     if (quest.EmpireIndex == empire.Index)
                     {
-                        QuestState[] array = new QuestState[quests.Length];
+                        QuestState[] failedStates = new QuestState[quests.Length];
                         for (int j = 0; j < quests.Length; j++)
                         {
-                            array[j] = QuestState.Failed;
+                            failedStates[j] = QuestState.Failed;
                         }
-                        OrderCompleteQuest order = new OrderCompleteQuest(value.QuestInstanceID, quests, array, true);
+                        OrderCompleteQuest order = new OrderCompleteQuest(value.QuestInstanceID, quests, failedStates, true);
                         empire.PlayerControllers.Server.PostOrder(order);
                         // Posting the order comes first while the executable is still registered.
                         // Unregister then stamps LastCompletedOnTurn, so a cancelled quest counts
@@ -352,13 +352,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         Game.AssertNotNull(questMarker);
         Game.AssertNotNull(this.gameEntityRepositoryService);
         Game.Assert(questMarker.BoundTargetGUID.IsValid);
-        List<QuestMarker> list;
+        List<QuestMarker> targetMarkers;
         // An emptied marker list is removed so questMarkersByTarget holds no keys with empty
         // lists.
-        if (this.questMarkersByTarget.TryGetValue(questMarker.BoundTargetGUID, out list))
+        if (this.questMarkersByTarget.TryGetValue(questMarker.BoundTargetGUID, out targetMarkers))
         {
-            list.Remove(questMarker);
-            if (list.Count == 0)
+            targetMarkers.Remove(questMarker);
+            if (targetMarkers.Count == 0)
             {
                 this.questMarkersByTarget.Remove(questMarker.BoundTargetGUID);
             }
@@ -427,10 +427,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
     IEnumerator<Quest> IEnumerable<Quest>.GetEnumerator()
     {
-        Dictionary<ulong, Quest>.ValueCollection.Enumerator enumerator = this.quests.Values.GetEnumerator();
-        while (enumerator.MoveNext())
+        Dictionary<ulong, Quest>.ValueCollection.Enumerator questEnumerator = this.quests.Values.GetEnumerator();
+        while (questEnumerator.MoveNext())
         {
-            Quest quest = enumerator.Current;
+            Quest quest = questEnumerator.Current;
             yield return quest;
         }
         yield break;
@@ -529,9 +529,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     {
         int latestTurnStarted = -2;
         QuestExecutable questExecutable = null;
-        foreach (KeyValuePair<ulong, QuestExecutable> keyValuePair in this.questExecutables)
+        foreach (KeyValuePair<ulong, QuestExecutable> questExecutableEntry in this.questExecutables)
         {
-            QuestExecutable value = keyValuePair.Value;
+            QuestExecutable value = questExecutableEntry.Value;
             if (value.QuestDefinition.Name == questName)
             {
                 for (int i = 0; i < value.Quests.Length; i++)
@@ -917,11 +917,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 IEnumerable enumerable = questVariable.Object as IEnumerable;
                 if (enumerable != null && !(questVariable.Object is string))
                 {
-                    IEnumerator enumerator = enumerable.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    IEnumerator variableEnumerator = enumerable.GetEnumerator();
+                    while (variableEnumerator.MoveNext())
                     {
-                        object obj = enumerator.Current;
-                        yield return obj;
+                        object variableElement = variableEnumerator.Current;
+                        yield return variableElement;
                     }
                 }
                 else
