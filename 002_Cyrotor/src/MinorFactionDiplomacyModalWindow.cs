@@ -358,7 +358,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		{
 			this.RelationEffectScrollview.AgeTransform.Visible = true;
 			this.RelationEffectNoneLabel.Visible = false;
-			string text = string.Empty;
+			string gainedResourcesText = string.Empty;
 			for (int i = 0; i < gainedResources.Count; i++)
 			{
 				GuiResource guiResource = Gui.GuiWrapperProviderService.GetGuiResource(gainedResources[i].Key);
@@ -378,13 +378,13 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 				// Each line reads "+value symbol title", with the value shown to one decimal
 				// place: 2.5 shows as "+2.5". Lines are joined with newlines, with none after the
 				// last.
-				text += string.Format("+{0} {1} {2}", gainedResources[i].Value.ToString("N1"), symbolName, resourceTitle);
+				gainedResourcesText += string.Format("+{0} {1} {2}", gainedResources[i].Value.ToString("N1"), symbolName, resourceTitle);
 				if (i < gainedResources.Count - 1)
 				{
-					text += "\n";
+					gainedResourcesText += "\n";
 				}
 			}
-			this.GainedResourcesLabel.Text = text;
+			this.GainedResourcesLabel.Text = gainedResourcesText;
 		}
 		else
 		{
@@ -509,7 +509,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 
 	private List<KeyValuePair<StaticString, float>> GetGainedResources()
 	{
-		List<KeyValuePair<StaticString, float>> list = new List<KeyValuePair<StaticString, float>>();
+		List<KeyValuePair<StaticString, float>> gainedResources = new List<KeyValuePair<StaticString, float>>();
 		Cyrotor.Unity.Framework.IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
 		SimulationObjectWrapper majorRelationSimulationWrapper = departmentOfForeignAffairs.GetMajorRelationSimulationWrapper(this.MinorEmpire);
@@ -527,11 +527,11 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 					// RefreshRelationEffects then fails to find a GuiResource for it and falls
 					// back to the extended GUI element.
 					key = ((Gui.GetGuiElement(simulationProperty.Name) == null) ? key : simulationProperty.Name);
-					list.Add(new KeyValuePair<StaticString, float>(key, simulationProperty.Value));
+					gainedResources.Add(new KeyValuePair<StaticString, float>(key, simulationProperty.Value));
 				}
 			}
 		}
-		return list;
+		return gainedResources;
 	}
 
 	private void OnPlayerEmpireChanged(Empire empire)
