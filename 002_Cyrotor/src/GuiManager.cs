@@ -2199,10 +2199,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				TestLocKeyDebugWindow window = Gui.GuiService.GetWindow<TestLocKeyDebugWindow>(true);
 				// Line breaks and spaces are stripped from the clipboard before it is checked as a
 				// localisation key.
-				string text = GUIUtility.systemCopyBuffer.Replace(Environment.NewLine, string.Empty).Replace(" ", string.Empty);
-				if ((bool)window && Gui.IsLocalizationKey(text))
+				string clipboardLocKey = GUIUtility.systemCopyBuffer.Replace(Environment.NewLine, string.Empty).Replace(" ", string.Empty);
+				if ((bool)window && Gui.IsLocalizationKey(clipboardLocKey))
 				{
-					window.LocKey = text;
+					window.LocKey = clipboardLocKey;
 					// Hidden first so that showing it again picks up the new key.
 					if (window.Shown)
 					{
@@ -2421,26 +2421,26 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			Gui.LogWarning("Empty texture size for GuiElement '{0}'", guiElement.Name);
 			return;
 		}
-		string text = guiElement.Icons[size];
-		if (string.IsNullOrEmpty(text))
+		string moviePath = guiElement.Icons[size];
+		if (string.IsNullOrEmpty(moviePath))
 		{
 			Gui.LogWarning("Unknown texture size '{0}' for GuiElement '{1}'", size, guiElement.Name);
 			return;
 		}
 		// Looks for a movie beside the icon: an icon path ending in .png is requested as the same
 		// path ending in .ogv under StreamingAssets.
-		text = System.IO.Path.ChangeExtension(text, ".ogv");
+		moviePath = System.IO.Path.ChangeExtension(moviePath, ".ogv");
 		// One request is made per movie path. Later callers reuse it and only wait for its
 		// texture.
-		if (!backgroundMovieTextures.TryGetValue(text, out var value))
+		if (!backgroundMovieTextures.TryGetValue(moviePath, out var value))
 		{
-			string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
+			string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, moviePath);
 			string url = "file:///" + path;
 			value = new BackgroundMovieTextureRequest
 			{
 				WWW = new WWW(url)
 			};
-			backgroundMovieTextures.Add(text, value);
+			backgroundMovieTextures.Add(moviePath, value);
 			StartCoroutine(LoadMovieTextureAsync(value));
 		}
 		// The callback runs only if a movie loads; after a load error it is never called.
@@ -2627,17 +2627,17 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 	protected virtual void FindRootAgeScreens()
 	{
 		// Collects only direct children that carry an AgeScreen, in sibling order.
-		List<AgeScreen> list = new List<AgeScreen>();
+		List<AgeScreen> rootAgeScreens = new List<AgeScreen>();
 		int childCount = base.transform.childCount;
 		for (int i = 0; i < childCount; i++)
 		{
 			AgeScreen component = base.transform.GetChild(i).GetComponent<AgeScreen>();
 			if ((bool)component)
 			{
-				list.Add(component);
+				rootAgeScreens.Add(component);
 			}
 		}
-		ageScreens = list.ToArray();
+		ageScreens = rootAgeScreens.ToArray();
 	}
 
 	protected virtual void SetAllAgeScreensVisibilityBehind(IAgeScreen screen, bool visibility)
@@ -2704,8 +2704,8 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				// The host writes the save itself; a client asks the server to produce it.
 				if (session.IsHosting)
 				{
-					string text = gameSerializationService.BuildSaveFilePath("QuickSave", true);
-					gameSerializationService.SaveGame("%QuickSaveFileName", text, GameSaveOptions.QuickSave, OnQuickSaveCompletion, OnQuickSaveException);
+					string quickSaveFilePath = gameSerializationService.BuildSaveFilePath("QuickSave", true);
+					gameSerializationService.SaveGame("%QuickSaveFileName", quickSaveFilePath, GameSaveOptions.QuickSave, OnQuickSaveCompletion, OnQuickSaveException);
 				}
 				else
 				{
@@ -2778,7 +2778,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 			order = new OrderTransferResource(playerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireManpower, 999f);
 			Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
-			ResourceDefinition[] array = Cyrotor.Unity.Framework.Databases.GetDatabase<ResourceDefinition>(false).GetValues().Where(delegate(ResourceDefinition resource)
+			ResourceDefinition[] luxuryAndStrategicResources = Cyrotor.Unity.Framework.Databases.GetDatabase<ResourceDefinition>(false).GetValues().Where(delegate(ResourceDefinition resource)
 			{
 				if (resource.ResourceType != ResourceDefinition.Type.Luxury)
 				{
@@ -2787,7 +2787,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				return true;
 			})
 				.ToArray();
-			foreach (ResourceDefinition resourceDefinition in array)
+			foreach (ResourceDefinition resourceDefinition in luxuryAndStrategicResources)
 			{
 				order = new OrderTransferResource(playerEmpire.Index, resourceDefinition.Name, 999f);
 				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
@@ -3014,12 +3014,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			string fullPath = System.IO.Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
 			// The requested extension is replaced with png. "Gui/Icons/Fleet.dds" is read as
 			// "Gui/Icons/Fleet.png" under a module's resources folder and named "FLEET".
-			string text = System.IO.Path.ChangeExtension(fullPath, "png");
-			if (!File.Exists(text))
+			string pngPath = System.IO.Path.ChangeExtension(fullPath, "png");
+			if (!File.Exists(pngPath))
 			{
 				continue;
 			}
-			Uri uri = new Uri(text);
+			Uri uri = new Uri(pngPath);
 			WWW wWW = new WWW(uri.AbsoluteUri);
 			// Blocks the calling thread until the file read finishes.
 			while (!wWW.isDone)
