@@ -560,18 +560,18 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
         {
             // Every registered game event flagged SendAtTurnEnd goes out in one batch. Nothing is
             // sent when there are none.
-            List<string> list = new List<string>();
-            foreach (KeyValuePair<string, PrismEvent> keyValuePair in this.events)
+            List<string> turnEndEventIdentifiers = new List<string>();
+            foreach (KeyValuePair<string, PrismEvent> eventEntry in this.events)
             {
-                PrismGameEvent prismGameEvent = keyValuePair.Value as PrismGameEvent;
+                PrismGameEvent prismGameEvent = eventEntry.Value as PrismGameEvent;
                 if (prismGameEvent != null && prismGameEvent.SendAtTurnEnd)
                 {
-                    list.Add(keyValuePair.Key);
+                    turnEndEventIdentifiers.Add(eventEntry.Key);
                 }
             }
-            if (list.Count > 0)
+            if (turnEndEventIdentifiers.Count > 0)
             {
-                string[] identifiers = list.ToArray();
+                string[] identifiers = turnEndEventIdentifiers.ToArray();
                 base.SendEvents(identifiers, true, null);
             }
         }
@@ -614,10 +614,10 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
             this.gameID = string.Empty;
             // The values are copied first because removing entries while enumerating the
             // dictionary would throw.
-            List<PrismEvent> list = new List<PrismEvent>(this.events.Values);
-            for (int i = 0; i < list.Count; i++)
+            List<PrismEvent> registeredEvents = new List<PrismEvent>(this.events.Values);
+            for (int i = 0; i < registeredEvents.Count; i++)
             {
-                PrismGameEvent prismGameEvent = list[i] as PrismGameEvent;
+                PrismGameEvent prismGameEvent = registeredEvents[i] as PrismGameEvent;
                 if (prismGameEvent != null && prismGameEvent.DestroyAfterSending)
                 {
                     this.events.Remove(prismGameEvent.PrismManagerIdentifier);
@@ -685,20 +685,20 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
             int accessibility = (int)Cyrotor.Unity.Framework.Application.Version.Accessibility;
             if (accessibility >= 0)
             {
-                string text = message.ComputeStackTrace();
+                string stackTrace = message.ComputeStackTrace();
                 // The duplicate key is built from the full message and stack, before either is
                 // shortened below. Two errors that differ only past the cut still count as
                 // distinct.
-                string b = message.Message + text;
+                string b = message.Message + stackTrace;
                 bool alreadyBeingSent = false;
                 // An error is suppressed only if the same message plus stack trace is still
                 // waiting to be sent. Once the send callback removes it, the same error will be
                 // reported again.
-                using (Dictionary<string, string>.Enumerator enumerator = this.errorsBeingSent.GetEnumerator())
+                using (Dictionary<string, string>.Enumerator errorEnumerator = this.errorsBeingSent.GetEnumerator())
                 {
-                    while (enumerator.MoveNext())
+                    while (errorEnumerator.MoveNext())
                     {
-                        if (enumerator.Current.Value == b)
+                        if (errorEnumerator.Current.Value == b)
                         {
                             alreadyBeingSent = true;
                             break;
@@ -711,15 +711,15 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                     prismErrorEvent.ErrorMessage = message.Message;
                     // The stack and the message are each capped at 65535 characters. A
                     // 70000-character trace keeps its first 65535.
-                    if (text.Length > 65535)
+                    if (stackTrace.Length > 65535)
                     {
-                        text = text.Substring(0, 65535);
+                        stackTrace = stackTrace.Substring(0, 65535);
                     }
                     if (prismErrorEvent.ErrorMessage.Length > 65535)
                     {
                         prismErrorEvent.ErrorMessage = prismErrorEvent.ErrorMessage.Substring(0, 65535);
                     }
-                    prismErrorEvent.CallStack = text;
+                    prismErrorEvent.CallStack = stackTrace;
                     // The entry is added before SendEvent. If the callback fires during the call,
                     // there is already an entry for it to remove and none is left behind.
                     this.errorsBeingSent.Add(prismErrorEvent.PrismManagerIdentifier, b);
