@@ -842,14 +842,14 @@ public class DepartmentOfScience : Agency, ISerializable
 	public int GetTechnologyRemainingTurn(TechnologyDefinition technologyDefinition)
 	{
 		Game.AssertNotNull(this.ResearchQueue);
-		List<IStock> list = new List<IStock>();
+		List<IStock> stocks = new List<IStock>();
 		Construction construction = this.ResearchQueue.Get(technologyDefinition);
 		ICostProvider element = (ICostProvider)construction ?? technologyDefinition;
 		int result = 0;
 		float worstStock = 0f;
 		float worstCost = 0f;
 		bool checkPrerequisites = false;
-		DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, list, out result, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
+		DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, stocks, out result, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
 		return result;
 	}
 
@@ -857,8 +857,8 @@ public class DepartmentOfScience : Agency, ISerializable
 	{
 		Game.AssertNotNull(this.ResearchQueue);
 		int cumulatedTurns = 0;
-		int[] array = new int[technologyDefinitions.Length];
-		Array.Clear(array, 0, array.Length);
+		int[] cumulatedRemainingTurns = new int[technologyDefinitions.Length];
+		Array.Clear(cumulatedRemainingTurns, 0, cumulatedRemainingTurns.Length);
 		List<IStock> stocks = new List<IStock>();
 		for (int i = 0; i < technologyDefinitions.Length; i++)
 		{
@@ -870,9 +870,9 @@ public class DepartmentOfScience : Agency, ISerializable
 			bool checkPrerequisites = false;
 			DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, stocks, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
 			cumulatedTurns += remainingTurns;
-			array[i] = cumulatedTurns;
+			cumulatedRemainingTurns[i] = cumulatedTurns;
 		}
-		return array;
+		return cumulatedRemainingTurns;
 	}
 
 	public int GetTechnologyRemainingTurn(TechnologyDefinition technologyDefinition, PrerequisiteContext prerequisiteContext)
@@ -898,13 +898,13 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			if (unlockPercent <= this.omniscienceThresholds[i])
 			{
-				string text = "OmniscienceBonus" + this.omniscienceThresholds[i].ToString() + "PercentsOrLess";
+				string descriptorName = "OmniscienceBonus" + this.omniscienceThresholds[i].ToString() + "PercentsOrLess";
 				SimulationDescriptor result;
-				if (!this.descriptorDatabase.TryGetValue(text, out result))
+				if (!this.descriptorDatabase.TryGetValue(descriptorName, out result))
 				{
 					Game.LogError("Could not find Descriptor '{0}'", new object[]
 					{
-						text
+						descriptorName
 					});
 				}
 				return result;
@@ -1266,10 +1266,10 @@ public class DepartmentOfScience : Agency, ISerializable
 				}
 			}
 		}
-		foreach (KeyValuePair<StaticString, TechnologyDefinition> keyValuePair in bestTechnologyByQuadrant)
+		foreach (KeyValuePair<StaticString, TechnologyDefinition> quadrantEntry in bestTechnologyByQuadrant)
 		{
-			this.suggestedTechnologies.Add(keyValuePair.Value);
-			this.suggestedTechnologyNames.Add(keyValuePair.Value.Name);
+			this.suggestedTechnologies.Add(quadrantEntry.Value);
+			this.suggestedTechnologyNames.Add(quadrantEntry.Value.Name);
 		}
 	}
 
