@@ -119,19 +119,19 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				for (int i = 0; i < this.fogOfWarEmpires.Length; i++)
 				{
 					this.fogOfWarDistanceFieldByEmpire[i] = new byte[length];
-					byte[] array = this.fogOfWarDistanceFieldByEmpire[i];
+					byte[] distanceField = this.fogOfWarDistanceFieldByEmpire[i];
 					MemoryStream fieldStream;
 					if (archive != null && archive.TryGet(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, i), out fieldStream))
 					{
 						// The array first receives the encoded PNG bytes and is then overwritten
 						// with the decoded alpha of each pixel. An empire with no file keeps an
 						// all-zero field, which reads as unexplored everywhere.
-						fieldStream.Read(array, 0, length);
-						texture2D.LoadImage(array);
+						fieldStream.Read(distanceField, 0, length);
+						texture2D.LoadImage(distanceField);
 						Color32[] pixels = texture2D.GetPixels32();
 						for (int j = 0; j < pixels.Length; j++)
 						{
-							array[j] = pixels[j].a;
+							distanceField[j] = pixels[j].a;
 						}
 					}
 				}
@@ -1449,8 +1449,8 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		this.gameEntitiesWithVision.Sort(VisibilityController.GameEntityWithVisionCompare);
 		// Visible entities are sorted as a copy, because entityVisibilities must stay
 		// index-aligned with the original list.
-		List<IVisibleEntity> list = new List<IVisibleEntity>(this.visibleEntities);
-		list.Sort((IVisibleEntity left, IVisibleEntity right) => left.GUID.CompareTo(right.GUID));
+		List<IVisibleEntity> sortedVisibleEntities = new List<IVisibleEntity>(this.visibleEntities);
+		sortedVisibleEntities.Sort((IVisibleEntity left, IVisibleEntity right) => left.GUID.CompareTo(right.GUID));
 		content.AppendFormat("{0}[VisionEntities]\r\n", indent);
 		for (int i = 0; i < this.gameEntitiesWithVision.Count; i++)
 		{
@@ -1467,9 +1467,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		}
 
 		content.AppendFormat("{0}[VisibleEntities]\r\n", indent);
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < sortedVisibleEntities.Count; i++)
 		{
-			IVisibleEntity e = list[i];
+			IVisibleEntity e = sortedVisibleEntities[i];
 			string str = string.Format("#{0,-4} {4,-16} {5,-24} @({1}, {2}, {3})", new object[]
 			{
 				e.GUID,
@@ -1484,9 +1484,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		}
 
 		content.AppendFormat("{0}[ExplorableEntities]\r\n", indent);
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < sortedVisibleEntities.Count; i++)
 		{
-			IVisibleEntity visibleEntity = list[i];
+			IVisibleEntity visibleEntity = sortedVisibleEntities[i];
 			IExplorableEntity explorableEntity = visibleEntity as IExplorableEntity;
 			if (explorableEntity == null)
 			{
@@ -1506,8 +1506,8 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		{
 			// The order matches DumpAsText, so two dumps can be compared byte for byte.
 			this.gameEntitiesWithVision.Sort(VisibilityController.GameEntityWithVisionCompare);
-			List<IVisibleEntity> list = new List<IVisibleEntity>(this.visibleEntities);
-			list.Sort((IVisibleEntity left, IVisibleEntity right) => left.GUID.CompareTo(right.GUID));
+			List<IVisibleEntity> sortedVisibleEntities = new List<IVisibleEntity>(this.visibleEntities);
+			sortedVisibleEntities.Sort((IVisibleEntity left, IVisibleEntity right) => left.GUID.CompareTo(right.GUID));
 			for (int i = 0; i < this.gameEntitiesWithVision.Count; i++)
 			{
 				IGameEntityWithVision gameEntityWithVision_i = this.gameEntitiesWithVision[i];
@@ -1518,9 +1518,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				binaryWriter.Write(gameEntityWithVision_i.GetType().ToString());
 			}
 
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sortedVisibleEntities.Count; i++)
 			{
-				IVisibleEntity e = list[i];
+				IVisibleEntity e = sortedVisibleEntities[i];
 				binaryWriter.Write((ulong)e.GUID);
 				binaryWriter.Write(e.GalaxyPosition.X);
 				binaryWriter.Write(e.GalaxyPosition.Y);
@@ -1529,9 +1529,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				binaryWriter.Write(e.Visibility.GetType().ToString());
 			}
 
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sortedVisibleEntities.Count; i++)
 			{
-				IVisibleEntity visibleEntity = list[i];
+				IVisibleEntity visibleEntity = sortedVisibleEntities[i];
 				IExplorableEntity explorableEntity = visibleEntity as IExplorableEntity;
 				if (explorableEntity == null)
 				{
