@@ -67,7 +67,7 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 				break;
 			}
 		}
-		string text = formatDefinition.Format;
+		string generatedName = formatDefinition.Format;
 		Regex regex = new Regex("\\$\\(\\w+\\)");
 		MatchCollection matchCollection = regex.Matches(formatDefinition.Format);
 		foreach (Match match in matchCollection)
@@ -80,7 +80,7 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 			Regex occurrenceRegex = new Regex(Regex.Escape(match.Value));
 			// Matches come from the unmodified format, and each one replaces only the first
 			// remaining occurrence. A list named twice therefore gets two independent picks.
-			text = occurrenceRegex.Replace(text, fragment, 1);
+			generatedName = occurrenceRegex.Replace(generatedName, fragment, 1);
 		}
 		regex = new Regex("%\\(\\w+\\)");
 		matchCollection = regex.Matches(formatDefinition.Format);
@@ -103,23 +103,23 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 				throw new ArgumentOutOfRangeException();
 			}
 			Regex occurrenceRegex = new Regex(Regex.Escape(match.Value));
-			text = occurrenceRegex.Replace(text, replacement, 1);
+			generatedName = occurrenceRegex.Replace(generatedName, replacement, 1);
 		}
 		if (!string.IsNullOrEmpty(formatDefinition.Tags))
 		{
 			// Tags are split on commas and added exactly as written, with no trimming, so "A, B"
 			// adds " B".
-			string[] array = formatDefinition.Tags.Split(new char[]
+			string[] tagNames = formatDefinition.Tags.Split(new char[]
 			{
 				','
 			});
-			for (int k = 0; k < array.Length; k++)
+			for (int k = 0; k < tagNames.Length; k++)
 			{
-				string tag = array[k];
+				string tag = tagNames[k];
 				context.Tags.AddTag(tag);
 			}
 		}
-		return text;
+		return generatedName;
 	}
 
 	public class FormatDefinition
