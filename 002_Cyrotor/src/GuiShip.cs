@@ -185,17 +185,17 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 				{
 					return $"{automatedShipGrowthStock.ToString(0)}[foodColored]";
 				}
-				string text = string.Empty;
+				string populationOnBoardText = string.Empty;
 				for (int i = 0; i < Ship.PopulationOnBoard.Length; i++)
 				{
-					if (!string.IsNullOrEmpty(text))
+					if (!string.IsNullOrEmpty(populationOnBoardText))
 					{
-						text += " ";
+						populationOnBoardText += " ";
 					}
 					TransitingPopulation transitingPopulation = Ship.PopulationOnBoard[i];
-					text += $"{transitingPopulation.Count} {Gui.GetSymbolString(transitingPopulation.Affinity)}";
+					populationOnBoardText += $"{transitingPopulation.Count} {Gui.GetSymbolString(transitingPopulation.Affinity)}";
 				}
-				return text;
+				return populationOnBoardText;
 			}
 			return string.Empty;
 		}
@@ -254,14 +254,14 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			object[] obj = new object[2]
+			object[] formatArgs = new object[2]
 			{
 				null,
 				null
 			};
 			float maximumShipManpower = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-			obj[0] = maximumShipManpower.ToString(0);
-			return string.Format("0 - {0}", obj);
+			formatArgs[0] = maximumShipManpower.ToString(0);
+			return string.Format("0 - {0}", formatArgs);
 		}
 	}
 
@@ -269,16 +269,16 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			object[] obj = new object[2]
+			object[] formatArgs = new object[2]
 			{
 				null,
 				null
 			};
 			float movement = Ship.GetPropertyValue(SimulationProperties.Ship.Movement);
-			obj[0] = movement.ToString(0);
+			formatArgs[0] = movement.ToString(0);
 			movement = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
-			obj[1] = movement.ToString(0);
-			return string.Format("{0}/{1}", obj);
+			formatArgs[1] = movement.ToString(0);
+			return string.Format("{0}/{1}", formatArgs);
 		}
 	}
 
