@@ -220,12 +220,12 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 		}
 		// Only particle shooters whose names start with weaponFxPrefixName are disabled and
 		// collected for LaunchShot and StopShot. Other shooters are left as they are.
-		List<HxFxParticleShooter> list = new List<HxFxParticleShooter>();
-		this.weaponGameObject.transform.GetComponentsInChildren<HxFxParticleShooter>(list);
+		List<HxFxParticleShooter> weaponParticleShooters = new List<HxFxParticleShooter>();
+		this.weaponGameObject.transform.GetComponentsInChildren<HxFxParticleShooter>(weaponParticleShooters);
 		this.weaponFxGameObjects.Clear();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < weaponParticleShooters.Count; i++)
 		{
-			GameObject gameObject = list[i].gameObject;
+			GameObject gameObject = weaponParticleShooters[i].gameObject;
 			string name = gameObject.name;
 			if (name.StartsWith(this.weaponFxPrefixName))
 			{
@@ -237,11 +237,11 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 
 	public void LaunchShot()
 	{
-		using (List<GameObject>.Enumerator enumerator = this.weaponFxGameObjects.GetEnumerator())
+		using (List<GameObject>.Enumerator weaponFxEnumerator = this.weaponFxGameObjects.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (weaponFxEnumerator.MoveNext())
 			{
-				GameObject gameObject = enumerator.Current;
+				GameObject gameObject = weaponFxEnumerator.Current;
 				gameObject.SetActive(true);
 			}
 		}
@@ -249,11 +249,11 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 
 	public void StopShot()
 	{
-		using (List<GameObject>.Enumerator enumerator = this.weaponFxGameObjects.GetEnumerator())
+		using (List<GameObject>.Enumerator weaponFxEnumerator = this.weaponFxGameObjects.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (weaponFxEnumerator.MoveNext())
 			{
-				GameObject gameObject = enumerator.Current;
+				GameObject gameObject = weaponFxEnumerator.Current;
 				gameObject.SetActive(false);
 			}
 		}
@@ -341,10 +341,10 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 
 	private bool IsAValidSequence(SystemDiscoverySequenceDefinition sequence, GalaxyPlanet planet)
 	{
-		string text = (!this.IsTargetPlanetGas(planet)) ? "SolidPlanetDestruction" : "GasPlanetDestruction";
+		string sequenceCategory = (!this.IsTargetPlanetGas(planet)) ? "SolidPlanetDestruction" : "GasPlanetDestruction";
 		// A sequence matches only if its category fits the planet kind and it has exactly one
 		// planet transformation.
-		return sequence.Category == text && sequence.PlanetTransformations.Count == 1;
+		return sequence.Category == sequenceCategory && sequence.PlanetTransformations.Count == 1;
 	}
 
 	private void PrepareDiscoveryAnimationIFN(float transitionDuration, bool preWarmIFN = true)
