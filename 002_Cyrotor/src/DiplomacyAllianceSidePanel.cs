@@ -159,20 +159,20 @@ public class DiplomacyAllianceSidePanel : SidePanel
 		this.AllianceNameLabel.Text = this.InspectedAlliance.LocalizedName;
 		// The rename button takes the label's height, so the label text must be set first.
 		this.AllianceRenameButton.Height = this.AllianceNameLabel.AgeTransform.Height;
-		string text = string.Empty;
+		string memberNamesText = string.Empty;
 		foreach (AllianceEmpire allianceEmpire in this.InspectedAlliance)
 		{
 			GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(allianceEmpire.Empire);
 			// Builds one "\n- name" line per member, with the inspected empire as the point of
 			// view, e.g. "\n- A\n- B".
-			text = text + "\n- " + guiEmpire.GetLeaderName(this.InspectedGuiEmpire.Empire, false, true, true, false, "%EmpireYouTitle");
+			memberNamesText = memberNamesText + "\n- " + guiEmpire.GetLeaderName(this.InspectedGuiEmpire.Empire, false, true, true, false, "%EmpireYouTitle");
 		}
 		this.AllianceTooltip.Content = Gui.Localize("%DiplomacySideAllianceNameDescription", new object[]
 		{
 			this.InspectedAlliance.LocalizedName,
-			text
+			memberNamesText
 		});
-		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+		List<SimulationEffect.EffectDescription> pactEffects = new List<SimulationEffect.EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 		foreach (AllianceEmpire allianceEmpire in this.InspectedAlliance)
 		{
@@ -185,16 +185,16 @@ public class DiplomacyAllianceSidePanel : SidePanel
 				if (diplomaticRelation != null && diplomaticRelation.TryFindDiplomaticAbility(GuiDiplomaticAbility.FactionPactAbilityName, out abilityValue))
 				{
 					GuiDiplomaticAbility sourceEffectProvider = new GuiDiplomaticAbility(abilityValue, this.InspectedGuiEmpire.Empire, allianceEmpire.Empire);
-					simulationEffectParser.ParseDescriptorEffectProvider(sourceEffectProvider, ref list, null, true, false);
+					simulationEffectParser.ParseDescriptorEffectProvider(sourceEffectProvider, ref pactEffects, null, true, false);
 				}
 			}
 		}
 		// The pact group is hidden when no member gives any effect. Children are arranged after
 		// the visibility change so the layout fits.
-		if (list.Count > 0)
+		if (pactEffects.Count > 0)
 		{
 			this.FactionPactGroup.Visible = true;
-			this.FactionPactEffectMapper.LoadEffects(list, true, false, true);
+			this.FactionPactEffectMapper.LoadEffects(pactEffects, true, false, true);
 		}
 		else
 		{
