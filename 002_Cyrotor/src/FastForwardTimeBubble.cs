@@ -51,11 +51,11 @@ public class FastForwardTimeBubble : TimeBubble
     {
         base.OnBubbleDestroyed();
         var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
+        using (var starSystemEnumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (starSystemEnumerator.MoveNext())
             {
-                ColonizedStarSystem colonizedStarSystem = enumerator.Current;
+                ColonizedStarSystem colonizedStarSystem = starSystemEnumerator.Current;
                 UpdateFastForwardedImprovement(colonizedStarSystem, false);
             }
         }
@@ -69,11 +69,11 @@ public class FastForwardTimeBubble : TimeBubble
     {
         base.Load(empire);
         var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
+        using (var starSystemEnumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (starSystemEnumerator.MoveNext())
             {
-                ColonizedStarSystem colonizedStarSystem = enumerator.Current;
+                ColonizedStarSystem colonizedStarSystem = starSystemEnumerator.Current;
                 BindSystem(colonizedStarSystem, CollectionChangeAction.Add);
             }
         }
@@ -83,11 +83,11 @@ public class FastForwardTimeBubble : TimeBubble
     {
         base.Release();
         var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
+        using (var starSystemEnumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (starSystemEnumerator.MoveNext())
             {
-                ColonizedStarSystem colonizedStarSystem = enumerator.Current;
+                ColonizedStarSystem colonizedStarSystem = starSystemEnumerator.Current;
                 BindSystem(colonizedStarSystem, CollectionChangeAction.Remove);
             }
         }
