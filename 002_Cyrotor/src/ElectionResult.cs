@@ -437,10 +437,10 @@ public class ElectionResult : IDisposable, ICloneable
         if (this.SystemHappinessMalus != null)
         {
             writer.Write(this.SystemHappinessMalus.Count);
-            foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in this.SystemHappinessMalus)
+            foreach (KeyValuePair<GameEntityGUID, float> happinessMalusEntry in this.SystemHappinessMalus)
             {
-                writer.Write((UInt64)keyValuePair.Key);
-                writer.Write(keyValuePair.Value);
+                writer.Write((UInt64)happinessMalusEntry.Key);
+                writer.Write(happinessMalusEntry.Value);
             }
         }
         else
@@ -469,17 +469,17 @@ public class ElectionResult : IDisposable, ICloneable
         if (this.RepresentativeVotes != null)
         {
             writer.Write(this.RepresentativeVotes.Count);
-            foreach (KeyValuePair<Representative, PoliticsDefinition> keyValuePair in this.RepresentativeVotes)
+            foreach (KeyValuePair<Representative, PoliticsDefinition> voteEntry in this.RepresentativeVotes)
             {
                 // A representative is stored as its affinity, its politics name and its council
                 // owner's GUID, and Unpack rebuilds it from these. Each key needs Politics and
                 // Council.Owner set.
-                writer.Write(keyValuePair.Key.Affinity);
-                writer.Write(keyValuePair.Key.Politics.Name);
-                writer.Write((UInt64)keyValuePair.Key.Council.Owner.GUID);
-                if (keyValuePair.Value != null)
+                writer.Write(voteEntry.Key.Affinity);
+                writer.Write(voteEntry.Key.Politics.Name);
+                writer.Write((UInt64)voteEntry.Key.Council.Owner.GUID);
+                if (voteEntry.Value != null)
                 {
-                    writer.Write(keyValuePair.Value.Name);
+                    writer.Write(voteEntry.Value.Name);
                 }
                 else
                 {
@@ -610,21 +610,21 @@ public class ElectionResult : IDisposable, ICloneable
         if (RepresentativeVotes != null)
         {
             stringBuilder.AppendLine("REP_VOTES");
-            foreach (KeyValuePair<Representative, PoliticsDefinition> keyValuePair in this.RepresentativeVotes)
+            foreach (KeyValuePair<Representative, PoliticsDefinition> voteEntry in this.RepresentativeVotes)
             {
-                ColonizedStarSystem starSystem = keyValuePair.Key.Council.Owner as ColonizedStarSystem;
+                ColonizedStarSystem starSystem = voteEntry.Key.Council.Owner as ColonizedStarSystem;
                 if (starSystem != null)
                 {
                     stringBuilder.AppendFormat("    {0} {1} {2}\n",
-                        starSystem.LocalizedName, keyValuePair.Key.Affinity, keyValuePair.Value != null ? keyValuePair.Value.Name.ToString() : "null");
+                        starSystem.LocalizedName, voteEntry.Key.Affinity, voteEntry.Value != null ? voteEntry.Value.Name.ToString() : "null");
                 }
                 else
                 {
-                    Mothership mothership = keyValuePair.Key.Council.Owner as Mothership;
+                    Mothership mothership = voteEntry.Key.Council.Owner as Mothership;
                     if (mothership != null)
                     {
                         stringBuilder.AppendFormat("    {0} {1} {2}\n",
-                            mothership.Name, keyValuePair.Key.Affinity, keyValuePair.Value != null ? keyValuePair.Value.Name.ToString() : "null");
+                            mothership.Name, voteEntry.Key.Affinity, voteEntry.Value != null ? voteEntry.Value.Name.ToString() : "null");
                     }
                 }
             }
