@@ -414,7 +414,7 @@ public class Curiosity : ISerializable, IGameEntity
 	{
 		IEventService eventService = Services.GetService<IEventService>();
 		Game.AssertNotNull(eventService);
-		List<CuriosityEffectInfo> list = this.ApplyEffect(empire, this.CuriosityController, applicationSeed);
+		List<CuriosityEffectInfo> appliedEffects = this.ApplyEffect(empire, this.CuriosityController, applicationSeed);
 		Planet planet = this.CuriosityController as Planet;
 		if (planet == null)
 		{
@@ -452,15 +452,15 @@ public class Curiosity : ISerializable, IGameEntity
 				eventService.Notify(new EventGuardianAwaken(colonizedPlanet.Empire, colonizedPlanet.ColonizedStarSystem, colonizedPlanet, empire));
 			}
 		}
-		else if (list != null && list.Count > 0)
+		else if (appliedEffects != null && appliedEffects.Count > 0)
 		{
 			if (discoverer != null)
 			{
-				eventService.Notify(new EventCuriosityDiscoveredWithFleet(empire, this, list, this.TriggerPopulationEvents, discoverer));
+				eventService.Notify(new EventCuriosityDiscoveredWithFleet(empire, this, appliedEffects, this.TriggerPopulationEvents, discoverer));
 			}
 			else
 			{
-				eventService.Notify(new EventCuriosityDiscovered(empire, this, list, this.TriggerPopulationEvents));
+				eventService.Notify(new EventCuriosityDiscovered(empire, this, appliedEffects, this.TriggerPopulationEvents));
 			}
 		}
 		else
@@ -478,16 +478,16 @@ public class Curiosity : ISerializable, IGameEntity
 	{
 		// The definition's ApplyEffect also raises the empire's CuriositiesDiscovered by one. The
 		// additional effect reuses the same seed.
-		List<CuriosityEffectInfo> list = this.CuriosityDefinition.ApplyEffect(empire, this, applicationSeed);
+		List<CuriosityEffectInfo> appliedEffects = this.CuriosityDefinition.ApplyEffect(empire, this, applicationSeed);
 		if (this.CuriosityAdditionalEffect != null)
 		{
 			CuriosityEffectInfo curiosityEffectInfo = this.CuriosityAdditionalEffect.ApplyEffect(empire, this.CuriosityController, applicationSeed);
 			if (curiosityEffectInfo != null)
 			{
-				list.Add(curiosityEffectInfo);
+				appliedEffects.Add(curiosityEffectInfo);
 			}
 		}
-		return list;
+		return appliedEffects;
 	}
 
 	/// <summary>

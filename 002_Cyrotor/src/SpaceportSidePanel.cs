@@ -202,13 +202,13 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
 
 	private void StartDrag()
 	{
-		List<IDragDropTarget> list = new List<IDragDropTarget>();
+		List<IDragDropTarget> dragDropTargets = new List<IDragDropTarget>();
 		PlanetLabelsWindow_SystemManagement window = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(true);
 		foreach (IDragDropTarget item in window.GetPopulationDragDropTargets())
 		{
-			list.Add(item);
+			dragDropTargets.Add(item);
 		}
-		Gui.GuiService.GetWindow<DragDropWindow>(true).StartDragDrop(this, this.dragDropWindow.PopulationDraggedItem, list, null, false);
+		Gui.GuiService.GetWindow<DragDropWindow>(true).StartDragDrop(this, this.dragDropWindow.PopulationDraggedItem, dragDropTargets, null, false);
 		Gui.PlaySound(1470023274u);
 	}
 
