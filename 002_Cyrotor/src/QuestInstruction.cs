@@ -81,12 +81,12 @@ public class QuestInstruction_AddRewards : QuestInstruction
 	public override void Execute(Quest quest)
 	{
 		Game.AssertNotNull(quest);
-		QuestReward[] array = new QuestReward[this.QuestRewards.Length];
-		for (int i = 0; i < array.Length; i++)
+		QuestReward[] rewardCopies = new QuestReward[this.QuestRewards.Length];
+		for (int i = 0; i < rewardCopies.Length; i++)
 		{
-			array[i] = new QuestReward(this.QuestRewards[i]);
+			rewardCopies[i] = new QuestReward(this.QuestRewards[i]);
 		}
-		quest.AddRewards(array);
+		quest.AddRewards(rewardCopies);
 	}
 
 	public override void Pack(BinaryWriter writer)
@@ -530,11 +530,11 @@ public class QuestInstruction_UpdateObjectiveProgression : QuestInstruction
 		writer.Write(this.ObjectiveName);
 		writer.Write(this.Progression.CurrentProgress);
 		writer.Write(this.Progression.CurrentProgressByEmpire.Count);
-		using (Dictionary<int, QuestProgressionRange.EmpireProgression>.Enumerator enumerator = this.Progression.CurrentProgressByEmpire.GetEnumerator())
+		using (Dictionary<int, QuestProgressionRange.EmpireProgression>.Enumerator progressionEnumerator = this.Progression.CurrentProgressByEmpire.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (progressionEnumerator.MoveNext())
 			{
-				KeyValuePair<int, QuestProgressionRange.EmpireProgression> empireProgressionEntry = enumerator.Current;
+				KeyValuePair<int, QuestProgressionRange.EmpireProgression> empireProgressionEntry = progressionEnumerator.Current;
 				writer.Write(empireProgressionEntry.Key);
 				writer.Write(empireProgressionEntry.Value.ProgressStart);
 				writer.Write(empireProgressionEntry.Value.Progress);
