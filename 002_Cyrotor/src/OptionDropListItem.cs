@@ -30,18 +30,18 @@ public class OptionDropListItem : OptionItem
 		{
 			for (int i = 0; i < optionTypeDropListAttribute.Items.Length; i++)
 			{
-				string text = optionTypeDropListAttribute.Items[i];
+				string itemName = optionTypeDropListAttribute.Items[i];
 				// Resolution items are shown as-is. Other items become localization keys, e.g.
 				// name "Quality" and item "High" give "%QualityHighTitle".
 				if (optionTypeDropListAttribute.Name == "Resolution")
 				{
-					labels.Add(text);
-					tooltips.Add(text);
+					labels.Add(itemName);
+					tooltips.Add(itemName);
 				}
 				else
 				{
-					labels.Add("%" + optionTypeDropListAttribute.Name + text + "Title");
-					tooltips.Add("%" + optionTypeDropListAttribute.Name + text + "Description");
+					labels.Add("%" + optionTypeDropListAttribute.Name + itemName + "Title");
+					tooltips.Add("%" + optionTypeDropListAttribute.Name + itemName + "Description");
 				}
 			}
 		}

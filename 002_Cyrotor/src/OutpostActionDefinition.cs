@@ -167,16 +167,16 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 	public KeyValuePair<Cyrotor.StaticString, object>[] GenerateInterpreterVariablesForCostEvaluation(ColonizedStarSystem system)
 	{
 		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-		KeyValuePair<Cyrotor.StaticString, object>[] array = new KeyValuePair<Cyrotor.StaticString, object>[1];
+		KeyValuePair<Cyrotor.StaticString, object>[] interpreterVariables = new KeyValuePair<Cyrotor.StaticString, object>[1];
 		if (colonizedStarSystemRepositoryService != null && system != null)
 		{
-			array[0] = new KeyValuePair<Cyrotor.StaticString, object>("NumberOfOpponentOutposts", colonizedStarSystemRepositoryService.GetNumberOfOutpostOnNode(system.NodePosition) - 1);
+			interpreterVariables[0] = new KeyValuePair<Cyrotor.StaticString, object>("NumberOfOpponentOutposts", colonizedStarSystemRepositoryService.GetNumberOfOutpostOnNode(system.NodePosition) - 1);
 		}
 		else
 		{
-			array[0] = new KeyValuePair<Cyrotor.StaticString, object>("NumberOfOpponentOutposts", 0);
+			interpreterVariables[0] = new KeyValuePair<Cyrotor.StaticString, object>("NumberOfOpponentOutposts", 0);
 		}
-		return array;
+		return interpreterVariables;
 	}
 	/// <summary>
 	/// Base checks run first. The initiator must then be in the Outpost state and, when

@@ -40,8 +40,8 @@ public abstract class PlanetLabelsWindow : GuiWindow
     {
       if (this.privateStarSystemNode != null)
       {
-        StarSystemNode obj = this.privateStarSystemNode;
-        obj.Refreshed -= this.starSystemNodeRefreshedHook;
+        StarSystemNode previousNode = this.privateStarSystemNode;
+        previousNode.Refreshed -= this.starSystemNodeRefreshedHook;
         this.privateStarSystemNode.OnColonizationChanged -= this.starSystemNodeOnColonizationChangedHook;
         this.privateStarSystemNode.OnDockedEntitiesCollectionChanged -= this.starSystemNodeOnDockedEntitiesCollectionChangedHook;
         this.privateStarSystemNode.DefinitionApplied -= this.starSystemNodeDefinitionAppliedHook;
@@ -49,8 +49,8 @@ public abstract class PlanetLabelsWindow : GuiWindow
       this.privateStarSystemNode = value;
       if (this.privateStarSystemNode != null)
       {
-        StarSystemNode obj = this.privateStarSystemNode;
-        obj.Refreshed += this.starSystemNodeRefreshedHook;
+        StarSystemNode newNode = this.privateStarSystemNode;
+        newNode.Refreshed += this.starSystemNodeRefreshedHook;
         this.privateStarSystemNode.OnColonizationChanged += this.starSystemNodeOnColonizationChangedHook;
         this.privateStarSystemNode.OnDockedEntitiesCollectionChanged += this.starSystemNodeOnDockedEntitiesCollectionChangedHook;
         this.privateStarSystemNode.DefinitionApplied += this.starSystemNodeDefinitionAppliedHook;
