@@ -753,8 +753,8 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 		{
 			particleShootersToStopOnDeactivation[i].On = false;
 		}
-		IGalaxyModule[] array = Visuals;
-		foreach (IGalaxyModule galaxyModule in array)
+		IGalaxyModule[] galaxyModules = Visuals;
+		foreach (IGalaxyModule galaxyModule in galaxyModules)
 		{
 			// Every module is deactivated after a delay of 2 rather than at once.
 			galaxyModule.DeactivateIn(2f);
@@ -943,11 +943,11 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 				// One context is reused and cleared for each turret.
 				interpreterContext.Clear();
 				interpreterContext.Register("TurretType", galaxyModuleTurret.TurretType);
-				string text = (string)EncounterShip.Ship.GetDescriptorNameFromType("ShipFaction");
+				string factionDescriptorName = (string)EncounterShip.Ship.GetDescriptorNameFromType("ShipFaction");
 				string factionPrefix = "ShipFaction";
-				View.Assert(text.StartsWith(factionPrefix));
+				View.Assert(factionDescriptorName.StartsWith(factionPrefix));
 				// Keeps the part after the prefix. For example, "ShipFactionX" gives "X".
-				string shortAffinityMapping = text.Substring(factionPrefix.Length);
+				string shortAffinityMapping = factionDescriptorName.Substring(factionPrefix.Length);
 				interpreterContext.Register("ShortAffinityMapping", shortAffinityMapping);
 				interpreterContext.Register("SpecialType", EncounterShip.Ship.ShipDesign.CustomSkinName);
 				GameObject prefab = mappingService.GetPrefab(null, "EncounterShipHatch", interpreterContext);

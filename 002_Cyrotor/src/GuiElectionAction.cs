@@ -32,7 +32,7 @@ public class GuiElectionAction : GuiWrapper
                     }
                 }
             }
-            string text = Gui.FormatCosts(ElectionActionDefinition, Gui.PlayerEmpire);
+            string costsText = Gui.FormatCosts(ElectionActionDefinition, Gui.PlayerEmpire);
             string description;
             if (ElectionActionDefinition.Costs != null)
             {
@@ -46,7 +46,7 @@ public class GuiElectionAction : GuiWrapper
             {
                 return description;
             }
-            return description + "\n#E73C3C#" + Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
+            return description + "\n#E73C3C#" + Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", costsText);
         }
     }
 
