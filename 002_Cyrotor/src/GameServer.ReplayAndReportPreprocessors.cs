@@ -124,20 +124,20 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		Garrison defenderGarrison = defenderGroup.GetMainGarrison().Garrison;
-		List<OrderJoinEncounter.EncounterContenderJoinData> list = new List<OrderJoinEncounter.EncounterContenderJoinData>();
+		List<OrderJoinEncounter.EncounterContenderJoinData> contenderJoinDatas = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		// Attacker join data is added first and defender data after it, so the list keeps that
 		// order.
 		for (int i = 0; i < attackerGroup.Contenders.Count; i++)
 		{
-			list.Add(attackerGroup.Contenders[i].ContenderJoinData);
+			contenderJoinDatas.Add(attackerGroup.Contenders[i].ContenderJoinData);
 		}
 		for (int j = 0; j < defenderGroup.Contenders.Count; j++)
 		{
-			list.Add(defenderGroup.Contenders[j].ContenderJoinData);
+			contenderJoinDatas.Add(defenderGroup.Contenders[j].ContenderJoinData);
 		}
 		// The new encounter gets the fresh GUID, and the replayed encounter's GUID is passed as a
 		// ulong. Both groups keep their FinalSetup from the original fight.
-		OrderCreateAndInitEncounter createOrder = new OrderCreateAndInitEncounter(attackerGarrison, defenderGarrison, encounter.Orbit, gameEntityGUID, list, attackerGroup.FinalSetup, defenderGroup.FinalSetup, false, (ulong)order.EncounterGUID);
+		OrderCreateAndInitEncounter createOrder = new OrderCreateAndInitEncounter(attackerGarrison, defenderGarrison, encounter.Orbit, gameEntityGUID, contenderJoinDatas, attackerGroup.FinalSetup, defenderGroup.FinalSetup, false, (ulong)order.EncounterGUID);
 		// The create order is posted before the state change, so the new encounter exists by the
 		// time the original is set to Replay.
 		serverEncounter.PostOrder(createOrder, true);
@@ -357,14 +357,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// "StockLocation", so stock prerequisites read the responding empire's stock.
 		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register("StockLocation", empire.SimulationObject);
-		List<FailureInfo> list = new List<FailureInfo>();
-		if (!choice.IsAvailable(exchangeByGUID, empire, opposingEmpire, context, prerequisiteContext, list))
+		List<FailureInfo> failureInfos = new List<FailureInfo>();
+		if (!choice.IsAvailable(exchangeByGUID, empire, opposingEmpire, context, prerequisiteContext, failureInfos))
 		{
 			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[]
 			{
 				base.GetType(),
 				order.GetType(),
-				Gui.FormatFailureInfos(string.Empty, list)
+				Gui.FormatFailureInfos(string.Empty, failureInfos)
 			});
 			return false;
 		}
