@@ -145,7 +145,7 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 
 	public List<CuriosityEffectInfo> ApplyEffect(Empire empire, Curiosity curiosity, int applicationSeed)
 	{
-		List<CuriosityEffectInfo> list = new List<CuriosityEffectInfo>();
+		List<CuriosityEffectInfo> appliedEffects = new List<CuriosityEffectInfo>();
 		if (this.EffectDefinitions != null)
 		{
 			for (int i = 0; i < this.EffectDefinitions.Length; i++)
@@ -155,7 +155,7 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 				CuriosityEffectInfo curiosityEffectInfo = this.EffectDefinitions[i].Apply(empire, curiosity, applicationSeed, i);
 				if (curiosityEffectInfo != null)
 				{
-					list.Add(curiosityEffectInfo);
+					appliedEffects.Add(curiosityEffectInfo);
 				}
 			}
 		}
@@ -164,7 +164,7 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 		float curiositiesDiscovered = empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.CuriositiesDiscovered);
 		empire.SetPropertyBaseValue(SimulationProperties.Empire.CuriositiesDiscovered, curiositiesDiscovered + 1f);
 		empire.Refresh(false);
-		return list;
+		return appliedEffects;
 	}
 
 	public bool CanBeSeen(Empire empire)

@@ -76,17 +76,17 @@ public class DepartmentOfIntelligence : Agency
 
 	public List<Encounter> GetOngoingEncountersOnGameNode(GameNode gameNode)
 	{
-		List<Encounter> list = new List<Encounter>();
+		List<Encounter> ongoingEncounters = new List<Encounter>();
 		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
 		Game.AssertNotNull<IEncounterRepositoryService>(encounterRepositoryService);
 		foreach (Encounter encounter in encounterRepositoryService.Encounters)
 		{
 			if (encounter.Orbit == gameNode)
 			{
-				list.Add(encounter);
+				ongoingEncounters.Add(encounter);
 			}
 		}
-		return list;
+		return ongoingEncounters;
 	}
 
 	public bool HasSeenNode(GameNode gameNode)

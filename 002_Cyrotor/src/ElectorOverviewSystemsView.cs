@@ -276,11 +276,11 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 
 	public ColonizedStarSystem[] GetSortedColonizedSystems(DepartmentOfTheInterior dptOfInt)
 	{
-		ColonizedStarSystem[] array = (from colonizedStarSystem in dptOfInt.ColonizedStarSystems
+		ColonizedStarSystem[] sortedSystems = (from colonizedStarSystem in dptOfInt.ColonizedStarSystems
 		where colonizedStarSystem.State == StarSystemState.Colony
 		select colonizedStarSystem).ToArray();
-		Array.Sort(array, new ColonizedStarSystemComparer());
-		return array;
+		Array.Sort(sortedSystems, new ColonizedStarSystemComparer());
+		return sortedSystems;
 	}
 
 	/// <summary>
