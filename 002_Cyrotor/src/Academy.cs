@@ -128,7 +128,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         Dictionary<StaticString, float> politicsScores;
         this.CalculateHeroUnlockScores(empire, gaugeIndex, out classScores, out affinityScores, out politicsScores);
 
-        List<StaticString> list = new List<StaticString>(this.heroChoiceCount);
+        List<StaticString> pickedHeroNames = new List<StaticString>(this.heroChoiceCount);
 
         if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
             Game.Log("[HeroRecruitment] {0} heroes will be picked.", this.heroChoiceCount);
@@ -213,7 +213,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                     continue;
                 // A picked hero is removed from availableHeroes, but a refill can add it back.
                 // This check keeps the same hero from appearing twice in one offer.
-                if (list.Contains(candidate.Name))
+                if (pickedHeroNames.Contains(candidate.Name))
                     continue;
 
                 numMatches++;
@@ -262,12 +262,12 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                 Game.Log("[HeroRecruitment] {0} heroes were evaluated", numMatches);
                 Game.Log("[HeroRecruitment] Hero[{0}] = '{1}' (score = {2})", i, bestHero.Name, bestScore);
             }
-            list.Add(bestHero.Name);
+            pickedHeroNames.Add(bestHero.Name);
             // Removing the offered heroes makes later offers prefer other heroes until a refill
             // for their class brings them back.
             this.availableHeroes.Remove(bestHero);
         }
-        return list.ToArray();
+        return pickedHeroNames.ToArray();
     }
 
     public void QueueEmpireForHeroUnlock(Empire empire, int gaugeIndex, float ratio)

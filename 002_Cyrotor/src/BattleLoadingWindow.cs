@@ -273,12 +273,12 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 		base.Refresh();
 		if (this.localContender != null)
 		{
-			string text;
+			string captionText;
 			// ForbidCaptionTextRefresh lets other code keep its own caption. Otherwise the caption
 			// switches to the finished text while the encounter waits for players.
-			if (!this.ForbidCaptionTextRefresh && this.GalaxyEncounter.State == global::GalaxyEncounter.GalaxyEncounterState.LoadingWaitForPlayer && Gui.TryLocalize("%EncounterContenderStateLoadingBattleFinishedTitle", out text))
+			if (!this.ForbidCaptionTextRefresh && this.GalaxyEncounter.State == global::GalaxyEncounter.GalaxyEncounterState.LoadingWaitForPlayer && Gui.TryLocalize("%EncounterContenderStateLoadingBattleFinishedTitle", out captionText))
 			{
-				this.Caption.Text = text;
+				this.Caption.Text = captionText;
 			}
 			// The caption blinks only while preparation runs. In any other state it is paused and
 			// forced fully opaque, so it never stays half-faded.
