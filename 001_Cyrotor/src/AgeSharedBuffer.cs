@@ -58,10 +58,10 @@ public class AgeSharedBuffer<TData>
 		int oldSize = this.Buffer.Length;
 		int newSize = oldSize + growth;
 		Age.Assert(newSize > oldSize);
-		TData[] array = new TData[newSize];
+		TData[] expandedBuffer = new TData[newSize];
 		// Existing pages keep their offsets because old data is copied to the same positions.
-		Array.Copy(this.Buffer, array, oldSize);
-		this.Buffer = array;
+		Array.Copy(this.Buffer, expandedBuffer, oldSize);
+		this.Buffer = expandedBuffer;
 		if (this.OnBufferExpanded != null)
 		{
 			// Listeners get the sizes before and after so they can react to the replaced array.

@@ -79,11 +79,11 @@ public class ThresholdItem : GuiBehaviour
         this.CircleTooltip.ReleaseData();
         if (descriptorEffectProvider != null)
         {
-            List<EffectDescription> list = new List<EffectDescription>();
+            List<EffectDescription> effectDescriptions = new List<EffectDescription>();
             SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-            simulationEffectParser.ParseSimulationDescriptors(descriptorEffectProvider.GetDescriptors(), ref list, descriptorEffectProvider.DefaultClass);
+            simulationEffectParser.ParseSimulationDescriptors(descriptorEffectProvider.GetDescriptors(), ref effectDescriptions, descriptorEffectProvider.DefaultClass);
             CircleTooltip.Content = string.Empty;
-            foreach (var descriptionEffect in list)
+            foreach (var descriptionEffect in effectDescriptions)
             {
                 // Effects are joined by newlines, with no trailing newline.
                 if (!string.IsNullOrEmpty(CircleTooltip.Content))

@@ -132,8 +132,8 @@ public class WinnerSenatorCard : SenatorBaseCard
             {
                 float currentExperience = 0f;
                 float maximumExperience = 0f;
-                string text = string.Empty;
-                this.GuiPolitics.FindExperienceInformation(out currentExperience, out maximumExperience, out text);
+                string experienceTitle = string.Empty;
+                this.GuiPolitics.FindExperienceInformation(out currentExperience, out maximumExperience, out experienceTitle);
                 if (maximumExperience > 0f)
                 {
                     // The gain as a percentage of maximumExperience, e.g. 20 of 200 gives 10. The gauge's right
