@@ -96,7 +96,7 @@ using UnityEngine;
 				return;
 			}
 
-			List<OrderSetEncounterContendersState.EncounterContenderData> list = new List<OrderSetEncounterContendersState.EncounterContenderData>();
+			List<OrderSetEncounterContendersState.EncounterContenderData> contenderStates = new List<OrderSetEncounterContendersState.EncounterContenderData>();
 			contenders = this.encounter.GetContenders();
 			foreach (EncounterContender encounterContender in contenders)
 			{
@@ -119,15 +119,15 @@ using UnityEngine;
 					// sent auto response once and only once per contender
 					if ((this.autoReponseSentByContenderBitfield & 1L << encounterContender.Empire.Index) == 0L)
 					{
-						list.Add(new OrderSetEncounterContendersState.EncounterContenderData(encounterContender.Empire.Index, encounterContender.Group.Index));
+						contenderStates.Add(new OrderSetEncounterContendersState.EncounterContenderData(encounterContender.Empire.Index, encounterContender.Group.Index));
 						this.autoReponseSentByContenderBitfield |= 1L << encounterContender.Empire.Index;
 					}
 				}
 			}
 
-			if (list.Count > 0)
+			if (contenderStates.Count > 0)
 			{
-				OrderSetEncounterContendersState order = new OrderSetEncounterContendersState(this.encounter.GUID, list, this.requestedContendersState);
+				OrderSetEncounterContendersState order = new OrderSetEncounterContendersState(this.encounter.GUID, contenderStates, this.requestedContendersState);
 				this.ServerEncounter.PostOrder(order, true);
 			}
 		}

@@ -90,15 +90,15 @@ public class SupportHistorySidePanel : SidePanel
 		// series.
 		foreach (PoliticalSupportHistoryRecord politicalSupportHistoryRecord in records)
 		{
-			foreach (KeyValuePair<StaticString, float> keyValuePair in politicalSupportHistoryRecord)
+			foreach (KeyValuePair<StaticString, float> supportEntry in politicalSupportHistoryRecord)
 			{
-				if (!this.supportedPolitics.Contains(keyValuePair.Key))
+				if (!this.supportedPolitics.Contains(supportEntry.Key))
 				{
-					GuiPolitics guiPolitics = Gui.GuiWrapperProviderService.GetGuiPolitics(keyValuePair.Key);
+					GuiPolitics guiPolitics = Gui.GuiWrapperProviderService.GetGuiPolitics(supportEntry.Key);
 					if (!guiPolitics.PoliticsDefinition.IsNeutral)
 					{
-						this.supportedPolitics.Add(keyValuePair.Key);
-						this.supportHistoryByPolitics.Add(keyValuePair.Key, new List<float>());
+						this.supportedPolitics.Add(supportEntry.Key);
+						this.supportHistoryByPolitics.Add(supportEntry.Key, new List<float>());
 					}
 				}
 			}
