@@ -123,16 +123,16 @@ public class QuestObjectiveSetExecutable : ISerializable
 		}
 		if (definition.StartActions != null && definition.StartActions.Actions != null)
 		{
-			QuestExecutionTreeAction[] array = new QuestExecutionTreeAction[definition.StartActions.Actions.Length];
+			QuestExecutionTreeAction[] startActions = new QuestExecutionTreeAction[definition.StartActions.Actions.Length];
 			for (int j = 0; j < definition.StartActions.Actions.Length; j++)
 			{
 				// Start actions are cloned per set, so initializing them for this team works on
 				// this set's own instances.
 				QuestExecutionTreeAction questExecutionTreeAction = definition.StartActions.Actions[j].Clone() as QuestExecutionTreeAction;
 				Game.AssertNotNull(questExecutionTreeAction);
-				array[j] = questExecutionTreeAction;
+				startActions[j] = questExecutionTreeAction;
 			}
-			this.StartActions = array;
+			this.StartActions = startActions;
 		}
 		else
 		{

@@ -149,21 +149,21 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		this.GlobalRankHistogram.AgeTransform.Visible = (this.systemDiscoveryTurn < turnCount - 1);
 		if (this.GlobalRankHistogram.AgeTransform.Visible)
 		{
-			float[] array = this.systemRankHistory.ToArray();
-			this.GlobalRankHistogram.Resize(array.Length);
-			for (int i = 0; i < array.Length; i++)
+			float[] rankHistory = this.systemRankHistory.ToArray();
+			this.GlobalRankHistogram.Resize(rankHistory.Length);
+			for (int i = 0; i < rankHistory.Length; i++)
 			{
 				// x is offset by the discovery turn so the rank line starts at the turn the system
 				// first has a rank.
 				this.GlobalRankHistogram.Points[i].x = (this.systemDiscoveryTurn + i) / (float)turnCount;
 				this.GlobalRankHistogram.Points[i].y = 1f;
 			}
-			this.GlobalRankHistogram.ApplyPoints(array.Length, 0f);
-			for (int j = 0; j < array.Length; j++)
+			this.GlobalRankHistogram.ApplyPoints(rankHistory.Length, 0f);
+			for (int j = 0; j < rankHistory.Length; j++)
 			{
-				this.GlobalRankHistogram.Points[j].y = 1f - (array[j] - this.OrdinateAxis.MinValue) / this.OrdinateAxis.Cyrotor;
+				this.GlobalRankHistogram.Points[j].y = 1f - (rankHistory[j] - this.OrdinateAxis.MinValue) / this.OrdinateAxis.Cyrotor;
 			}
-			this.GlobalRankHistogram.ApplyPoints(array.Length, 0.5f);
+			this.GlobalRankHistogram.ApplyPoints(rankHistory.Length, 0.5f);
 		}
 	}
 
