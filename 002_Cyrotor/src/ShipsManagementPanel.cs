@@ -108,19 +108,19 @@ public partial class ShipsManagementPanel : GuiPanel
 	{
 		AgeTooltip ageTooltip = retrofitButton.AgeTransform.AgeTooltip;
 		List<RetrofitCost> retrofitCosts;
-		List<FailureInfo> list = new List<FailureInfo>();
-		((AgeControl)retrofitButton).Enable = DepartmentOfDefense.CanRetrofitShips(Gui.PlayerEmpire, ships, out retrofitCosts, list);
-		string text;
+		List<FailureInfo> failureInfos = new List<FailureInfo>();
+		((AgeControl)retrofitButton).Enable = DepartmentOfDefense.CanRetrofitShips(Gui.PlayerEmpire, ships, out retrofitCosts, failureInfos);
+		string description;
 		if (retrofitCosts == null || retrofitCosts.Count == 0)
 		{
-			text = Gui.Localize("%FleetRetrofitNoCostDescription");
+			description = Gui.Localize("%FleetRetrofitNoCostDescription");
 		}
 		else
 		{
-			text = Gui.Localize("%FleetRetrofitDescription", Gui.FormatCosts(retrofitCosts.ToArray(), Gui.PlayerEmpire));
+			description = Gui.Localize("%FleetRetrofitDescription", Gui.FormatCosts(retrofitCosts.ToArray(), Gui.PlayerEmpire));
 		}
 		ageTooltip.ReleaseData();
-		ageTooltip.Content = Gui.FormatFailureInfos(text, list);
+		ageTooltip.Content = Gui.FormatFailureInfos(description, failureInfos);
 	}
 
 	/// <summary>
@@ -130,18 +130,18 @@ public partial class ShipsManagementPanel : GuiPanel
 	public static void RefreshRepairButton(AgeControlButton button, List<Ship> ships)
 	{
 		AgeTooltip ageTooltip = button.AgeTransform.AgeTooltip;
-		List<FailureInfo> list = new List<FailureInfo>();
-		((AgeControl)button).Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out float repairCost, list);
-		string text;
+		List<FailureInfo> failureInfos = new List<FailureInfo>();
+		((AgeControl)button).Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out float repairCost, failureInfos);
+		string description;
 		if (repairCost == 0.0)
 		{
-			text = Gui.Localize("%FleetRepairNoCostDescription");
+			description = Gui.Localize("%FleetRepairNoCostDescription");
 		}
 		else
 		{
-			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(repairCost, 0, false, false));
+			description = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(repairCost, 0, false, false));
 		}
-        button.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, list);
+        button.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(description, failureInfos);
 	}
 
 	public override void Load()
@@ -179,16 +179,16 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	public List<Ship> GetSelectedShips(bool withHero = false)
 	{
-		List<Ship> list = new List<Ship>();
+		List<Ship> selectedShips = new List<Ship>();
 		foreach (KeyValuePair<Garrison, List<Ship>> item in selectedShipsPerGarrison)
 		{
-			list.AddRange(item.Value);
+			selectedShips.AddRange(item.Value);
 		}
 		if (withHero && FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected)
 		{
-			list.Add(FleetHeroPanel.HeroGuiShip.Ship);
+			selectedShips.Add(FleetHeroPanel.HeroGuiShip.Ship);
 		}
-		return list;
+		return selectedShips;
 	}
 
 	/// <summary>
@@ -292,33 +292,33 @@ public partial class ShipsManagementPanel : GuiPanel
 					shipCount += selectedGarrisons[i].ShipsCount;
 				}
 				string key = null;
-				string text = null;
+				string descriptionKey = null;
 				string leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				if (shipCount > 1)
 				{
 					key = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
-					text = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
 				}
 				else
 				{
 					key = "%FleetsScreenOtherEmpireShipsContentFormatSingle";
-					text = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
 				}
 				if (selectedGarrisons != null && selectedGarrisons.Count > 0)
 				{
-					GameEntityGUID[] array = new GameEntityGUID[selectedGarrisons.Count];
+					GameEntityGUID[] garrisonGuids = new GameEntityGUID[selectedGarrisons.Count];
 					for (int j = 0; j < selectedGarrisons.Count; j++)
 					{
-						array[j] = selectedGarrisons[j].GUID;
+						garrisonGuids[j] = selectedGarrisons[j].GUID;
 					}
-					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true);
+					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(garrisonGuids, Gui.PlayerEmpire, false, true);
 				}
 				else
 				{
 					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				}
 				OtherEmpireContent.Text = Gui.Localize(key, shipCount, leaderAndFaction);
-				OtherEmpireBanner.AgeTooltip.Content = text;
+				OtherEmpireBanner.AgeTooltip.Content = descriptionKey;
 			}
 		}
 		// Actions are offered only for the player's own garrisons, and the buttons are refreshed
@@ -404,11 +404,11 @@ public partial class ShipsManagementPanel : GuiPanel
 			component.ShowHeroShip = ShowHeroShips;
 			component.Bind(garrison, base.gameObject);
 			component.Show();
-			List<Ship> list = selectedShipsPerGarrison[garrison];
+			List<Ship> selectedGarrisonShips = selectedShipsPerGarrison[garrison];
 			foreach (ShipItem child in component.ShipTable.GetChildren<ShipItem>())
 			{
 				child.AgeTransform.Enable = (child.GuiShip != null && child.GuiShip.Empire == Gui.PlayerEmpire);
-				child.SelectionToggle.State = ((child.GuiShip == null || child.GuiShip.Empire != Gui.PlayerEmpire) ? false : list.Contains(child.GuiShip.Ship));
+				child.SelectionToggle.State = ((child.GuiShip == null || child.GuiShip.Empire != Gui.PlayerEmpire) ? false : selectedGarrisonShips.Contains(child.GuiShip.Ship));
 			}
 		}
 	}
@@ -805,12 +805,12 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			selectedShips.Add(FleetHeroPanel.HeroGuiShip.Ship);
 		}
-		GameEntityGUID[] array = new GameEntityGUID[selectedShips.Count];
-		for (int i = 0; i < array.Length; i++)
+		GameEntityGUID[] shipGuids = new GameEntityGUID[selectedShips.Count];
+		for (int i = 0; i < shipGuids.Length; i++)
 		{
-			array[i] = selectedShips[i].GUID;
+			shipGuids[i] = selectedShips[i].GUID;
 		}
-		OrderRepairShips order = new OrderRepairShips(Gui.PlayerEmpire.Index, array);
+		OrderRepairShips order = new OrderRepairShips(Gui.PlayerEmpire.Index, shipGuids);
 		Ticket ticket;
 		Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order, out ticket, OnOrderProcessed);
 	}
@@ -854,17 +854,17 @@ public partial class ShipsManagementPanel : GuiPanel
 		if (e.Result == MessageBoxResult.Ok)
 		{
 			List<Ship> selectedShips = GetSelectedShips();
-			List<Ship> list = new List<Ship>();
+			List<Ship> shipsToScrap = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out FailureInfo _))
 				{
-					list.Add(selectedShips[i]);
+					shipsToScrap.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (shipsToScrap.Count > 0)
 			{
-				GuiGarrisonsHandler.ScrapShips(list);
+				GuiGarrisonsHandler.ScrapShips(shipsToScrap);
 			}
 		}
 	}
@@ -874,17 +874,17 @@ public partial class ShipsManagementPanel : GuiPanel
 		if (e.Result == MessageBoxResult.Ok)
 		{
 			List<Ship> selectedShips = GetSelectedShips();
-			List<Ship> list = new List<Ship>();
+			List<Ship> shipsToSell = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out FailureInfo _))
 				{
-					list.Add(selectedShips[i]);
+					shipsToSell.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (shipsToSell.Count > 0)
 			{
-				GuiGarrisonsHandler.SellShips(list);
+				GuiGarrisonsHandler.SellShips(shipsToSell);
 			}
 		}
 	}
