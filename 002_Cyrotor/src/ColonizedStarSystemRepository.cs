@@ -138,15 +138,15 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     {
         systemWhichInfluences = null;
         maximumInfluenceRadius = 0f;
-        List<ColonizedStarSystem> list;
-        if (!this.colonizedStarSystems.TryGetValue(nodePosition, out list))
+        List<ColonizedStarSystem> nodeSystems;
+        if (!this.colonizedStarSystems.TryGetValue(nodePosition, out nodeSystems))
         {
             return false;
         }
-        int i = list.Count;
+        int i = nodeSystems.Count;
         for (int index = 0; index < i; index++)
         {
-            ColonizedStarSystem colonizedStarSystem = list[index];
+            ColonizedStarSystem colonizedStarSystem = nodeSystems[index];
             if (colonizedStarSystem.Destroyed)
             {
                 continue;
@@ -279,13 +279,13 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         }
         // Counts, for each influencing empire, the systems of other empires under its influence.
         // Destroyed systems are skipped. Lost systems count only while in decay.
-        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair in this.colonizedStarSystems)
+        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in this.colonizedStarSystems)
         {
             int l = 0;
-            int count = keyValuePair.Value.Count;
+            int count = nodeEntry.Value.Count;
             while (l < count)
             {
-                ColonizedStarSystem countedSystem = keyValuePair.Value[l];
+                ColonizedStarSystem countedSystem = nodeEntry.Value[l];
                 if (!countedSystem.Destroyed && (countedSystem.State != StarSystemState.Lost || countedSystem.IsInDecay))
                 {
                     if (!(countedSystem.SystemWhichInfluences == null) && !(countedSystem.SystemWhichInfluences.Empire == null))
@@ -409,7 +409,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     public override IEnumerator LoadGame(Game game)
     {
         yield return base.LoadGame(game);
-        List<Cyrotor.WeakReference<DepartmentOfDefense>> list = new List<Cyrotor.WeakReference<DepartmentOfDefense>>();
+        List<Cyrotor.WeakReference<DepartmentOfDefense>> defenseReferences = new List<Cyrotor.WeakReference<DepartmentOfDefense>>();
         // One slot per major empire, filled by empire index. Slots for non-major empires stay
         // null.
         this.departmentOfTheInteriors = new DepartmentOfTheInterior[game.MajorEmpiresCount];
@@ -420,7 +420,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             if (departmentOfDefense != null)
             {
                 // Departments are held weakly; UpdateInfluence skips any that are no longer alive.
-                list.Add(new Cyrotor.WeakReference<DepartmentOfDefense>(departmentOfDefense));
+                defenseReferences.Add(new Cyrotor.WeakReference<DepartmentOfDefense>(departmentOfDefense));
             }
             DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
             if (departmentOfTheTreasury != null)
@@ -439,7 +439,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                 this.departmentOfTheInteriors[i] = majorEmpire.GetAgency<DepartmentOfTheInterior>();
             }
         }
-        this.departmentOfDefenseReferences = list.ToArray();
+        this.departmentOfDefenseReferences = defenseReferences.ToArray();
         foreach (ColonizedStarSystem colonizedStarSystem in this)
         {
             colonizedStarSystem.LoadGame(game);
@@ -460,9 +460,9 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     {
         base.PreRelease();
         // Every system is unhooked and released before any is disposed in the second pass.
-        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair in this.colonizedStarSystems)
+        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in this.colonizedStarSystems)
         {
-            foreach (ColonizedStarSystem colonizedStarSystem in keyValuePair.Value)
+            foreach (ColonizedStarSystem colonizedStarSystem in nodeEntry.Value)
             {
                 if (colonizedStarSystem.Node != null && colonizedStarSystem.Node.Visibility != null)
                 {
@@ -474,9 +474,9 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         }
         foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in this.colonizedStarSystems)
         {
-            foreach (ColonizedStarSystem obj in nodeEntry.Value)
+            foreach (ColonizedStarSystem colonizedStarSystem in nodeEntry.Value)
             {
-                obj.Dispose();
+                colonizedStarSystem.Dispose();
             }
             nodeEntry.Value.Clear();
         }
@@ -496,17 +496,17 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
 
     public IEnumerable<ColonizedStarSystem> GetValues(NodePosition position)
     {
-        List<ColonizedStarSystem> list;
-        if (!this.colonizedStarSystems.TryGetValue(position, out list))
+        List<ColonizedStarSystem> nodeSystems;
+        if (!this.colonizedStarSystems.TryGetValue(position, out nodeSystems))
         {
             yield break;
         }
         int previousIndex;
         // Count is re-read on each step, so systems added to this node's list during enumeration
         // are also yielded.
-        for (int index = 0; index < list.Count; index = previousIndex + 1)
+        for (int index = 0; index < nodeSystems.Count; index = previousIndex + 1)
         {
-            yield return list[index];
+            yield return nodeSystems[index];
             previousIndex = index;
         }
         yield break;
@@ -514,12 +514,12 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
 
     public IEnumerable<ColonizedStarSystem> GetValues()
     {
-        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair in this.colonizedStarSystems)
+        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in this.colonizedStarSystems)
         {
             int previousIndex;
-            for (int index = 0; index < keyValuePair.Value.Count; index = previousIndex + 1)
+            for (int index = 0; index < nodeEntry.Value.Count; index = previousIndex + 1)
             {
-                yield return keyValuePair.Value[index];
+                yield return nodeEntry.Value[index];
                 previousIndex = index;
             }
         }
@@ -533,17 +533,17 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
 
     public ColonizedStarSystem GetValue(int empireIndex, NodePosition position)
     {
-        List<ColonizedStarSystem> list;
-        if (!this.colonizedStarSystems.TryGetValue(position, out list))
+        List<ColonizedStarSystem> nodeSystems;
+        if (!this.colonizedStarSystems.TryGetValue(position, out nodeSystems))
         {
             return null;
         }
-        for (int index = 0; index < list.Count; index++)
+        for (int index = 0; index < nodeSystems.Count; index++)
         {
             // Returns the first system at the position whose empire index matches.
-            if (list[index].Empire.Index == empireIndex)
+            if (nodeSystems[index].Empire.Index == empireIndex)
             {
-                return list[index];
+                return nodeSystems[index];
             }
         }
         return null;
@@ -623,9 +623,9 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     }
                 }
             }
-            ColonizedStarSystem[] array = this.systemsListCache.ToArray();
+            ColonizedStarSystem[] closeSystems = this.systemsListCache.ToArray();
             this.systemsListCache.Clear();
-            result = array;
+            result = closeSystems;
         }
         return result;
     }
@@ -727,10 +727,10 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
 
     public int GetNumberOfColonizedStarSystemsOnNode(NodePosition nodePosition)
     {
-        List<ColonizedStarSystem> list;
-        if (this.colonizedStarSystems.TryGetValue(nodePosition, out list))
+        List<ColonizedStarSystem> nodeSystems;
+        if (this.colonizedStarSystems.TryGetValue(nodePosition, out nodeSystems))
         {
-            return list.Count;
+            return nodeSystems.Count;
         }
         return 0;
     }
