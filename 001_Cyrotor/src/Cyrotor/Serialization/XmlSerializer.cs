@@ -93,8 +93,8 @@ namespace Cyrotor.Serialization
 			{
 			case SerializationMode.Read:
 			{
-				string text = xmlReader.GetAttribute(attributeName);
-				value = FromString<T>(text);
+				string attributeText = xmlReader.GetAttribute(attributeName);
+				value = FromString<T>(attributeText);
 				break;
 			}
 			case SerializationMode.Write:
@@ -208,12 +208,12 @@ namespace Cyrotor.Serialization
 			}
 			catch (Exception innerException)
 			{
-				string text = ((base.Mode != SerializationMode.Read) ? "serialization" : "deserialization");
+				string operationName = ((base.Mode != SerializationMode.Read) ? "serialization" : "deserialization");
 				if (value != null)
 				{
-					throw new Exception(string.Format("An exception has been thrown during the {0} of an element of type {1} (serialization type: {2})", text, value.GetType().Name, typeof(T).Name), innerException);
+					throw new Exception(string.Format("An exception has been thrown during the {0} of an element of type {1} (serialization type: {2})", operationName, value.GetType().Name, typeof(T).Name), innerException);
 				}
-				throw new Exception(string.Format("An exception has been thrown during the {0} of an element (serialization type: {1})", text, typeof(T).Name), innerException);
+				throw new Exception(string.Format("An exception has been thrown during the {0} of an element (serialization type: {1})", operationName, typeof(T).Name), innerException);
 			}
 		}
 
@@ -259,12 +259,12 @@ namespace Cyrotor.Serialization
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 						{
-							string text = SerializeAttribute_NoCheck("Type", string.Empty);
-							if (string.IsNullOrEmpty(text))
+							string elementTypeName = SerializeAttribute_NoCheck("Type", string.Empty);
+							if (string.IsNullOrEmpty(elementTypeName))
 							{
-								text = GetAssemblyTypeName(typeof(T));
+								elementTypeName = GetAssemblyTypeName(typeof(T));
 							}
-							for (elementIndex = nextSearchIndex; elementIndex < array.Length && (array[elementIndex] == null || GetAssemblyTypeName(array[elementIndex].GetType()) != text); elementIndex++)
+							for (elementIndex = nextSearchIndex; elementIndex < array.Length && (array[elementIndex] == null || GetAssemblyTypeName(array[elementIndex].GetType()) != elementTypeName); elementIndex++)
 							{
 							}
 						}
@@ -360,13 +360,13 @@ namespace Cyrotor.Serialization
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 						{
-							string text = SerializeAttribute_NoCheck("Type", string.Empty);
-							if (string.IsNullOrEmpty(text))
+							string elementTypeName = SerializeAttribute_NoCheck("Type", string.Empty);
+							if (string.IsNullOrEmpty(elementTypeName))
 							{
-								text = GetAssemblyTypeName(typeof(T));
+								elementTypeName = GetAssemblyTypeName(typeof(T));
 							}
 							int elementIndex = nextSearchIndex;
-							while (elementIndex < list.Count && (list[elementIndex] == null || GetAssemblyTypeName(list[elementIndex].GetType()) != text))
+							while (elementIndex < list.Count && (list[elementIndex] == null || GetAssemblyTypeName(list[elementIndex].GetType()) != elementTypeName))
 							{
 								elementIndex++;
 							}
@@ -573,19 +573,19 @@ namespace Cyrotor.Serialization
 		public static void UnitTest_XmlSerializer()
 		{
 			Serializer.TestData testData = GetTestDataInstance();
-			string text = Cyrotor.Unity.Framework.Path.CleanPath(Cyrotor.Unity.Framework.Path.GetFullPath("test.xml"), true);
-			using (FileStream stream = new FileStream(text, FileMode.Create, FileAccess.Write))
+			string testFilePath = Cyrotor.Unity.Framework.Path.CleanPath(Cyrotor.Unity.Framework.Path.GetFullPath("test.xml"), true);
+			using (FileStream stream = new FileStream(testFilePath, FileMode.Create, FileAccess.Write))
 			{
 				using XmlSerializer xmlSerializer = new XmlSerializer(stream, SerializationMode.Write, new Settings("Test"));
 				testData = xmlSerializer.SerializeElement("Data", testData);
 			}
 			Serializer.TestData readTestData = null;
-			using (FileStream readStream = new FileStream(text, FileMode.Open, FileAccess.Read))
+			using (FileStream readStream = new FileStream(testFilePath, FileMode.Open, FileAccess.Read))
 			{
 				using XmlSerializer readSerializer = new XmlSerializer(readStream, SerializationMode.Read, new Settings("Test"));
 				readTestData = readSerializer.SerializeElement("Data", readTestData);
 			}
-			File.Delete(text);
+			File.Delete(testFilePath);
 			Test.Assert.AreEqual(testData, readTestData);
 		}
 
