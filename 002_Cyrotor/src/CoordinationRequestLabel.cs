@@ -288,11 +288,11 @@ public class CoordinationRequestLabel : GuiPanel, IDragDropClient
 			return;
 		}
 
-		string text = this.TextField.Label.Text.Trim();
+		string message = this.TextField.Label.Text.Trim();
 
-		if (text != this.CoordinationRequest.Message && wasFocused)
+		if (message != this.CoordinationRequest.Message && wasFocused)
 		{
-			OrderUpdateCoordinationRequest orderUpdateCoordinationRequest = new OrderUpdateCoordinationRequest(this.CoordinationRequest.OwnerEmpire.Index, this.CoordinationRequest, this.CoordinationRequest.GalaxyPosition, text);
+			OrderUpdateCoordinationRequest orderUpdateCoordinationRequest = new OrderUpdateCoordinationRequest(this.CoordinationRequest.OwnerEmpire.Index, this.CoordinationRequest, this.CoordinationRequest.GalaxyPosition, message);
 			Ticket ticket;
 			Gui.GetActivePlayerController().PostOrder(orderUpdateCoordinationRequest, out ticket, new EventHandler<TicketRaisedEventArgs>(OnUpdateOrderProcessed));
 		}
@@ -307,14 +307,14 @@ public class CoordinationRequestLabel : GuiPanel, IDragDropClient
 			return;
 		}
 
-		string text = this.TextField.Label.Text.Trim();
+		string message = this.TextField.Label.Text.Trim();
 
 		if (Visible)
 		{
 			AgeManager.Instance.FocusedControl = null;
 		}
 
-		OrderUpdateCoordinationRequest orderUpdateCoordinationRequest = new OrderUpdateCoordinationRequest(this.CoordinationRequest.OwnerEmpire.Index, this.CoordinationRequest, this.CoordinationRequest.GalaxyPosition, text);
+		OrderUpdateCoordinationRequest orderUpdateCoordinationRequest = new OrderUpdateCoordinationRequest(this.CoordinationRequest.OwnerEmpire.Index, this.CoordinationRequest, this.CoordinationRequest.GalaxyPosition, message);
 		Ticket ticket;
 		Gui.GetActivePlayerController().PostOrder(orderUpdateCoordinationRequest, out ticket, new EventHandler<TicketRaisedEventArgs>(OnUpdateOrderProcessed));
 	}
