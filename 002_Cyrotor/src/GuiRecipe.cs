@@ -216,10 +216,10 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
             // In this class the dictionary holds at most one entry, so the total equals the money
             // upkeep unless an override adds more.
             float total = 0f;
-            var list = this.UpkeepValues;
-            foreach (KeyValuePair<StaticString, float> keyValuePair in list)
+            var upkeepValues = this.UpkeepValues;
+            foreach (KeyValuePair<StaticString, float> upkeepEntry in upkeepValues)
             {
-                total += keyValuePair.Value;
+                total += upkeepEntry.Value;
             }
             return total;
         }
@@ -283,16 +283,16 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
 
     public IEnumerable<SimulationDescriptor> GetDescriptors()
     {
-        List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+        List<SimulationDescriptor> descriptors = new List<SimulationDescriptor>();
         RecipeSlotDefinition recipeSlotDefinition = RecipeSlotDefinition.GetRecipeSlotDefinition(this.SlotIndex);
         Gui.AssertNotNull(recipeSlotDefinition);
         // The slot's own effects come first, then each ingredient's effects.
-        list.AddRange(recipeSlotDefinition.EffectDescriptors);
+        descriptors.AddRange(recipeSlotDefinition.EffectDescriptors);
         for (int i = 0; i < this.GuiIngredients.Count; i++)
         {
-            list.AddRange(this.GuiIngredients[i].GetDescriptors());
+            descriptors.AddRange(this.GuiIngredients[i].GetDescriptors());
         }
-        return list;
+        return descriptors;
     }
 
     public IEnumerable<SimulationDescriptor> GetDescriptorsInQueue()
@@ -302,12 +302,12 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
 
     public IEnumerable<SimulationDescriptor> GetSpecialDescriptors()
     {
-        List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+        List<SimulationDescriptor> specialDescriptors = new List<SimulationDescriptor>();
         for (int i = 0; i < this.Recipe.SpecialEffects.Length; i++)
         {
-            list.AddRange(this.Recipe.SpecialEffects[i].EffectDescriptors);
+            specialDescriptors.AddRange(this.Recipe.SpecialEffects[i].EffectDescriptors);
         }
-        return list;
+        return specialDescriptors;
     }
 
     public float GetIndustryCost(ICostResolutionContext context)
