@@ -157,9 +157,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
     public void Load()
     {
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityEntry in PopulationsByAffinity)
         {
-            keyValuePair.Value.Load(null);
+            affinityEntry.Value.Load(null);
         }
     }
 
@@ -379,13 +379,13 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
             return;
         }
 
-        var list = new List<TransitingPopulation>();
-        foreach (var keyValuePair in PopulationsByAffinity)
+        var transitingPopulations = new List<TransitingPopulation>();
+        foreach (var affinityEntry in PopulationsByAffinity)
         {
-            list.Add(new TransitingPopulation(keyValuePair.Key, keyValuePair.Value.Count, false));
+            transitingPopulations.Add(new TransitingPopulation(affinityEntry.Key, affinityEntry.Value.Count, false));
         }
 
-        var order = new OrderSendAutomatedShip(StarSystem.Empire.Index, StarSystem.GUID, CurrentDestination.GUID, list.ToArray(), OrderSendAutomatedShip.AutomatedShipCostType.SpaceportPopulation);
+        var order = new OrderSendAutomatedShip(StarSystem.Empire.Index, StarSystem.GUID, CurrentDestination.GUID, transitingPopulations.ToArray(), OrderSendAutomatedShip.AutomatedShipCostType.SpaceportPopulation);
         serverPlayerController.PostOrder(order);
     }
 
@@ -409,9 +409,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
         if (PopulationsByAffinity != null)
         {
-            foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+            foreach (KeyValuePair<StaticString, Population> affinityEntry in PopulationsByAffinity)
             {
-                keyValuePair.Value.Dispose();
+                affinityEntry.Value.Dispose();
             }
 
             PopulationsByAffinity.Clear();
@@ -435,9 +435,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
     private IEnumerable<Population> GetPopulations()
     {
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityEntry in PopulationsByAffinity)
         {
-            yield return keyValuePair.Value;
+            yield return affinityEntry.Value;
         }
 
         yield break;
