@@ -106,20 +106,20 @@ public class PlayerCompetitorSlot : CompetitorSlot
             this.MajorPopulationTooltip.Class = majorGuiPopulation.TooltipClass;
             this.MajorPopulationTooltip.Content = string.Empty;
             this.MajorPopulationTooltip.Target = majorGuiPopulation;
-            List<GuiFactionTrait> list = new List<GuiFactionTrait>();
+            List<GuiFactionTrait> guiFactionTraits = new List<GuiFactionTrait>();
             // Hidden traits and the affinity trait are left out. The affinity already has its own
             // label above.
             foreach (FactionTrait factionTrait in this.GuiFaction.Faction.Traits)
             {
                 if (factionTrait != null && !factionTrait.IsHidden && !(factionTrait is FactionAffinity))
                 {
-                    list.Add(new GuiFactionTrait(factionTrait));
+                    guiFactionTraits.Add(new GuiFactionTrait(factionTrait));
                 }
             }
             // Children are reserved, filled and arranged before the scroll view recomputes, so it
             // sees the final layout.
-            this.FactionTraitsTable.ReserveChildren(list.Count, this.FactionTraitPrefab, "FactionTraitItem");
-            this.FactionTraitsTable.RefreshChildrenIList<GuiFactionTrait>(list, new AgeTransform.RefreshTableItem<GuiFactionTrait>(this.RefreshTraitItem));
+            this.FactionTraitsTable.ReserveChildren(guiFactionTraits.Count, this.FactionTraitPrefab, "FactionTraitItem");
+            this.FactionTraitsTable.RefreshChildrenIList<GuiFactionTrait>(guiFactionTraits, new AgeTransform.RefreshTableItem<GuiFactionTrait>(this.RefreshTraitItem));
             this.FactionTraitsTable.ArrangeChildren(false);
             this.FactionTraitsScrollView.OnPositionRecomputed();
             this.PortraitButton.AgeTransform.Enable = this.CanModifySlot;
