@@ -36,9 +36,9 @@ public class MemoryStreamPool : IMemoryStreamPool, IDisposable
 	{
 		get
 		{
-			List<MemoryStreamPool.PooledStream> obj = this.pool;
+			List<MemoryStreamPool.PooledStream> poolLock = this.pool;
 			int count;
-			lock (obj)
+			lock (poolLock)
 			{
 				count = this.pool.Count;
 			}
@@ -66,8 +66,8 @@ public class MemoryStreamPool : IMemoryStreamPool, IDisposable
 	public MemoryStream GetStream(object user)
 	{
 		MemoryStream memoryStream = null;
-		List<MemoryStreamPool.PooledStream> obj = this.pool;
-		lock (obj)
+		List<MemoryStreamPool.PooledStream> poolLock = this.pool;
+		lock (poolLock)
 		{
 			// Reuses the first free slot. The pool grows only when no slot is free, and it never
 			// shrinks before Dispose.
@@ -95,8 +95,8 @@ public class MemoryStreamPool : IMemoryStreamPool, IDisposable
 	/// </summary>
 	public bool ReleaseStream(MemoryStream stream)
 	{
-		List<MemoryStreamPool.PooledStream> obj = this.pool;
-		lock (obj)
+		List<MemoryStreamPool.PooledStream> poolLock = this.pool;
+		lock (poolLock)
 		{
 			for (int i = 0; i < this.pool.Count; i++)
 			{
@@ -119,8 +119,8 @@ public class MemoryStreamPool : IMemoryStreamPool, IDisposable
 	public int ReleaseStreams(object user)
 	{
 		int count = 0;
-		List<MemoryStreamPool.PooledStream> obj = this.pool;
-		lock (obj)
+		List<MemoryStreamPool.PooledStream> poolLock = this.pool;
+		lock (poolLock)
 		{
 			for (int i = 0; i < this.pool.Count; i++)
 			{
