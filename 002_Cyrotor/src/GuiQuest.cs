@@ -235,7 +235,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
 
        public string GetLocalizedWinners(bool colorized = true)
     {
-        string text = string.Empty;
+        string localizedWinners = string.Empty;
         QuestType questType = this.Quest.GetQuestType();
         // Competitive quests list the winning empires' leader names separated by ", ". Coopetitive
         // quests show the winning team's title. Any other type returns an empty string.
@@ -246,10 +246,10 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
             {
                 if (i > 0)
                 {
-                    text += ", ";
+                    localizedWinners += ", ";
                 }
                 GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(winners[i].EmpireIndex);
-                text += guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, colorized, true, false, "%EmpireYouTitle");
+                localizedWinners += guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, colorized, true, false, "%EmpireYouTitle");
             }
         }
         else if (questType == QuestType.Coopetitive)
@@ -259,10 +259,10 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
             if (extendedGuiElement != null)
             {
                 string winnerTitle = Gui.Localize(extendedGuiElement.Title);
-                text += (colorized ? Gui.ColorizeText(winnerTitle, extendedGuiElement.Color) : winnerTitle);
+                localizedWinners += (colorized ? Gui.ColorizeText(winnerTitle, extendedGuiElement.Color) : winnerTitle);
             }
         }
-        return text;
+        return localizedWinners;
     }
 
 
@@ -789,12 +789,12 @@ public class GuiQuestObjectiveHint : IQuestObjectiveHintProvider, IQuestProgress
     /// </summary>
     public int GetTeamRank()
     {
-        List<Pair<int, int>> list = new List<Pair<int, int>>();
-        this.GuiQuest.GetCompetitorsRankedList(list);
+        List<Pair<int, int>> rankedCompetitors = new List<Pair<int, int>>();
+        this.GuiQuest.GetCompetitorsRankedList(rankedCompetitors);
         int result = -1;
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < rankedCompetitors.Count; i++)
         {
-            Pair<int, int> pair = list[i];
+            Pair<int, int> pair = rankedCompetitors[i];
             if (pair.First == this.GuiQuest.Quest.EmpireIndex)
             {
                 result = pair.Second;
