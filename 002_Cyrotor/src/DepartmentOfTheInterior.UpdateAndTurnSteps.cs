@@ -149,11 +149,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (this.colonizedStarSystemRepository.Target != null)
         {
             MultiMap<NodePosition, ColonizedStarSystem> unsafe_ColonizedStarSystems = this.colonizedStarSystemRepository.Target.Unsafe_ColonizedStarSystems;
-            foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair in unsafe_ColonizedStarSystems)
+            foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in unsafe_ColonizedStarSystems)
             {
-                for (int j = 0; j < keyValuePair.Value.Count; j++)
+                for (int j = 0; j < nodeEntry.Value.Count; j++)
                 {
-                    ColonizedStarSystem candidateSystem = keyValuePair.Value[j];
+                    ColonizedStarSystem candidateSystem = nodeEntry.Value[j];
                     if (allSystemsSiegeDirty || candidateSystem.SiegeDirty)
                     {
                         if (candidateSystem.Empire != this.Empire && candidateSystem.SystemWhichInfluences != null && candidateSystem.SystemWhichInfluences.Empire == this.Empire)
@@ -370,12 +370,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     {
         IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
         global::Game.AssertNotNull(populationsManagementService);
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in this.PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityEntry in this.PopulationsByAffinity)
         {
             // Only affinities with at least one population and no active boost are checked.
-            if (keyValuePair.Value.Count > 0)
+            if (affinityEntry.Value.Count > 0)
             {
-                StaticString affinity = keyValuePair.Key;
+                StaticString affinity = affinityEntry.Key;
                 if (populationsManagementService.GetPopulationBoost(this.empire, affinity) == null)
                 {
                     ResourceStock populationBoostCost = populationsManagementService.GetPopulationBoostCost(this.empire, affinity);
@@ -440,13 +440,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return;
         }
         StarSystemDecolonizeImprovementDefinition starSystemDecolonizeImprovementDefinition = (StarSystemDecolonizeImprovementDefinition)e.Construction.ConstructibleElement;
-        Pair<StaticString, float>[] array = this.ComputeResourceAmounts(starSystemDecolonizeImprovementDefinition, colonizedStarSystem);
+        Pair<StaticString, float>[] resourceAmounts = this.ComputeResourceAmounts(starSystemDecolonizeImprovementDefinition, colonizedStarSystem);
         // A null resource list still clears the queue and queues the decolonization.
-        if (array != null)
+        if (resourceAmounts != null)
         {
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < resourceAmounts.Length; i++)
             {
-                this.departmentOfTheTreasury.TryTransferResources(this.empire, array[i].First, array[i].Second);
+                this.departmentOfTheTreasury.TryTransferResources(this.empire, resourceAmounts[i].First, resourceAmounts[i].Second);
             }
         }
         ConstructionQueue constructionQueue = this.departmentOfIndustry.GetConstructionQueue(colonizedStarSystem);
@@ -545,8 +545,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 // the star system under the resource name.
                 for (int i = 0; i < starSystemResourceImprovementDefinition.Resources.Length; i++)
                 {
-                    object[] array = Interpreter.TokenizeToReversePolishNotation(starSystemResourceImprovementDefinition.Resources[i].Formula);
-                    float resourceAmount = (float)Interpreter.Execute(array, this.interpreterContext);
+                    object[] formulaTokens = Interpreter.TokenizeToReversePolishNotation(starSystemResourceImprovementDefinition.Resources[i].Formula);
+                    float resourceAmount = (float)Interpreter.Execute(formulaTokens, this.interpreterContext);
                     string name = (string)starSystemResourceImprovementDefinition.Resources[i].Name;
                     colonizedStarSystem.TryTransferResources(name, resourceAmount, false);
                 }
