@@ -326,8 +326,8 @@ namespace Cyrotor.Serialization
 
 		protected static string ToString<T>(T value)
 		{
-			object obj = value;
-			switch (obj)
+			object boxedValue = value;
+			switch (boxedValue)
 			{
 			case null:
 				return null;
@@ -340,17 +340,17 @@ namespace Cyrotor.Serialization
 			case IFormattable formattable:
 				return formattable.ToString(null, CultureInfo.InvariantCulture);
 			}
-			Type valueType = obj.GetType();
+			Type valueType = boxedValue.GetType();
 			if (IsStringConvertible(valueType))
 			{
-				return (string)valueType.GetMethod("ConvertToString", Type.EmptyTypes).Invoke(obj, null);
+				return (string)valueType.GetMethod("ConvertToString", Type.EmptyTypes).Invoke(boxedValue, null);
 			}
 			TypeConverter converter = TypeDescriptor.GetConverter(valueType);
 			if (converter.CanConvertTo(typeof(string)))
 			{
-				return converter.ConvertToInvariantString(obj);
+				return converter.ConvertToInvariantString(boxedValue);
 			}
-			return obj.ToString();
+			return boxedValue.ToString();
 		}
 
 		/// <summary>
