@@ -316,8 +316,8 @@ public class InGameChatPanel : ChatPanel
 
 	protected override void OnTextFieldValidateCb(GameObject obj = null)
 	{
-		string text = this.ChatTextField.Label.Text.Trim();
-		if (string.IsNullOrEmpty(text))
+		string inputText = this.ChatTextField.Label.Text.Trim();
+		if (string.IsNullOrEmpty(inputText))
 		{
 			if (base.Visible)
 			{
@@ -325,18 +325,18 @@ public class InGameChatPanel : ChatPanel
 			}
 			return;
 		}
-		string a = text.ToLower();
+		string a = inputText.ToLower();
 		// The command is matched after trimming and ignoring case. It clears locally and is never
 		// posted.
 		if (a == "/clear")
 		{
-			base.RecordCommandInHistory(text);
+			base.RecordCommandInHistory(inputText);
 			this.ClearLines();
 			this.ChatTextField.ReplaceInputText(string.Empty);
 		}
 		else
 		{
-			ChatMessage message = base.SetMessageOptionFromTab(text, this.ChatTabs[this.currentTab]);
+			ChatMessage message = base.SetMessageOptionFromTab(inputText, this.ChatTabs[this.currentTab]);
 			this.ChatClientService.Target.PostMessage(message);
 			this.ChatTextField.ReplaceInputText(string.Empty);
 		}
