@@ -59,11 +59,11 @@ public class EntityActionCancelFlag
 		}
 		set
 		{
-			string[] array = string.IsNullOrEmpty(value) ? new string[0] : value.Split(Cyrotor.String.Separators);
+			string[] flagNames = string.IsNullOrEmpty(value) ? new string[0] : value.Split(Cyrotor.String.Separators);
 			this.Flags = new List<StaticString>();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < flagNames.Length; i++)
 			{
-				this.Flags.Add(array[i]);
+				this.Flags.Add(flagNames[i]);
 			}
 		}
 	}
