@@ -268,11 +268,11 @@ public class DiplomaticContractsManager : GameAncillary, IDiplomaticContractRepo
 
 	public void Clear()
 	{
-		foreach (var keyValuePair in this.diplomaticContractsByGUID)
+		foreach (var contractEntry in this.diplomaticContractsByGUID)
 		{
 			// Contracts are disposed before both collections are emptied. No Remove events are
 			// raised here.
-			keyValuePair.Value.Dispose();
+			contractEntry.Value.Dispose();
 		}
 
 		this.diplomaticContractsByGUID.Clear();
@@ -424,10 +424,10 @@ public class DiplomaticContractsManager : GameAncillary, IDiplomaticContractRepo
 
 	IEnumerator<DiplomaticContract> IEnumerable<DiplomaticContract>.GetEnumerator()
 	{
-		var enumerator = this.diplomaticContractsByGUID.Values.GetEnumerator();
-		while (enumerator.MoveNext())
+		var contractEnumerator = this.diplomaticContractsByGUID.Values.GetEnumerator();
+		while (contractEnumerator.MoveNext())
 		{
-			yield return enumerator.Current;
+			yield return contractEnumerator.Current;
 		}
 	}
 
@@ -472,9 +472,9 @@ public class DiplomaticContractsManager : GameAncillary, IDiplomaticContractRepo
 	{
 		yield return base.LoadGame(game);
 		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
-		foreach (var keyValuePair in this.diplomaticContractsByGUID)
+		foreach (var contractEntry in this.diplomaticContractsByGUID)
 		{
-			DiplomaticContract diplomaticContract = keyValuePair.Value;
+			DiplomaticContract diplomaticContract = contractEntry.Value;
 			// After a load, list order follows dictionary enumeration order, which need not match
 			// registration order. This order decides ties in the TryGet methods.
 			this.diplomaticContracts.Add(diplomaticContract);
