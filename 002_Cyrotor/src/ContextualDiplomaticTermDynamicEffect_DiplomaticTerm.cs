@@ -101,7 +101,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 		{
 			diplomaticContract.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(diplomaticTerm, 0));
 		}
-		List<DiplomaticTerm> list = new List<DiplomaticTerm>();
+		List<DiplomaticTerm> diplomaticTerms = new List<DiplomaticTerm>();
 		lock (this.AvailableTerms)
 		{
 			for (int i = 0; i < this.AvailableTerms.Length; i++)
@@ -109,12 +109,12 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 				DiplomaticTermDefinition termDefinition = this.AvailableTerms[i] as DiplomaticTermDefinition;
 				// Each definition appends its terms to the same list through the ref argument.
 				// Every term produced becomes a separate parameter.
-				DepartmentOfForeignAffairs.GetDiplomaticTerms(termDefinition, diplomaticContract, diplomaticContract.Options[0], empireWithChoice, otherEmpire, ref list);
+				DepartmentOfForeignAffairs.GetDiplomaticTerms(termDefinition, diplomaticContract, diplomaticContract.Options[0], empireWithChoice, otherEmpire, ref diplomaticTerms);
 			}
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < diplomaticTerms.Count; j++)
 		{
-			parameters.Add(list[j]);
+			parameters.Add(diplomaticTerms[j]);
 		}
 	}
 
@@ -151,7 +151,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 		// string when empireWithChoice has none. A proposal gets the chosen empire's leader name.
 		if (diplomaticTerm.Definition.Category == GuiDiplomaticTerm.TermCategoryTreaty)
 		{
-			string text = Gui.GetLocalizedTitle(diplomaticTerm.Definition.Name);
+			string termTitle = Gui.GetLocalizedTitle(diplomaticTerm.Definition.Name);
 			if (diplomaticTerm is DiplomaticTermBreakAlliance)
 			{
 				IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
@@ -159,20 +159,20 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 				Alliance alliance = allianceRepositoryService.FindAllianceOf(empireWithChoice);
 				if (alliance != null)
 				{
-					text = string.Format(text, alliance.LocalizedName);
+					termTitle = string.Format(termTitle, alliance.LocalizedName);
 				}
 				else
 				{
-					text = string.Format(text, string.Empty);
+					termTitle = string.Format(termTitle, string.Empty);
 				}
 			}
 			else if (diplomaticTerm is DiplomaticTermProposal)
 			{
 				Empire chosenEmpire = ((DiplomaticTermProposal)diplomaticTerm).ChosenEmpire;
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(chosenEmpire);
-				text = string.Format(text, guiEmpire.GetLeaderName(empireWithChoice, false, true, true, false, "%EmpireYouTitle"));
+				termTitle = string.Format(termTitle, guiEmpire.GetLeaderName(empireWithChoice, false, true, true, false, "%EmpireYouTitle"));
 			}
-			return text;
+			return termTitle;
 		}
 		if (diplomaticTerm.Definition.Category == GuiDiplomaticTerm.TermCategoryResource)
 		{
