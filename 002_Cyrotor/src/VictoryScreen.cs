@@ -47,13 +47,13 @@ public class VictoryScreen : GuiScreen, IInputHandler
     public void Bind(EndGameSummary endGameSummary, bool fromJournal)
     {
         this.endGameSummary = endGameSummary;
-        string text = this.endGameSummary.AchievedVictory.Name;
+        string victoryName = this.endGameSummary.AchievedVictory.Name;
         // The background path joins the victory name and a Victory or Defeat suffix. A won victory
         // named X gives "Bitmaps/Dynamic/Backgrounds/VictoryScreenXVictory". A missing entry
         // gives the Defeat suffix.
         OfflineEmpire.VictoryStatus victoryStatus;
-        string formatArg = (this.endGameSummary.PlayerEmpire.VictoryStatusTable.TryGetValue(text, out victoryStatus) && victoryStatus.HasWon) ? VictoryScreen.BackgroundFormatArgVictory : VictoryScreen.BackgroundFormatArgDefeat;
-        this.BackgroundImage.Image = AgeManager.Instance.FindDynamicTexture(string.Format(VictoryScreen.BackgroundPathFormat, text, formatArg), false, false);
+        string formatArg = (this.endGameSummary.PlayerEmpire.VictoryStatusTable.TryGetValue(victoryName, out victoryStatus) && victoryStatus.HasWon) ? VictoryScreen.BackgroundFormatArgVictory : VictoryScreen.BackgroundFormatArgDefeat;
+        this.BackgroundImage.Image = AgeManager.Instance.FindDynamicTexture(string.Format(VictoryScreen.BackgroundPathFormat, victoryName, formatArg), false, false);
         // Panels may hold null slots, and every loop skips them.
         for (int i = 0; i < this.Panels.Length; i++)
         {
@@ -293,10 +293,10 @@ public class VictoryScreen : GuiScreen, IInputHandler
             return false;
         }
         GuiFaction faction = this.endGameSummary.PlayerEmpire.Faction;
-        string text = faction != null ? faction.GetMovie(Gui.MovieType.Outro) : string.Empty;
-        if (!string.IsNullOrEmpty(text))
+        string outroMovie = faction != null ? faction.GetMovie(Gui.MovieType.Outro) : string.Empty;
+        if (!string.IsNullOrEmpty(outroMovie))
         {
-            string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
+            string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, outroMovie);
             if (System.IO.File.Exists(path))
             {
                 // Each successful start adds a cursor key video, which the matching finish
