@@ -66,9 +66,9 @@ public class Snapshot : ISerializable
         {
             if (properties != null)
             {
-                foreach (KeyValuePair<string, float> keyValuePair in properties)
+                foreach (KeyValuePair<string, float> propertyEntry in properties)
                 {
-                    yield return keyValuePair;
+                    yield return propertyEntry;
                 }
             }
         }
