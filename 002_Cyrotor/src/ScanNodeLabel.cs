@@ -237,17 +237,17 @@ public class ScanNodeLabel : GuiBehaviour
             return false;
         }
 
-        List<StaticString> list = new List<StaticString>();
+        List<StaticString> shownLayerNames = new List<StaticString>();
 
         for (int i = 0; i < metaModifier.LayerDescriptorNames.Count; i++)
         {
             if (metaModifier.TargetAlphas[i] > 0f)
             {
-                list.Add(metaModifier.LayerDescriptorNames[i]);
+                shownLayerNames.Add(metaModifier.LayerDescriptorNames[i]);
             }
         }
 
-        return list.Contains(this.StarLabelInfoProvider.CurrentLayerDescriptor);
+        return shownLayerNames.Contains(this.StarLabelInfoProvider.CurrentLayerDescriptor);
     }
 
     public void OnLayerDescriptorChanged(StaticString targetLayerDescriptor)
