@@ -61,10 +61,10 @@ public class QuestSorterSystemByDistance
 	/// </summary>
 	public IEnumerable<StarSystemNode> Check(IEnumerable<StarSystemNode> systems, GameNode origin, IPositioningService positioningService)
 	{
-		List<StarSystemNode> list = new List<StarSystemNode>(systems);
-		if (list.Contains(origin as StarSystemNode))
+		List<StarSystemNode> candidateSystems = new List<StarSystemNode>(systems);
+		if (candidateSystems.Contains(origin as StarSystemNode))
 		{
-			list.Remove(origin as StarSystemNode);
+			candidateSystems.Remove(origin as StarSystemNode);
 		}
 		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
 		Game.AssertNotNull(pathfindingService);
@@ -83,13 +83,13 @@ public class QuestSorterSystemByDistance
 			moveCostEmpty = 0f;
 		}
 		PathfindingData pathfindingData = new PathfindingData(10f, 10f, moveCostSystem, moveCostEmpty, moveCostStargate, maxCost, -1, NodePosition.Invalid, NodePosition.Invalid);
-		PathfindingEvaluatedNode[] array = pathfindingService.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
+		PathfindingEvaluatedNode[] exploredNodes = pathfindingService.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
 		List<PathfindingEvaluatedNode> evaluatedNodes = new List<PathfindingEvaluatedNode>();
 		List<StarSystemNode> foundSystems = new List<StarSystemNode>();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < exploredNodes.Length; i++)
 		{
-			StarSystemNode starSystemNode = list.Find((StarSystemNode system) => array[i].Position == system.NodePosition);
-			PathfindingEvaluatedNode item = array[i];
+			StarSystemNode starSystemNode = candidateSystems.Find((StarSystemNode system) => exploredNodes[i].Position == system.NodePosition);
+			PathfindingEvaluatedNode item = exploredNodes[i];
 			if (starSystemNode != null)
 			{
 				evaluatedNodes.Add(item);
