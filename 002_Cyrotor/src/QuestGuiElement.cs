@@ -171,20 +171,20 @@ public class QuestGuiElement : GuiElement
 		public string GetOutcomeText(StaticString chosenOutcome, bool failed = false)
 		{
 			string result = string.Empty;
-			QuestGuiElement.OutcomeGuiElement[] array = failed ? this.OutcomeFailed : this.OutcomeCompleted;
-			if (array != null)
+			QuestGuiElement.OutcomeGuiElement[] outcomes = failed ? this.OutcomeFailed : this.OutcomeCompleted;
+			if (outcomes != null)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < outcomes.Length; i++)
 				{
-					string text = array[i].Name;
-					if ((StaticString.IsNullOrEmpty(chosenOutcome) && string.IsNullOrEmpty(text)) || chosenOutcome == (StaticString)text)
+					string outcomeName = outcomes[i].Name;
+					if ((StaticString.IsNullOrEmpty(chosenOutcome) && string.IsNullOrEmpty(outcomeName)) || chosenOutcome == (StaticString)outcomeName)
 					{
-						return array[i].Text;
+						return outcomes[i].Text;
 					}
 				}
-				if (array.Length > 0)
+				if (outcomes.Length > 0)
 				{
-					return array[0].Text;
+					return outcomes[0].Text;
 				}
 			}
 			return string.Empty;
