@@ -136,7 +136,7 @@ public class PoliticsFilterSector : GuiBehaviour
         // reset before this call.
         this.PoliticsImpactContainer.ReserveChildren(this.effectIntensities.Count, this.PoliticsImpactDiskPrefab, "Item");
         this.PoliticsImpactContainer.RefreshChildrenIDictionary<GuiPolitics, float>(this.effectIntensities, new AgeTransform.RefreshTableItem<KeyValuePair<GuiPolitics, float>>(this.RefreshPoliticsImpactDisk));
-        string text = string.Empty;
+        string tooltipText = string.Empty;
         if (this.effectIntensities.Count > 0)
         {
             if (this.effectIntensities.ContainsKey(this.GuiPolitics))
@@ -145,19 +145,19 @@ public class PoliticsFilterSector : GuiBehaviour
                 // with one decimal.
                 if (this.effectIntensities[this.GuiPolitics] == 1f)
                 {
-                    text = Gui.Localize("%PoliticalImpactBaseIdentical", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
+                    tooltipText = Gui.Localize("%PoliticalImpactBaseIdentical", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
                 }
                 else if (this.effectIntensities[this.GuiPolitics] == 2f)
                 {
-                    text = Gui.Localize("%PoliticalImpactBaseDoubled", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
+                    tooltipText = Gui.Localize("%PoliticalImpactBaseDoubled", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
                 }
                 else if (this.effectIntensities[this.GuiPolitics] == 0.5f)
                 {
-                    text = Gui.Localize("%PoliticalImpactBaseHalved", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
+                    tooltipText = Gui.Localize("%PoliticalImpactBaseHalved", this.GuiPolitics.Title, guiPopulation.Title, this.GuiPolitics.Title);
                 }
                 else
                 {
-                    text = Gui.Localize("%PoliticalImpactBaseModified", new object[]
+                    tooltipText = Gui.Localize("%PoliticalImpactBaseModified", new object[]
                     {
                         this.GuiPolitics.Title,
                         guiPopulation.Title,
@@ -170,30 +170,30 @@ public class PoliticsFilterSector : GuiBehaviour
             // politics was already described above.
             if (this.effectIntensities.Count > 1)
             {
-                foreach (KeyValuePair<GuiPolitics, float> keyValuePair in this.effectIntensities)
+                foreach (KeyValuePair<GuiPolitics, float> politicsIntensity in this.effectIntensities)
                 {
-                    if (keyValuePair.Key != this.GuiPolitics)
+                    if (politicsIntensity.Key != this.GuiPolitics)
                     {
-                        text += "\n";
-                        if (this.effectIntensities[keyValuePair.Key] == 1f)
+                        tooltipText += "\n";
+                        if (this.effectIntensities[politicsIntensity.Key] == 1f)
                         {
-                            text += Gui.Localize("%PoliticalImpactAdditionalIdentical", guiPopulation.Title, keyValuePair.Key.Title);
+                            tooltipText += Gui.Localize("%PoliticalImpactAdditionalIdentical", guiPopulation.Title, politicsIntensity.Key.Title);
                         }
-                        else if (this.effectIntensities[keyValuePair.Key] == 2f)
+                        else if (this.effectIntensities[politicsIntensity.Key] == 2f)
                         {
-                            text += Gui.Localize("%PoliticalImpactAdditionalDoubled", guiPopulation.Title, keyValuePair.Key.Title);
+                            tooltipText += Gui.Localize("%PoliticalImpactAdditionalDoubled", guiPopulation.Title, politicsIntensity.Key.Title);
                         }
-                        else if (this.effectIntensities[keyValuePair.Key] == 0.5f)
+                        else if (this.effectIntensities[politicsIntensity.Key] == 0.5f)
                         {
-                            text += Gui.Localize("%PoliticalImpactAdditionalHalved", guiPopulation.Title, keyValuePair.Key.Title);
+                            tooltipText += Gui.Localize("%PoliticalImpactAdditionalHalved", guiPopulation.Title, politicsIntensity.Key.Title);
                         }
                         else
                         {
-                            text += Gui.Localize("%PoliticalImpactAdditionalModified", new object[]
+                            tooltipText += Gui.Localize("%PoliticalImpactAdditionalModified", new object[]
                             {
                                 guiPopulation.Title,
-                                keyValuePair.Value.ToString(1, false, false),
-                                keyValuePair.Key.Title
+                                politicsIntensity.Value.ToString(1, false, false),
+                                politicsIntensity.Key.Title
                             });
                         }
                     }
@@ -201,7 +201,7 @@ public class PoliticsFilterSector : GuiBehaviour
             }
         }
         // Stays empty when nothing affects this population.
-        this.Tooltip.Content = text;
+        this.Tooltip.Content = tooltipText;
     }
 
     public void Highlight(bool highlight)
