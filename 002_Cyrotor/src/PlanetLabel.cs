@@ -38,9 +38,9 @@ public abstract class PlanetLabel : GuiPanel
 		}
 		else
 		{
-			string text;
-			AgeUtils.TruncateStringWithSuffix(planet.StarSystemNode.LocalizedName, " " + Gui.Localize(string.Format("%PlanetNb{0}", planet.Orbit)), titleLabel, titleLabel.AgeTransform.Width, out text, '.', titleLabel.ForceCaps);
-			titleLabel.Text = text;
+			string truncatedTitle;
+			AgeUtils.TruncateStringWithSuffix(planet.StarSystemNode.LocalizedName, " " + Gui.Localize(string.Format("%PlanetNb{0}", planet.Orbit)), titleLabel, titleLabel.AgeTransform.Width, out truncatedTitle, '.', titleLabel.ForceCaps);
+			titleLabel.Text = truncatedTitle;
 		}
 	}
 
@@ -97,7 +97,7 @@ public abstract class PlanetLabel : GuiPanel
 		}
 		else
 		{
-			List<FailureInfo> list = new List<FailureInfo>();
+			List<FailureInfo> failureInfos = new List<FailureInfo>();
 			if (planet.IsDestroyed)
 			{
 				statusLabel.Text = "%PlanetStatusDestroyedTitle";
@@ -110,27 +110,27 @@ public abstract class PlanetLabel : GuiPanel
 			}
 			// The same failure list is passed on to the allowed check when this one succeeds. Only
 			// Hostile also sets a hint on the status button.
-			if (!planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, list))
+			if (!planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, failureInfos))
 			{
 				statusLabel.Text = "%PlanetStatusHostileTitle";
 				statusLabel.TintColor = Gui.GetColor("PlanetLabelUncolonizable", false);
 				if (ageTooltip != null)
 				{
-					ageTooltip.Content = Gui.FormatFailureInfos("%PlanetStatusHostileDescription", list);
+					ageTooltip.Content = Gui.FormatFailureInfos("%PlanetStatusHostileDescription", failureInfos);
 				}
 				if (statusButton != null)
 				{
-					Gui.FormatButtonHint(statusButton.AgeTransform, list, false);
+					Gui.FormatButtonHint(statusButton.AgeTransform, failureInfos, false);
 				}
 				return PlanetState.Hostile;
 			}
-			if (!planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, list))
+			if (!planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, failureInfos))
 			{
 				statusLabel.Text = "%PlanetStatusUnavailableTitle";
 				statusLabel.TintColor = Gui.GetColor("PlanetLabelUncolonizable", false);
 				if (ageTooltip != null)
 				{
-					ageTooltip.Content = Gui.FormatFailureInfos("%PlanetStatusUnavailableDescription", list);
+					ageTooltip.Content = Gui.FormatFailureInfos("%PlanetStatusUnavailableDescription", failureInfos);
 				}
 				return PlanetState.Unavailable;
 			}
