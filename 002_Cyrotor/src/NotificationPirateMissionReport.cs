@@ -76,14 +76,14 @@ public class NotificationPirateMissionReport : NotificationOnGameNode
 		// New dictionaries are filled entry by entry, so later changes to the event's dictionaries
 		// do not reach this report.
 		this.RawLeechedResources = new Dictionary<StaticString, float>();
-		foreach (KeyValuePair<StaticString, float> keyValuePair in eventPirateMissionReport.PirateAction.RawLeechedResources)
+		foreach (KeyValuePair<StaticString, float> resourceEntry in eventPirateMissionReport.PirateAction.RawLeechedResources)
 		{
-			this.RawLeechedResources.Add(keyValuePair.Key, keyValuePair.Value);
+			this.RawLeechedResources.Add(resourceEntry.Key, resourceEntry.Value);
 		}
 		this.PlayerLeechedResources = new Dictionary<StaticString, float>();
-		foreach (KeyValuePair<StaticString, float> keyValuePair in eventPirateMissionReport.PirateAction.LeechedResources)
+		foreach (KeyValuePair<StaticString, float> resourceEntry in eventPirateMissionReport.PirateAction.LeechedResources)
 		{
-			this.PlayerLeechedResources.Add(keyValuePair.Key, keyValuePair.Value);
+			this.PlayerLeechedResources.Add(resourceEntry.Key, resourceEntry.Value);
 		}
 		return true;
 	}
