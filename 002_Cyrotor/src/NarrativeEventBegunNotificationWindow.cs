@@ -199,7 +199,7 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 			QuestStepDefinition stepDefinitionByName = this.Quest.QuestDefinition.GetStepDefinitionByName(queststep.Name);
 			// At most three rows, however many choices are available.
 			this.numberOfChoices = Math.Min(queststep.AvailableChoiceCount, 3);
-			QuestStepChoiceItemDefinition[] array = new QuestStepChoiceItemDefinition[this.numberOfChoices];
+			QuestStepChoiceItemDefinition[] choiceItems = new QuestStepChoiceItemDefinition[this.numberOfChoices];
 			
 
 			// Copies only the available choice items, in definition order; e.g. flags [false,
@@ -208,13 +208,13 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 			{
 				if ( queststep.ChoicesAvailability[begin] )
 				{
-					array[index] = stepDefinitionByName.Choice.ChoiceItems[begin];
+					choiceItems[index] = stepDefinitionByName.Choice.ChoiceItems[begin];
 					index++;
 				}
 			}
 
 			this.ChoiceTable.ReserveChildren(this.numberOfChoices, this.EventChoiceItemPrefab, "Item");
-			this.ChoiceTable.RefreshChildrenArray<QuestStepChoiceItemDefinition>(array, new AgeTransform.RefreshTableItem<QuestStepChoiceItemDefinition>(this.BindEventChoiceItem));
+			this.ChoiceTable.RefreshChildrenArray<QuestStepChoiceItemDefinition>(choiceItems, new AgeTransform.RefreshTableItem<QuestStepChoiceItemDefinition>(this.BindEventChoiceItem));
 			
 			for (int index = 0; index < ChoiceTable.Children.Count; index++)
 			{
