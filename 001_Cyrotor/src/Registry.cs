@@ -157,7 +157,7 @@ public class Registry
     /// <returns>Returns an array of <c>T</c> that match the specified predicate.</returns>
     public T[] FindAll<T>(Predicate<KeyValuePair<StaticString, T>> match)
     {
-        List<T> list = new List<T>();
+        List<T> matchingValues = new List<T>();
         foreach (KeyValuePair<StaticString, Register> pair in this.registers)
         {
             Register register = pair.Value;
@@ -166,10 +166,10 @@ public class Registry
             KeyValuePair<StaticString, T> item = new KeyValuePair<StaticString, T>(pair.Key, (T)Convert.ChangeType(register.Value, typeof(T)));
             if (match(item))
             {
-                list.Add(item.Value);
+                matchingValues.Add(item.Value);
             }
         }
-        return list.ToArray();
+        return matchingValues.ToArray();
     }
 
     /// <summary>
@@ -248,8 +248,8 @@ public class Registry
         for (int i = 0; i < pieces.Length; i++)
         {
             string value = pieces[i];
-            object obj = Convert.ChangeType(value, typeof(T));
-            values[i] = (T)obj;
+            object convertedValue = Convert.ChangeType(value, typeof(T));
+            values[i] = (T)convertedValue;
         }
         return values;
     }
