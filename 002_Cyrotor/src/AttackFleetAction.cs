@@ -417,14 +417,14 @@ public class AttackFleetAction : FleetAction
 	{
 		if (costResolutionContext != null && costProvider != null && costProvider.Costs != null)
 		{
-			EntityActionComputedCost[] array = new EntityActionComputedCost[costProvider.Costs.Length];
+			EntityActionComputedCost[] computedCosts = new EntityActionComputedCost[costProvider.Costs.Length];
 			for (int i = 0; i < costProvider.Costs.Length; i++)
 			{
 				ICost cost = costProvider.Costs[i];
 				float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, interpreterContextVariables);
-				array[i] = new EntityActionComputedCost(cost.ResourceName, productionCostWithBonus);
+				computedCosts[i] = new EntityActionComputedCost(cost.ResourceName, productionCostWithBonus);
 			}
-			return array;
+			return computedCosts;
 		}
 		return new EntityActionComputedCost[0];
 	}
