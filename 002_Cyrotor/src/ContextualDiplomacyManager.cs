@@ -419,11 +419,11 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(watchingEmpire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, watchingEmpire.SimulationObject);
 		int newlyAvailableCount = 0;
-		using (IEnumerator<ContextualDiplomaticTermDefinition> enumerator = this.contextualTermsDatabase.GetEnumerator())
+		using (IEnumerator<ContextualDiplomaticTermDefinition> termDefinitionEnumerator = this.contextualTermsDatabase.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (termDefinitionEnumerator.MoveNext())
 			{
-				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = enumerator.Current;
+				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = termDefinitionEnumerator.Current;
 				if (!contextualDiplomaticTermDefinition.IsSubterm)
 				{
 					using (IEnumerator<MajorEmpire> majorEmpireEnumerator = this.Game.EnumerableMajorEmpires.GetEnumerator())
@@ -463,11 +463,11 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, watchingEmpire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register(ContextualDiplomaticTermDefinition.OtherEmpireContextName, otherEmpire.SimulationObject);
 		int newlyAvailableCount = 0;
-		using (IEnumerator<ContextualDiplomaticTermDefinition> enumerator = this.contextualTermsDatabase.GetEnumerator())
+		using (IEnumerator<ContextualDiplomaticTermDefinition> termDefinitionEnumerator = this.contextualTermsDatabase.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (termDefinitionEnumerator.MoveNext())
 			{
-				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = enumerator.Current;
+				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = termDefinitionEnumerator.Current;
 				if (!contextualDiplomaticTermDefinition.IsSubterm)
 				{
 					this.contextCache.Clear();
