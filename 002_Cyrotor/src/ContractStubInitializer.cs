@@ -191,21 +191,21 @@ public class ContractStubInitializer : IDisposable
 			Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(diplomaticContract, DiplomaticContractState.Negotiation);
 			empireWhichProposes.PlayerControllers.Client.PostOrder(order);
 		}
-		System.Collections.Generic.List<DiplomaticTermChange> list = new System.Collections.Generic.List<DiplomaticTermChange>();
+		System.Collections.Generic.List<DiplomaticTermChange> termRemovals = new System.Collections.Generic.List<DiplomaticTermChange>();
 		for (int i = 0; i < diplomaticContract.Options.Count; i++)
 		{
 			for (int j = 0; j < diplomaticContract.Options[i].Terms.Count; j++)
 			{
-				list.Add(DiplomaticTermChange.Remove(diplomaticContract.Options[i].Terms[j].Index, i));
+				termRemovals.Add(DiplomaticTermChange.Remove(diplomaticContract.Options[i].Terms[j].Index, i));
 			}
 		}
 		// With nothing to remove, the chain goes straight to the option count step.
-		if (list.Count == 0)
+		if (termRemovals.Count == 0)
 		{
 			SetContractOptionsCountAsync();
 			return;
 		}
-		Cyrotor.Unity.Game.Orders.Order clearTermsOrder = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
+		Cyrotor.Unity.Game.Orders.Order clearTermsOrder = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, termRemovals);
 		Ticket ticket = new Ticket(clearTermsOrder);
 		empireWhichProposes.PlayerControllers.Client.PostOrder(clearTermsOrder, out ticket, OnContractTermsCleared);
 	}
@@ -224,7 +224,7 @@ public class ContractStubInitializer : IDisposable
 
 	private void FillContractWithTermsAsync()
 	{
-		List<DiplomaticTermChange> list = new List<DiplomaticTermChange>();
+		List<DiplomaticTermChange> termAdditions = new List<DiplomaticTermChange>();
 		IDatabase<ForeignAffairsConstructibleElement> database = Databases.GetDatabase<ForeignAffairsConstructibleElement>();
 		for (int i = 0; i < definition.Options.Length; i++)
 		{
@@ -267,16 +267,16 @@ public class ContractStubInitializer : IDisposable
 				{
 					Game.LogWarning("More than 1 term have been generated. Only the first one will be handled.");
 				}
-				list.Add(DiplomaticTermChange.Add(generatedTerms[0], i));
+				termAdditions.Add(DiplomaticTermChange.Add(generatedTerms[0], i));
 			}
 		}
 		// A stub with no terms is ready without posting an order.
-		if (list.Count == 0)
+		if (termAdditions.Count == 0)
 		{
 			Ready();
 			return;
 		}
-		Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, termAdditions);
 		Ticket ticket = new Ticket(order);
 		empireWhichProposes.PlayerControllers.Client.PostOrder(order, out ticket, OnTermsChanged);
 	}
