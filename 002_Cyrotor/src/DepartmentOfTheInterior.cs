@@ -499,20 +499,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			needsAHomeSystem = true;
 			return false;
 		}
-		TransitingPopulation[] array = null;
+		TransitingPopulation[] minorPopulations = null;
 		TransitingPopulation majorPopulation = new TransitingPopulation(empire.Faction.MajorPopulationAffinity.Count, empire.Faction.MajorPopulationAffinity.Affinity, true);
 		// Minor starting populations are optional. Without them, the colony starts with the major
 		// population only.
 		if (empire.Faction.MinorPopulationAffinities != null)
 		{
-			array = new TransitingPopulation[empire.Faction.MinorPopulationAffinities.Length];
+			minorPopulations = new TransitingPopulation[empire.Faction.MinorPopulationAffinities.Length];
 			for (int i = 0; i < empire.Faction.MinorPopulationAffinities.Length; i++)
 			{
 				Faction.StartingPopulation startingPopulation = empire.Faction.MinorPopulationAffinities[i];
-				array[i] = new TransitingPopulation(startingPopulation.Count, startingPopulation.Affinity, false);
+				minorPopulations[i] = new TransitingPopulation(startingPopulation.Count, startingPopulation.Affinity, false);
 			}
 		}
-		if (!ColonizePlanetAndStarSystem(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, majorPopulation, StarSystemState.Colony, array, context, true))
+		if (!ColonizePlanetAndStarSystem(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, majorPopulation, StarSystemState.Colony, minorPopulations, context, true))
 		{
 			return false;
 		}
@@ -609,13 +609,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return colonizedPlanet;
 		}
-		List<TransitingPopulation> list = new List<TransitingPopulation>();
+		List<TransitingPopulation> movablePopulations = new List<TransitingPopulation>();
 		int movablePopulationCount = 0;
 		foreach (KeyValuePair<StaticString, Population> item in populationOwner.PopulationsByAffinity)
 		{
 			if (!item.Value.PopulationDefinition.IsUnmovable)
 			{
-				list.Add(new TransitingPopulation(item.Value.Affinity, item.Value.Count, false));
+				movablePopulations.Add(new TransitingPopulation(item.Value.Affinity, item.Value.Count, false));
 				movablePopulationCount += item.Value.Count;
 			}
 		}
@@ -626,17 +626,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		if (maxPopulation < movablePopulationCount)
 		{
 			float scale = maxPopulation / movablePopulationCount;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < movablePopulations.Count; i++)
 			{
-				int scaledCount = Mathf.RoundToInt(list[i].Count * scale);
-				exploitedStarSystem.AddPopulationOnPlanet(list[i].Affinity, scaledCount, colonizedPlanet, false);
+				int scaledCount = Mathf.RoundToInt(movablePopulations[i].Count * scale);
+				exploitedStarSystem.AddPopulationOnPlanet(movablePopulations[i].Affinity, scaledCount, colonizedPlanet, false);
 			}
 		}
 		else
 		{
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < movablePopulations.Count; j++)
 			{
-				exploitedStarSystem.AddPopulationOnPlanet(list[j].Affinity, list[j].Count, colonizedPlanet, false);
+				exploitedStarSystem.AddPopulationOnPlanet(movablePopulations[j].Affinity, movablePopulations[j].Count, colonizedPlanet, false);
 			}
 		}
 		colonizedPlanet.Refresh(false);
