@@ -13,16 +13,16 @@ public class ElectionProcessTask_ApplyExperienceGain : ElectionProcessTask
     public ElectionProcessTask_ApplyExperienceGain(ElectionProcessTaskDefinition taskDefinition) : base(taskDefinition)
     {
         string value = Runtime.Registry.GetValue(this.experienceGainsPath);
-        string[] array = value.Split(new char[]
+        string[] gainValues = value.Split(new char[]
         {
             ','
         });
-        int gainCount = array.Length;
+        int gainCount = gainValues.Length;
         this.experienceGains = new int[gainCount];
         for (int i = 0; i < gainCount; i++)
         {
             int experienceGain = 0;
-            int.TryParse(array[i], out experienceGain);
+            int.TryParse(gainValues[i], out experienceGain);
             this.experienceGains[i] = experienceGain;
         }
     }
