@@ -128,9 +128,9 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 	/// </summary>
 	private Command[] InitializeCommands()
 	{
-		List<Command> list = new List<Command>();
+		List<Command> startingCommands = new List<Command>();
 		int priority = this.Priority;
-		list.Add(new Command
+		startingCommands.Add(new Command
 		{
 			Name = "SetGovernment",
 			Arguments = new string[] { this.Government.Name },
@@ -183,7 +183,7 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			Game.Assert(0 <= representatives && representatives <= this.RepresentativeCount);
 			assignedSupport += support;
 			assignedRepresentatives += representatives;
-			list.Add(new Command
+			startingCommands.Add(new Command
 			{
 				Name = "UnlockPolitics",
 				Arguments = new string[] { name, isUnlocked.ToString() },
@@ -192,13 +192,13 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			// Only politics with positive support get initial support and a senator.
 			if (support > 0f)
 			{
-				list.Add(new Command
+				startingCommands.Add(new Command
 				{
 					Name = "SetInitialPoliticsSupport",
 					Arguments = new string[] { name, support.ToString() },
 					Priority = priority--
 				});
-				list.Add(new Command
+				startingCommands.Add(new Command
 				{
 					Name = "CreateSenator",
 					Arguments = new string[] { name, support.ToString(), support.ToString() },
@@ -207,7 +207,7 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			}
 			if (representatives > 0)
 			{
-				list.Add(new Command
+				startingCommands.Add(new Command
 				{
 					Name = "AddHomeSystemRepresentatives",
 					Arguments = new string[] { name, representatives.ToString() },
@@ -217,14 +217,14 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 		}
 		foreach (LawDefinition lawDefinition in politicsDefinition.FindForcedLaws())
 		{
-			list.Add(new Command
+			startingCommands.Add(new Command
 			{
 				Name = "ActivateLaw",
 				Arguments = new string[] { lawDefinition.Name },
 				Priority = priority--
 			});
 		}
-		this.commands = list.ToArray();
+		this.commands = startingCommands.ToArray();
 		return this.commands;
 	}
 
