@@ -65,13 +65,13 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                 return;
             }
 
-            Planet[] array = star.Planets.ToArray();
+            Planet[] sortedPlanets = star.Planets.ToArray();
             // Sorted most important first, so when anchors run out it is the lowest-ranked planets
             // that are dropped.
-            Array.Sort(array, PlanetComparer);
-            for (int i = 0; i < array.Length; i++)
+            Array.Sort(sortedPlanets, PlanetComparer);
+            for (int i = 0; i < sortedPlanets.Length; i++)
             {
-                Planet planet = array[i];
+                Planet planet = sortedPlanets[i];
                 // Planets without a mapping override get no visual and take no anchor.
                 if (!(planet is IGalaxyEntityMappingOverride galaxyEntityMappingOverride))
                 {
@@ -107,26 +107,26 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                         planetRenderer.Sun = sunObject;
                     }
 
-                    List<StaticString> list = new List<StaticString>();
-                    planet.FillDescriptorNameListFromType(GalaxyPlanet.PlanetAnomalyDescriptorType, ref list);
-                    for (int j = 0; j < list.Count; j++)
+                    List<StaticString> anomalyNames = new List<StaticString>();
+                    planet.FillDescriptorNameListFromType(GalaxyPlanet.PlanetAnomalyDescriptorType, ref anomalyNames);
+                    for (int j = 0; j < anomalyNames.Count; j++)
                     {
                         // Empty descriptor names are skipped.
-                        if (list[j] == StaticString.Empty)
+                        if (anomalyNames[j] == StaticString.Empty)
                         {
                             continue;
                         }
 
                         // The anomaly name is registered in the shared context before its battle
                         // prefab is looked up.
-                        context.Register("PlanetAnomaly", list[j]);
+                        context.Register("PlanetAnomaly", anomalyNames[j]);
                         GameObject prefab = galaxyEntityMappingService.GetPrefab(planet, "ClassPlanet.Anomaly.Battle", context);
                         if (prefab != null)
                         {
                             // Parented to the planet renderer with its local pose kept, so it
                             // moves with the planet.
                             GameObject anomalyObject = UnityEngine.Object.Instantiate(prefab, planetRenderer.transform, worldPositionStays: false);
-                            anomalyObject.name = list[j];
+                            anomalyObject.name = anomalyNames[j];
                             anomalyObject.SetLayerRecursively(battleBackgroundLayer);
                             PlanetoidRenderer[] anomalyRenderers = anomalyObject.GetComponentsInChildren<PlanetoidRenderer>();
                             int anomalyRendererCount = ((anomalyRenderers != null) ? anomalyRenderers.Length : 0);
