@@ -114,24 +114,24 @@ public class TradingCompanyRepository : GameAncillary, ITradingCompanyRepository
 		{
 			this.availableCompanyNamesByEmpireIndex[empireIndex] = new List<StaticString>();
 		}
-		List<StaticString> list = this.availableCompanyNamesByEmpireIndex[empireIndex];
+		List<StaticString> availableCompanyNames = this.availableCompanyNamesByEmpireIndex[empireIndex];
 		// When an empire's list runs dry it is refilled with a fresh shuffle of all definitions,
 		// so names only repeat after every one has been used.
-		if (list.Count == 0)
+		if (availableCompanyNames.Count == 0)
 		{
 			IDatabase<TradingCompanyDefinition> database = Databases.GetDatabase<TradingCompanyDefinition>(true);
 			IEnumerable<TradingCompanyDefinition> enumerable = database.Shuffle<TradingCompanyDefinition>();
 			foreach (TradingCompanyDefinition tradingCompanyDefinition in enumerable)
 			{
-				list.Add(tradingCompanyDefinition.Name);
+				availableCompanyNames.Add(tradingCompanyDefinition.Name);
 			}
 		}
-		if (list.Count > 0)
+		if (availableCompanyNames.Count > 0)
 		{
 			// Names are taken from the front. False and null are returned only when the database
 			// holds no definitions.
-			tradingCompanyDefinitionName = list[0];
-			list.RemoveAt(0);
+			tradingCompanyDefinitionName = availableCompanyNames[0];
+			availableCompanyNames.RemoveAt(0);
 			return true;
 		}
 		tradingCompanyDefinitionName = null;
