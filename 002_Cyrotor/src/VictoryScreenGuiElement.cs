@@ -21,13 +21,13 @@ public class VictoryScreenGuiElement : WindowGuiElement
 				IDatabase<GameStatisticDefinition> database = Databases.GetDatabase<GameStatisticDefinition>(false);
 				if (database != null)
 				{
-					List<GameStatisticDefinition> list = new List<GameStatisticDefinition>();
+					List<GameStatisticDefinition> statisticDefinitions = new List<GameStatisticDefinition>();
 					for (int i = 0; i < this.XmlSerializableGameStatisticsDefinition.Length; i++)
 					{
 						GameStatisticDefinition item;
 						if (database.TryGetValue((StaticString)this.XmlSerializableGameStatisticsDefinition[i], out item))
 						{
-							list.Add(item);
+							statisticDefinitions.Add(item);
 						}
 						else
 						{
@@ -37,7 +37,7 @@ public class VictoryScreenGuiElement : WindowGuiElement
 							});
 						}
 					}
-					this.gameStatisticsDefinitions = list.ToArray();
+					this.gameStatisticsDefinitions = statisticDefinitions.ToArray();
 				}
 			}
 			return this.gameStatisticsDefinitions;
