@@ -449,22 +449,22 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 					float midAngle = (minAngle + maxAngle) * 0.5f;
 					// Same label placement as the hero panel, but values are shown with one
 					// decimal.
-					string text = this.tradingOutputTmp[i].ToString(1, false, false) + " " + Gui.GetSymbolString(this.tradingOutputGuiElement[i], true);
+					string outputLine = this.tradingOutputTmp[i].ToString(1, false, false) + " " + Gui.GetSymbolString(this.tradingOutputGuiElement[i], true);
 					if (midAngle < 180f)
 					{
 						if (!string.IsNullOrEmpty(this.RightOutputLabel.Text))
 						{
 							this.RightOutputLabel.Text += "\n";
 						}
-						this.RightOutputLabel.Text += text;
+						this.RightOutputLabel.Text += outputLine;
 					}
 					else
 					{
 						if (!string.IsNullOrEmpty(LeftOutputLabel.Text))
 						{
-							text += "\n";
+							outputLine += "\n";
 						}
-						this.LeftOutputLabel.Text = text + this.LeftOutputLabel.Text;
+						this.LeftOutputLabel.Text = outputLine + this.LeftOutputLabel.Text;
 					}
 				}
 			}
