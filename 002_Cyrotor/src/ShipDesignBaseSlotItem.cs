@@ -118,14 +118,14 @@ public class ShipDesignBaseSlotItem : GuiBehaviour
 		// enables the slot.
 		if (hasUnknownCategory)
 		{
-			string text = string.Empty;
+			string categoryNames = string.Empty;
 			for (int j = 0; j < restrictedModuleCategories.Length; j++)
 			{
-				text = text + restrictedModuleCategories[j] + " ";
+				categoryNames = categoryNames + restrictedModuleCategories[j] + " ";
 			}
 			Gui.LogWarning("[ShipDesignSlotItem] Module restriction [ {0}] for Slot {1} could not be recognized. Slot enabled by default...", new object[]
 			{
-				text,
+				categoryNames,
 				this.GuiSlot.Slot.Definition.Name
 			});
 			base.AgeTransform.Enable = true;
