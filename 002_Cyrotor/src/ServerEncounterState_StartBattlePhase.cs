@@ -41,12 +41,12 @@ using Cyrotor.Unity.Runtime;
 			// the report.
 			if (!this.ServerEncounter.EncounterController.StartEncounterNextPhase())
 			{
-				List<OrderSetEncounterContendersState.EncounterContenderData> list = this.BuildContendersDataForState(encounter, EncounterContenderState.ReadyForReport);
+				List<OrderSetEncounterContendersState.EncounterContenderData> contendersData = this.BuildContendersDataForState(encounter, EncounterContenderState.ReadyForReport);
 				// When every contender is already in the target state, no order is posted and the
 				// wait state is skipped.
-				if (list.Count > 0)
+				if (contendersData.Count > 0)
 				{
-					OrderSetEncounterContendersState order = new OrderSetEncounterContendersState(this.ServerEncounter.EncounterGUID, list, EncounterContenderState.ReadyForReport);
+					OrderSetEncounterContendersState order = new OrderSetEncounterContendersState(this.ServerEncounter.EncounterGUID, contendersData, EncounterContenderState.ReadyForReport);
 					this.ServerEncounter.PostOrder(order, true);
 					// -1 waits without timeout for graphical players, while other contenders are
 					// still answered by the wait state.
