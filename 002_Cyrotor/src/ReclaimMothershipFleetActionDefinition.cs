@@ -194,11 +194,11 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 			Empire empire = initiator.GetEmpire();
 			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(departmentOfTheTreasury);
-			List<CheckedCost> list = new List<CheckedCost>();
+			List<CheckedCost> checkedCosts = new List<CheckedCost>();
 			for (int i = 0; i < this.Costs.Length; i++)
 			{
 				float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this, this.Costs[i], null);
-				CheckedCost.Add(costResolutionContext.StockLocationSimulationObject, this.Costs[i].ResourceName, productionCostWithBonus, list);
+				CheckedCost.Add(costResolutionContext.StockLocationSimulationObject, this.Costs[i].ResourceName, productionCostWithBonus, checkedCosts);
 			}
 			ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(empire);
 			Game.AssertNotNull(latestMothershipShipDesign);
@@ -207,18 +207,18 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 			{
 				for (int j = 0; j < retrofitCosts.Count; j++)
 				{
-					CheckedCost.Add(costResolutionContext.StockLocationSimulationObject, retrofitCosts[j].ResourceName, retrofitCosts[j].Value, list);
+					CheckedCost.Add(costResolutionContext.StockLocationSimulationObject, retrofitCosts[j].ResourceName, retrofitCosts[j].Value, checkedCosts);
 				}
 			}
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < checkedCosts.Count; k++)
 			{
-				CheckedCost checkedCost = list[k];
+				CheckedCost checkedCost = checkedCosts[k];
 				// A negative amount asks whether that much can be taken from the stock.
 				float amount = -checkedCost.Value;
 				if (!departmentOfTheTreasury.IsTransferOfResourcePossible(checkedCost.Location, checkedCost.ResourceName, ref amount))
 				{
 					// The failure carries the whole cost list, not only the unaffordable entry.
-					FailureInfo.Add(FailureFlags.CannotAffordRetrofit, CheckedCost.ToICostArray(list), costResolutionContext, failureInfos);
+					FailureInfo.Add(FailureFlags.CannotAffordRetrofit, CheckedCost.ToICostArray(checkedCosts), costResolutionContext, failureInfos);
 					return false;
 				}
 			}
