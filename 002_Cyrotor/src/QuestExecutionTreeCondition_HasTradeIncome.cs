@@ -69,8 +69,8 @@ public class QuestExecutionTreeCondition_HasTradeIncome : QuestExecutionTreeCond
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Empire !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
-		string text = null;
-		if (this.ResourceName.TryGetValue<string>(out text) == false)
+		string incomeResourceName = null;
+		if (this.ResourceName.TryGetValue<string>(out incomeResourceName) == false)
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ResourceName !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
@@ -89,7 +89,7 @@ public class QuestExecutionTreeCondition_HasTradeIncome : QuestExecutionTreeCond
 		for (int i = 0; i < departmentOfCommerce.TradingCompanies.Count; i++)
 		{
 			TradingCompany tradingCompany = departmentOfCommerce.TradingCompanies[i];
-			float income = tradingCompany.GetPropertyValue((StaticString)text);
+			float income = tradingCompany.GetPropertyValue((StaticString)incomeResourceName);
 			// minimumAmount is converted to float for this comparison.
 			if (SummedAmount == false && income >= minimumAmount)
 			{
