@@ -78,8 +78,8 @@ public class QuestExecutionTreeAction_SpawnHero : QuestExecutionTreeAction
 				base.GetType().ToString()
 			});
 		}
-		string text;
-		if (!this.HeroDefinition.TryGetValue<string>(out text))
+		string heroDefinitionName;
+		if (!this.HeroDefinition.TryGetValue<string>(out heroDefinitionName))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid hero definition !", new object[]
 			{
@@ -102,13 +102,13 @@ public class QuestExecutionTreeAction_SpawnHero : QuestExecutionTreeAction
 		IDatabase<HeroDefinition> database = Databases.GetDatabase<HeroDefinition>(false);
 		Diagnostics.Assert(database != null);
 		HeroDefinition heroDefinition = null;
-		if (!database.TryGetValue(text, out heroDefinition))
+		if (!database.TryGetValue(heroDefinitionName, out heroDefinition))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an hero definition {2} which was not found in the database!", new object[]
 			{
 				context.QuestDefinition.Name,
 				base.GetType().ToString(),
-				text
+				heroDefinitionName
 			});
 		}
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
