@@ -82,17 +82,17 @@ public class PopulationTrait : DatatableElement
 			{
 				return;
 			}
-			string[] array = value.Split(new char[]
+			string[] tagTokens = value.Split(new char[]
 			{
 				','
 			}, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < array.Length; i += 2)
+			for (int i = 0; i < tagTokens.Length; i += 2)
 			{
-				if (i + 1 >= array.Length)
+				if (i + 1 >= tagTokens.Length)
 				{
 					break;
 				}
-				this.tags.Add(new KeyValuePair<StaticString, StaticString>(array[i], array[i + 1]));
+				this.tags.Add(new KeyValuePair<StaticString, StaticString>(tagTokens[i], tagTokens[i + 1]));
 			}
 		}
 	}
