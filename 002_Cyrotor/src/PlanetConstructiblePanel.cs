@@ -174,10 +174,10 @@ public class PlanetConstructiblePanel : GuiPanel
 		{
 			ConstructionFlags.Discard
 		});
-		List<IGuiConstructible> list = new List<IGuiConstructible>();
+		List<IGuiConstructible> guiConstructibles = new List<IGuiConstructible>();
 		foreach (IConstructible constructible in availableConstructibles)
 		{
-			list.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible));
+			guiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible));
 		}
 		// Every existing row is unbound before rebinding, including rows beyond the new list's
 		// count.
@@ -189,8 +189,8 @@ public class PlanetConstructiblePanel : GuiPanel
 				component.Unbind();
 			}
 		}
-		this.ConstructibleTable.ReserveChildren(list.Count, this.ConstructiblePrefab, "Item");
-		this.ConstructibleTable.RefreshChildrenIList<IGuiConstructible>(list, new AgeTransform.RefreshTableItem<IGuiConstructible>(this.RefreshConstructibleItem));
+		this.ConstructibleTable.ReserveChildren(guiConstructibles.Count, this.ConstructiblePrefab, "Item");
+		this.ConstructibleTable.RefreshChildrenIList<IGuiConstructible>(guiConstructibles, new AgeTransform.RefreshTableItem<IGuiConstructible>(this.RefreshConstructibleItem));
 		this.ConstructibleTable.ArrangeChildren(false);
 		// Rows are clickable only when the client state is ready. The end-turn handler marks the
 		// panel dirty so this gets re-evaluated.
