@@ -31,16 +31,16 @@ public class PanelFeatureEffectsByType : GuiPanelFeature
 			});
 			return;
 		}
-		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+		List<SimulationEffect.EffectDescription> effectDescriptions = new List<SimulationEffect.EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 		// Only descriptors whose Type compares equal to TypeToFilter are parsed.
-		simulationEffectParser.ParseSimulationDescriptors(this.GetFilteredDescriptors(descriptorEffectProvider), ref list, descriptorEffectProvider.DefaultClass, null, null, true, false, 0, 1f);
-		if (list.Count == 0)
+		simulationEffectParser.ParseSimulationDescriptors(this.GetFilteredDescriptors(descriptorEffectProvider), ref effectDescriptions, descriptorEffectProvider.DefaultClass, null, null, true, false, 0, 1f);
+		if (effectDescriptions.Count == 0)
 		{
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		this.EffectMapper.LoadEffects(list, true, false, true);
+		this.EffectMapper.LoadEffects(effectDescriptions, true, false, true);
 		base.AgeTransform.FitToLastVisibleChildVertically();
 	}
 
