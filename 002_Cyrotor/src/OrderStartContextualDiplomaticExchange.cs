@@ -157,10 +157,10 @@ public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.
 		if (this.DynamicContexts != null)
 		{
 			writer.Write(this.DynamicContexts.Count);
-			foreach (KeyValuePair<StaticString, ContextualDiplomaticTermDynamicEffectContext> keyValuePair in this.DynamicContexts)
+			foreach (KeyValuePair<StaticString, ContextualDiplomaticTermDynamicEffectContext> contextEntry in this.DynamicContexts)
 			{
-				writer.Write(keyValuePair.Key);
-				keyValuePair.Value.Pack(writer);
+				writer.Write(contextEntry.Key);
+				contextEntry.Value.Pack(writer);
 			}
 		}
 		else
