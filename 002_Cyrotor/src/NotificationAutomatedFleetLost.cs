@@ -58,13 +58,13 @@ public class NotificationAutomatedFleetLost : NotificationOnGameNode
 			// Stays empty when no ship carried population. The separator comes only after the
 			// first entry, giving "5 [symbol], 2 [symbol]".
 			this.Loss = string.Empty;
-			foreach (System.Collections.Generic.KeyValuePair<Cyrotor.StaticString, int> keyValuePair in dictionary)
+			foreach (System.Collections.Generic.KeyValuePair<Cyrotor.StaticString, int> resourceLoss in dictionary)
 			{
 				if (!string.IsNullOrEmpty(this.Loss))
 				{
 					this.Loss += ", ";
 				}
-				this.Loss += string.Format("{0} {1}", keyValuePair.Value.ToString(), Gui.GetSymbolString(keyValuePair.Key, false, false));
+				this.Loss += string.Format("{0} {1}", resourceLoss.Value.ToString(), Gui.GetSymbolString(resourceLoss.Key, false, false));
 			}
 		}
 		else
