@@ -147,10 +147,10 @@ public class LogDebugClient : DebugClient
 		if (!string.IsNullOrEmpty(this.Flags))
 		{
 			matchesFlags = false;
-			string[] array = this.flagTokens;
-			for (int i = 0; i < array.Length; i++)
+			string[] tokens = this.flagTokens;
+			for (int i = 0; i < tokens.Length; i++)
 			{
-				string token = array[i];
+				string token = tokens[i];
 				// Each token must name a Diagnostics.Flags member, or Enum.Parse throws. The empty
 				// token left by a trailing comma also throws.
 				Diagnostics.Flags flags = (Diagnostics.Flags)Enum.Parse(typeof(Diagnostics.Flags), token);
