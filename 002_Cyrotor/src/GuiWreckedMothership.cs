@@ -109,16 +109,16 @@ public class GuiWreckedMothership : GuiShip, IFinalCostsProvider, IDescriptorEff
 			return string.Empty;
 		}
 		Gui.AssertNotNull(Definition);
-		List<ICost> list = new List<ICost>();
+		List<ICost> improvementCosts = new List<ICost>();
 		if (Definition.Costs != null)
 		{
-			list.AddRange(Definition.Costs);
+			improvementCosts.AddRange(Definition.Costs);
 		}
 		if (Definition.ExtraCosts != null)
 		{
-			list.AddRange(Definition.ExtraCosts);
+			improvementCosts.AddRange(Definition.ExtraCosts);
 		}
-		string improvementCostsText = Gui.FormatCosts(list.ToArray(), costResolutionContext, null);
+		string improvementCostsText = Gui.FormatCosts(improvementCosts.ToArray(), costResolutionContext, null);
 		// Without a latest mothership design there is nothing to retrofit, so only the base and
 		// extra costs are shown.
 		ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
