@@ -450,8 +450,8 @@ public class GuiTable : GuiBehaviour
 			PropertyInfo property = type.GetProperty(propertyName);
 			if (property != null)
 			{
-				string text = property.GetValue(data, null) as string;
-				if (!FilterMenu.CheckFilter(columnInfo.Name, text))
+				string cellText = property.GetValue(data, null) as string;
+				if (!FilterMenu.CheckFilter(columnInfo.Name, cellText))
 				{
 					return false;
 				}
