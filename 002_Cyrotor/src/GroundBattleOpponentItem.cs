@@ -36,14 +36,14 @@ public class GroundBattleOpponentItem : GuiBehaviour
 		this.TroopItemTable.ReserveChildren(GroundBattle.TroopTypeCount, this.TroopItemPrefab, "TroopItem");
 		// One entry per troop type. Index i is cast to the enum, so troop types are taken to run 0
 		// to TroopTypeCount - 1.
-		GroundBattleOpponentItem.TroopRefreshInfo[] array = new GroundBattleOpponentItem.TroopRefreshInfo[GroundBattle.TroopTypeCount];
-		for (int i = 0; i < array.Length; i++)
+		GroundBattleOpponentItem.TroopRefreshInfo[] troopInfos = new GroundBattleOpponentItem.TroopRefreshInfo[GroundBattle.TroopTypeCount];
+		for (int i = 0; i < troopInfos.Length; i++)
 		{
 			GroundBattleTroopType troopType = (GroundBattleTroopType)i;
-			array[i].Troop = new GuiTroop(empire, troopType, isAttacker, isPlayerSide);
-			array[i].Amount = guiGroundBattle.GetTroopTypeAmountToShow(opponent, troopType);
+			troopInfos[i].Troop = new GuiTroop(empire, troopType, isAttacker, isPlayerSide);
+			troopInfos[i].Amount = guiGroundBattle.GetTroopTypeAmountToShow(opponent, troopType);
 		}
-		this.TroopItemTable.RefreshChildrenArray<GroundBattleOpponentItem.TroopRefreshInfo>(array, new AgeTransform.RefreshTableItem<GroundBattleOpponentItem.TroopRefreshInfo>(this.RefreshTroopItems));
+		this.TroopItemTable.RefreshChildrenArray<GroundBattleOpponentItem.TroopRefreshInfo>(troopInfos, new AgeTransform.RefreshTableItem<GroundBattleOpponentItem.TroopRefreshInfo>(this.RefreshTroopItems));
 	}
 
 	public void Unbind()
