@@ -305,17 +305,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// One slot for each current member plus the joining empire, which the Contains check above
 		// keeps out of the member list. For example, empire 1 joining an alliance of 3 and 5 gives
 		// [1, 3, 5].
-		int[] array = new int[alliance.EmpireCount + 1];
+		int[] empireIndexes = new int[alliance.EmpireCount + 1];
 		int slotIndex = 0;
-		array[slotIndex++] = order.EmpireIndex;
+		empireIndexes[slotIndex++] = order.EmpireIndex;
 		foreach (AllianceEmpire allianceEmpire in alliance)
 		{
-			array[slotIndex++] = allianceEmpire.Empire.Index;
+			empireIndexes[slotIndex++] = allianceEmpire.Empire.Index;
 		}
 		// Merge orders are collected first and posted only once generation succeeds, so a failed
 		// merge posts none of them.
 		Queue<Cyrotor.Unity.Game.Orders.Order> queue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
-		if (!WarInstanceHelper.GenerateMergeWarsOrders(array, queue))
+		if (!WarInstanceHelper.GenerateMergeWarsOrders(empireIndexes, queue))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Wars failed to merge", new object[]
 			{
