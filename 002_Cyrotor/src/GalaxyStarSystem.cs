@@ -670,7 +670,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     private void FetchPlanets()
     {
         IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
-        List<AbstractGalaxyPlanet> list = new List<AbstractGalaxyPlanet>();
+        List<AbstractGalaxyPlanet> planetComponents = new List<AbstractGalaxyPlanet>();
         // Sorted by Orbit, so galaxyPlanets runs from inner to outer. Planets the factory has no
         // object for are left out, and an object without AbstractGalaxyPlanet throws.
         IEnumerable<Planet> enumerable = this.StarSystemNode.Planets.OrderBy((Planet p) => p.Orbit);
@@ -685,12 +685,12 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     throw new MissingComponentException("AbstractGalaxyPlanet");
                 }
 
-                list.Add(component);
+                planetComponents.Add(component);
                 component.GalaxyStarSystem = this;
             }
         }
 
-        this.galaxyPlanets = list.ToArray();
+        this.galaxyPlanets = planetComponents.ToArray();
     }
 
     private SunRenderer FetchSunRenderer()
