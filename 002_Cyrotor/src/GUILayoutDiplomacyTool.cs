@@ -85,11 +85,11 @@ public class GUILayoutDiplomacyTool
 				pickedIndex = Cyrotor.Unity.UI.GUILayout.ComboBox(this.comboBoxStates[i].SelectedIdx, string.Format("<color=#{1}FF>{0}</color>", otherEmpire, otherEmpire.Color.ToAgeHexaKey(false)), this.diplomaticRelationStateNames, ref this.comboBoxStates[i].Expanded, ref this.comboBoxStates[i].ScrollPos, 105f, new UnityEngine.GUILayoutOption[0]);
 				if (includeDiplomaticAbilities && diplomaticRelation.DiplomaticAbilities.Count > 0)
 				{
-					string text = string.Join(",", diplomaticRelation.DiplomaticAbilities
+					string abilitiesText = string.Join(",", diplomaticRelation.DiplomaticAbilities
 						.Select<DiplomaticAbility, string>((DiplomaticAbility a) => a.Name.ToString())
 						.ToArray<string>());
 
-					UnityEngine.GUILayout.Label(text, new GUILayoutOption[0]);
+					UnityEngine.GUILayout.Label(abilitiesText, new GUILayoutOption[0]);
 				}
 
 				if (includeTurnsTransitions && diplomaticRelation.State != null && diplomaticRelation.State.AutomaticTransitions != null)
