@@ -103,11 +103,11 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 		// curiosity's failures.
 		lock (failureInfosCache)
 		{
-			using (IEnumerator<Curiosity> enumerator = starSystemNode.PlanetsCuriosities.GetEnumerator())
+			using (IEnumerator<Curiosity> curiosityEnumerator = starSystemNode.PlanetsCuriosities.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (curiosityEnumerator.MoveNext())
 				{
-					Curiosity curiosity = enumerator.Current;
+					Curiosity curiosity = curiosityEnumerator.Current;
 					EntityActionContext entityActionContext = this.BuildEntityActionContext(fleet, new object[]
 					{
 						curiosity
