@@ -45,15 +45,15 @@ public class EncounterReportInstruction_EmpireReward : EncounterReportInstructio
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		string text = reader.ReadString();
+		string instructionTypeName = reader.ReadString();
 		// A full name without an assembly resolves only against the calling assembly or mscorlib,
 		// and a name that cannot be resolved throws here.
-		Type type = Type.GetType(text);
+		Type type = Type.GetType(instructionTypeName);
 		if (type == null)
 		{
 			throw new global::Cyrotor.Diagnostics.Exception("Can't get reward type {0}", new object[]
 			{
-				text
+				instructionTypeName
 			});
 		}
 		// GetUninitializedObject skips constructors, so the reward's Unpack must set every field
@@ -63,7 +63,7 @@ public class EncounterReportInstruction_EmpireReward : EncounterReportInstructio
 		{
 			throw new global::Cyrotor.Diagnostics.Exception("Can't create instance of type {0}", new object[]
 			{
-				text
+				instructionTypeName
 			});
 		}
 		this.Reward.Unpack(reader);
