@@ -136,7 +136,7 @@ public class DebugUIWindow_Simulation : DebugUIWindow_Draggable
         {
             this.filterText = hexagonFilter;
 
-            string text = string.Empty;
+            string filterQuery = string.Empty;
 
             if (string.IsNullOrEmpty(this.filterText))
             {
@@ -179,18 +179,18 @@ public class DebugUIWindow_Simulation : DebugUIWindow_Draggable
                     {
                         // Keeps everything after the mode letter, including a following space. For
                         // example, "/p Food" gives " Food".
-                        text = this.filterText.Substring(2);
+                        filterQuery = this.filterText.Substring(2);
                     }
                 }
                 else
                 {
                     this.filterMode = SimulationObjectGUILayoutDebugger.FilterMode.Tags;
-                    text = this.filterText;
+                    filterQuery = this.filterText;
                 }
 
                 // A single pass of Replace shortens each double space to one space. For example,
                 // "/p Food  Max" becomes " food max", which splits into "", "food" and "max".
-                this.filterTokens = text.Replace("  ", " ").ToLower().Split(' ');
+                this.filterTokens = filterQuery.Replace("  ", " ").ToLower().Split(' ');
 
                 for (int i = 0; i < this.filterTokens.Length; i++)
                 {
