@@ -102,27 +102,27 @@ public class DebugUIWindow_AutoTurn : DebugUIWindow_Draggable
 		GUI.enabled = (this.IsEnabled && !this.isAutoTurnActivate);
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 		GUILayout.Label("Number of turns", new GUILayoutOption[0]);
-		string text = GUILayout.TextField(this.numberOfTurn.ToString(), new GUILayoutOption[]
+		string enteredText = GUILayout.TextField(this.numberOfTurn.ToString(), new GUILayoutOption[]
 		{
 			GUILayout.Width(50f)
 		});
 		// Compared as text so the pref is only rewritten on an actual edit. Text that fails to
 		// parse sets numberOfTurn to 0, which ends a run before any turn.
-		if (text != this.numberOfTurn.ToString())
+		if (enteredText != this.numberOfTurn.ToString())
 		{
-			int.TryParse(text, out this.numberOfTurn);
+			int.TryParse(enteredText, out this.numberOfTurn);
 			PlayerPrefs.SetInt(this.GetPlayerPrefKey("NumberOfTurns"), this.numberOfTurn);
 		}
 		GUILayout.EndHorizontal();
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 		GUILayout.Label("Minimal turn duration", new GUILayoutOption[0]);
-		text = GUILayout.TextField(this.minimalDelay.ToString("R"), new GUILayoutOption[]
+		enteredText = GUILayout.TextField(this.minimalDelay.ToString("R"), new GUILayoutOption[]
 		{
 			GUILayout.Width(50f)
 		});
-		if (text != this.minimalDelay.ToString("R"))
+		if (enteredText != this.minimalDelay.ToString("R"))
 		{
-			float.TryParse(text, out this.minimalDelay);
+			float.TryParse(enteredText, out this.minimalDelay);
 			PlayerPrefs.SetFloat(this.GetPlayerPrefKey("MinimalDelay"), this.minimalDelay);
 		}
 		GUILayout.EndHorizontal();
