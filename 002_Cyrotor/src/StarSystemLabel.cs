@@ -683,16 +683,16 @@ public class StarSystemLabel : GuiPanel
 			Gui.LogWarning("This LabelMetaModifier doesn't target Alpha.");
 			return false;
 		}
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> visibleLayerNames = new List<StaticString>();
 		for (int i = 0; i < metaModifier.LayerDescriptorNames.Count; i++)
 		{
 			if (metaModifier.TargetAlphas[i] > 0f)
 			{
-				list.Add(metaModifier.LayerDescriptorNames[i]);
+				visibleLayerNames.Add(metaModifier.LayerDescriptorNames[i]);
 			}
 		}
 		// True when the parent's current layer is one where this modifier's alpha is above zero.
-		return list.Contains(this.Parent.CurrentLayerDescriptor);
+		return visibleLayerNames.Contains(this.Parent.CurrentLayerDescriptor);
 	}
 
 	public void OnLayerDescriptorChanged(StaticString targetLayerDescriptor)
@@ -964,8 +964,8 @@ public class StarSystemLabel : GuiPanel
 					this.failureInfos.Clear();
 					float influenceCost;
 					bool enable = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out influenceCost, this.failureInfos);
-					string text = Gui.Localize("%StarSystemLabelPirateMarkDescription");
-					this.PirateMarkBuyoutButton.AgeTransform.AgeTooltip.Content = ((this.failureInfos.Count > 0) ? Gui.FormatFailureInfos(text, this.failureInfos) : Gui.Localize(text));
+					string pirateMarkDescription = Gui.Localize("%StarSystemLabelPirateMarkDescription");
+					this.PirateMarkBuyoutButton.AgeTransform.AgeTooltip.Content = ((this.failureInfos.Count > 0) ? Gui.FormatFailureInfos(pirateMarkDescription, this.failureInfos) : Gui.Localize(pirateMarkDescription));
 					this.PirateMarkBuyoutButton.Enable = enable;
 					// The hover area is shown only when the first failure is that the mark's cost
 					// cannot be afforded.
@@ -1087,7 +1087,7 @@ public class StarSystemLabel : GuiPanel
 						{
 							this.PacificConversionButton.Enable = enable;
 							this.PacificConversionButton.AgeTransform.AgeTooltip.Content += "\n";
-							string text = Gui.Localize("%StarSystemLabelSystemBuyoutDescription", new object[]
+							string buyoutDescription = Gui.Localize("%StarSystemLabelSystemBuyoutDescription", new object[]
 							{
 								Mathf.Ceil(buyoutCost)
 							});
@@ -1096,16 +1096,16 @@ public class StarSystemLabel : GuiPanel
 								if (this.failureInfos.Count > 0)
 								{
 									// When failure reasons exist, they replace the cost line.
-									text = Gui.FormatFailureInfos(string.Empty, this.failureInfos);
+									buyoutDescription = Gui.FormatFailureInfos(string.Empty, this.failureInfos);
 								}
 								else
 								{
 									// With no failure reasons, the cost line is drawn in red
 									// instead.
-									text = Gui.ColorizeText(text, "#E73C3C#");
+									buyoutDescription = Gui.ColorizeText(buyoutDescription, "#E73C3C#");
 								}
 							}
-							this.PacificConversionButton.AgeTransform.AgeTooltip.Content += text;
+							this.PacificConversionButton.AgeTransform.AgeTooltip.Content += buyoutDescription;
 						}
 						// This check runs last and overrides any enable state set above whenever
 						// the player lacks this ability toward the owner.
@@ -1176,7 +1176,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshEmpireColoredBar()
 	{
 		this.EmpireColoredBarsTable.Visible = true;
-		List<Color> list = new List<Color>();
+		List<Color> empireColors = new List<Color>();
 		if (this.ExplorationState >= EntityExploration.State.Discovered)
 		{
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
@@ -1190,39 +1190,39 @@ public class StarSystemLabel : GuiPanel
 					{
 						// The player's colour always comes first; other empires keep repository
 						// order.
-						list.Insert(0, colonizedStarSystem.Empire.Color);
+						empireColors.Insert(0, colonizedStarSystem.Empire.Color);
 					}
 					else
 					{
-						list.Add(colonizedStarSystem.Empire.Color);
+						empireColors.Add(colonizedStarSystem.Empire.Color);
 					}
 				}
 			}
 			// Adds a neutral bar when no colony is present and at most one outpost colour was
 			// added. A lone outpost gives its colour plus neutral, and an empty system shows only
 			// neutral.
-			if (list.Count <= 1 && this.MainColonizedStarSystem == null)
+			if (empireColors.Count <= 1 && this.MainColonizedStarSystem == null)
 			{
-				list.Add(Gui.GetColor("StarSystemEmpireNeutral", false));
+				empireColors.Add(Gui.GetColor("StarSystemEmpireNeutral", false));
 			}
 		}
 		else
 		{
-			list.Add(Gui.GetColor("StarSystemEmpireUnknown", false));
+			empireColors.Add(Gui.GetColor("StarSystemEmpireUnknown", false));
 		}
 		// Reserves one bar per colour, keeping any bars already created.
-		this.EmpireColoredBarsTable.ReserveChildren(list.Count, this.EmpireColoredBarPrefab, "EmpireColoredBar");
-		for (int j = 0; j < list.Count; j++)
+		this.EmpireColoredBarsTable.ReserveChildren(empireColors.Count, this.EmpireColoredBarPrefab, "EmpireColoredBar");
+		for (int j = 0; j < empireColors.Count; j++)
 		{
 			this.EmpireColoredBarsTable.Children[j].Alpha = 1f;
 			AgePrimitiveImage component = this.EmpireColoredBarsTable.Children[j].GetComponent<AgePrimitiveImage>();
 			if (component != null)
 			{
-				component.TintColor = list[j];
+				component.TintColor = empireColors[j];
 			}
 		}
 		// Surplus bars are hidden by alpha and kept for reuse rather than removed.
-		for (int k = list.Count; k < this.EmpireColoredBarsTable.Children.Count; k++)
+		for (int k = empireColors.Count; k < this.EmpireColoredBarsTable.Children.Count; k++)
 		{
 			this.EmpireColoredBarsTable.Children[k].Alpha = 0f;
 			this.EmpireColoredBarsTable.DirtyPosition = true;
@@ -1246,12 +1246,12 @@ public class StarSystemLabel : GuiPanel
 				bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
 				// The mark's cancel cost is rounded up and drawn in red when the player cannot pay
 				// it.
-				string text = Gui.FormatAmount(Mathf.Ceil(value), true, false, false);
+				string cancelCostText = Gui.FormatAmount(Mathf.Ceil(value), true, false, false);
 				if (!canCancelMark)
 				{
-					text = "#E73C3C#" + text + "#REVERT#";
+					cancelCostText = "#E73C3C#" + cancelCostText + "#REVERT#";
 				}
-				this.StarSystemNameLabel.Text = text + "[dustColored]";
+				this.StarSystemNameLabel.Text = cancelCostText + "[dustColored]";
 			}
 			else
 			{
@@ -1396,8 +1396,8 @@ public class StarSystemLabel : GuiPanel
 					float worstStock;
 					float worstCost;
 					bool checkPrerequisites;
-					List<IStock> list = new List<IStock>();
-					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, list, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
+					List<IStock> stocks = new List<IStock>();
+					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, stocks, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
 					this.ConstructionTurnsLabel.Text = ConstructionLine.FormatNumberOfTurns(remainingTurns);
 					// Centres the turn count in the space to the right of the image.
 					this.ConstructionTurnsLabel.AgeTransform.X = this.ConstructionImage.AgeTransform.Width + (this.SubConstructionGroup.Width - this.ConstructionImage.AgeTransform.Width) * 0.5f - this.ConstructionTurnsLabel.AgeTransform.Width * 0.5f;
@@ -1531,20 +1531,20 @@ public class StarSystemLabel : GuiPanel
 		}
 		this.KingOfTheHillTable.Visible = true;
 		// Builds one score line per team of each king-of-the-hill objective on this node.
-		List<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>> list = new List<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>();
+		List<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>> scoreLines = new List<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>();
 		for (int i = 0; i < this.GameNode.RelatedMinigameObjectives.Count; i++)
 		{
 			KingOfTheHillMinigameObjective kingOfTheHillMinigameObjective = this.GameNode.RelatedMinigameObjectives[i] as KingOfTheHillMinigameObjective;
 			if (kingOfTheHillMinigameObjective != null)
 			{
-				foreach (KeyValuePair<StaticString, float> keyValuePair in kingOfTheHillMinigameObjective.ScoreByTeam)
+				foreach (KeyValuePair<StaticString, float> teamScore in kingOfTheHillMinigameObjective.ScoreByTeam)
 				{
-					list.Add(new KeyValuePair<KingOfTheHillMinigameObjective, StaticString>(kingOfTheHillMinigameObjective, keyValuePair.Key));
+					scoreLines.Add(new KeyValuePair<KingOfTheHillMinigameObjective, StaticString>(kingOfTheHillMinigameObjective, teamScore.Key));
 				}
 			}
 		}
-		this.KingOfTheHillTable.ReserveChildren(list.Count, this.KingOfTheHillScoreLinePrefab, "KingOfTheHillScoreLine");
-		this.KingOfTheHillTable.RefreshChildrenIList<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>(list, new AgeTransform.RefreshTableItem<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>(this.RefreshKingOfTheHillScoreLine));
+		this.KingOfTheHillTable.ReserveChildren(scoreLines.Count, this.KingOfTheHillScoreLinePrefab, "KingOfTheHillScoreLine");
+		this.KingOfTheHillTable.RefreshChildrenIList<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>(scoreLines, new AgeTransform.RefreshTableItem<KeyValuePair<KingOfTheHillMinigameObjective, StaticString>>(this.RefreshKingOfTheHillScoreLine));
 		this.KingOfTheHillTable.ArrangeChildren(false);
 	}
 
@@ -1561,7 +1561,7 @@ public class StarSystemLabel : GuiPanel
 	{
 		if (this.StarSystemNode != null && this.ExplorationState >= EntityExploration.State.Visited)
 		{
-			List<ResourceDeposit> list = new List<ResourceDeposit>();
+			List<ResourceDeposit> uniqueDeposits = new List<ResourceDeposit>();
 			for (int i = 0; i < this.StarSystemNode.Planets.Count; i++)
 			{
 				Planet planet = this.StarSystemNode.Planets[i];
@@ -1570,9 +1570,9 @@ public class StarSystemLabel : GuiPanel
 				{
 					// Deposits are merged by definition name across planets, keeping the first one
 					// found in planet order.
-					if (!list.Any((ResourceDeposit match) => match.Definition.Name == planet.ResourceDeposits[j].Definition.Name))
+					if (!uniqueDeposits.Any((ResourceDeposit match) => match.Definition.Name == planet.ResourceDeposits[j].Definition.Name))
 					{
-						list.Add(planet.ResourceDeposits[j]);
+						uniqueDeposits.Add(planet.ResourceDeposits[j]);
 					}
 					j++;
 				}
@@ -1588,23 +1588,23 @@ public class StarSystemLabel : GuiPanel
 			}
 			this.DepositsMainLine.Visible = false;
 			this.DepositsSecondaryLine.Visible = false;
-			if (list.Count > 0)
+			if (uniqueDeposits.Count > 0)
 			{
 				this.DepositsMainLine.Visible = true;
 				// The main line takes as many deposits as it has items. The rest go to the
 				// secondary line, and any beyond both are not shown. For example, with 4 and 4
 				// items, 10 deposits give 4 main, 4 secondary and 2 not shown.
-				int mainCount = Mathf.Min(this.mainDepositItems.Length, list.Count);
+				int mainCount = Mathf.Min(this.mainDepositItems.Length, uniqueDeposits.Count);
 				for (int m = 0; m < mainCount; m++)
 				{
 					GuiResourceDepositGroup guiResourceDepositGroup;
 					if (this.MainColonizedStarSystem != null)
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[m].Definition, this.MainColonizedStarSystem.Empire);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, uniqueDeposits[m].Definition, this.MainColonizedStarSystem.Empire);
 					}
 					else
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[m].Definition, null);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, uniqueDeposits[m].Definition, null);
 					}
 					this.mainDepositItems[m].Bind(this.StarSystemNode, guiResourceDepositGroup);
 				}
@@ -1612,20 +1612,20 @@ public class StarSystemLabel : GuiPanel
 				this.DepositsMainTable.ArrangeChildren(false);
 				this.DepositsMainTable.CenterOnParentHorizontally();
 			}
-			if (list.Count > this.mainDepositItems.Length)
+			if (uniqueDeposits.Count > this.mainDepositItems.Length)
 			{
 				this.DepositsSecondaryLine.Visible = true;
-				int secondaryCount = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
+				int secondaryCount = Mathf.Min(this.secondaryDepositItems.Length, uniqueDeposits.Count - this.mainDepositItems.Length);
 				for (int n = 0; n < secondaryCount; n++)
 				{
 					GuiResourceDepositGroup guiResourceDepositGroup;
 					if (this.MainColonizedStarSystem != null)
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, uniqueDeposits[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
 					}
 					else
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, null);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, uniqueDeposits[this.mainDepositItems.Length + n].Definition, null);
 					}
 					this.secondaryDepositItems[n].Bind(this.StarSystemNode, guiResourceDepositGroup);
 				}
