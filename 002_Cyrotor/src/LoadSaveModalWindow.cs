@@ -150,9 +150,9 @@ public class LoadSaveModalWindow : GuiModalWindow
         this.invalidFilenameChars = System.IO.Path.GetInvalidFileNameChars();
         if (!this.invalidFilenameChars.Contains<char>('.'))
         {
-            List<char> list = this.invalidFilenameChars.ToList<char>();
-            list.Add('.');
-            this.invalidFilenameChars = list.ToArray();
+            List<char> invalidChars = this.invalidFilenameChars.ToList<char>();
+            invalidChars.Add('.');
+            this.invalidFilenameChars = invalidChars.ToArray();
         }
         this.SaveNameTextField.TextMaxLength = 50;
         this.tableGuiElement = (Gui.GetGuiElement("LoadSaveTable") as TableGuiElement);
@@ -319,10 +319,10 @@ public class LoadSaveModalWindow : GuiModalWindow
                 if (modConfigurationState == RuntimeModuleConfigurationState.Yellow && this.LoadSaveMode == LoadSaveType.Load)
                 {
                     this.FixModsButton.Visible = true;
-                    string text = GuiMod.FormatRequiredMods(gameSaveDescriptor.RuntimeModules, true);
+                    string requiredModsText = GuiMod.FormatRequiredMods(gameSaveDescriptor.RuntimeModules, true);
                     this.FixModsButton.AgeTooltip.Content = Gui.Localize("%ModdingFixModsButtonDescription", new object[]
                     {
-                        text
+                        requiredModsText
                     });
                 }
             }
@@ -424,9 +424,9 @@ public class LoadSaveModalWindow : GuiModalWindow
         GameSaveDescriptor gameSaveDescriptor = null;
         for (int i = 0; i < this.GameSaveDescriptors.Count; i++)
         {
-            string text = this.GameSaveDescriptors[i].SourceFileName;
-            text = text.Substring(0, text.LastIndexOf('.'));
-            if (text == saveFilePath)
+            string descriptorFilePath = this.GameSaveDescriptors[i].SourceFileName;
+            descriptorFilePath = descriptorFilePath.Substring(0, descriptorFilePath.LastIndexOf('.'));
+            if (descriptorFilePath == saveFilePath)
             {
                 gameSaveDescriptor = this.GameSaveDescriptors[i];
                 break;
@@ -581,26 +581,26 @@ public class LoadSaveModalWindow : GuiModalWindow
     /// </summary>
     private void OnSaveNameTextFieldChangeCb(GameObject obj = null)
     {
-        string text = this.SaveNameTextField.Label.Text;
-        if (!string.IsNullOrEmpty(text))
+        string saveName = this.SaveNameTextField.Label.Text;
+        if (!string.IsNullOrEmpty(saveName))
         {
             bool removedCharacter = true;
             while (removedCharacter)
             {
                 removedCharacter = false;
-                for (int i = 0; i < text.Length; i++)
+                for (int i = 0; i < saveName.Length; i++)
                 {
                     bool isInvalid = false;
                     for (int j = 0; j < this.invalidFilenameChars.Length; j++)
                     {
-                        if (text[i] == this.invalidFilenameChars[j])
+                        if (saveName[i] == this.invalidFilenameChars[j])
                         {
                             isInvalid = true;
                         }
                     }
                     if (isInvalid)
                     {
-                        text = text.Remove(i, 1);
+                        saveName = saveName.Remove(i, 1);
                         removedCharacter = true;
                         break;
                     }
@@ -609,7 +609,7 @@ public class LoadSaveModalWindow : GuiModalWindow
         }
         // The text is written back even when unchanged, and the buttons are rechecked on every
         // edit.
-        this.SaveNameTextField.Label.Text = text;
+        this.SaveNameTextField.Label.Text = saveName;
         this.CheckButtons();
     }
 
