@@ -786,11 +786,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public bool Contains(Empire empire)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.Contains(empire))
                 {
                     return true;
@@ -802,11 +802,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public bool Contains(int empireIndex)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.Contains(empireIndex))
                 {
                     return true;
@@ -818,11 +818,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public WarEmpire GetWarEmpire(int empireIndex)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.Contains(empireIndex))
                 {
                     return warGroup.GetWarEmpire(empireIndex);
@@ -837,11 +837,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
     /// </summary>
     public WarGroup.Role GetRole(Empire empire)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.Contains(empire))
                 {
                     return warGroup.GroupRole;
@@ -853,11 +853,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public WarGroup GetWarGroup(Predicate<WarGroup> predicate)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (predicate(warGroup))
                 {
                     return warGroup;
@@ -869,11 +869,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public WarGroup GetWarGroup(WarGroup.Role role)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.GroupRole == role)
                 {
                     return warGroup;
@@ -885,11 +885,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public WarGroup GetWarGroup(int empireIndex)
     {
-        using (IEnumerator<WarGroup> enumerator = this.GetEnumerator())
+        using (IEnumerator<WarGroup> warGroupEnumerator = this.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (warGroupEnumerator.MoveNext())
             {
-                WarGroup warGroup = enumerator.Current;
+                WarGroup warGroup = warGroupEnumerator.Current;
                 if (warGroup.Contains(empireIndex))
                 {
                     return warGroup;
