@@ -177,7 +177,7 @@ public class CompetitorSlot : GuiBehaviour
 		// colour 1.
 		this.RebuildFactionDropList(this.EmpireColorDropList.ColorTable[this.LobbySlot.ColorIndex % this.EmpireColorDropList.ColorTable.Count]);
 			
-		int factionIndex = this.filteredGuiFactions.FindIndex(obj => obj.Name == this.LobbySlot.FactionName);
+		int factionIndex = this.filteredGuiFactions.FindIndex(guiFaction => guiFaction.Name == this.LobbySlot.FactionName);
 		// If the slot's faction is not listed, an editable slot falls back to entry 0. Otherwise
 		// the slot's custom faction is registered and the list is rebuilt with custom factions
 		// forced on and the lighter validity check.
@@ -190,7 +190,7 @@ public class CompetitorSlot : GuiBehaviour
 			else if (SessionHelper.TryAddCustomFactionIfNeeded(this.LobbySlot, false))
 			{
 				this.RebuildFactionDropList(this.EmpireColorDropList.ColorTable[this.LobbySlot.ColorIndex], true, false);
-				factionIndex = this.filteredGuiFactions.FindIndex(obj => obj.Name == this.LobbySlot.FactionName);
+				factionIndex = this.filteredGuiFactions.FindIndex(guiFaction => guiFaction.Name == this.LobbySlot.FactionName);
 			}
 				
 			Game.Assert(factionIndex >= 0,
