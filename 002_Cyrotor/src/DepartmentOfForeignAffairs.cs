@@ -77,7 +77,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     public void OnAllianceRenounce(StaticString newRelationStateName)
     {
         Game.Assert(this.allianceRepositoryService != null && this.allianceRepositoryService.Target != null && this.allianceRepositoryService.IsAlive, null);
-        List<Empire> list = new List<Empire>();
+        List<Empire> empiresToRenounce = new List<Empire>();
         for (int i = 0; i < this.possibleAllianceRenouncements.Count; i++)
         {
             AllianceRenouncement allianceRenouncement = this.possibleAllianceRenouncements[i];
@@ -97,26 +97,26 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                             // One empire can be reached through several renouncements or several
                             // enemies in the same alliance. The Contains checks keep each empire
                             // in the list once.
-                            if (!list.Contains(allianceEmpire.Empire))
+                            if (!empiresToRenounce.Contains(allianceEmpire.Empire))
                             {
-                                list.Add(allianceEmpire.Empire);
+                                empiresToRenounce.Add(allianceEmpire.Empire);
                             }
                         }
                     }
-                    else if (!list.Contains(empire))
+                    else if (!empiresToRenounce.Contains(empire))
                     {
-                        list.Add(empire);
+                        empiresToRenounce.Add(empire);
                     }
                 }
             }
         }
-        if (list.Count > 0)
+        if (empiresToRenounce.Count > 0)
         {
             // This is the same object as this, accessed through the interface.
             IForeignAffairsManagement foreignAffairsManagement = this.empire.GetAgency<DepartmentOfForeignAffairs>();
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < empiresToRenounce.Count; k++)
             {
-                Empire listedEmpire = list[k];
+                Empire listedEmpire = empiresToRenounce[k];
                 IForeignAffairsManagement listedEmpireForeignAffairs = listedEmpire.GetAgency<DepartmentOfForeignAffairs>();
                 GameClient.AssertNotNull(listedEmpireForeignAffairs);
                 foreignAffairsManagement.SetDiplomaticRelationState(listedEmpire, newRelationStateName, false, null);
@@ -548,17 +548,17 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         base.DumpAsText(content, indent);
         for (int i = 0; i < this.diplomaticRelations.Length; i++)
         {
-            string text = string.Empty;
+            string abilityNames = string.Empty;
             for (int j = 0; j < this.diplomaticRelations[i].DiplomaticAbilities.Count; j++)
             {
-                text = text + (j > 0 ? "," : string.Empty) + this.diplomaticRelations[i].DiplomaticAbilities[j].Name.ToString();
+                abilityNames = abilityNames + (j > 0 ? "," : string.Empty) + this.diplomaticRelations[i].DiplomaticAbilities[j].Name.ToString();
             }
             content.AppendFormat("{0}[Empire#{1}] {2} ({3})\r\n", new object[]
             {
                 indent,
                 this.diplomaticRelations[i].OtherEmpireIndex,
                 (this.diplomaticRelations[i].State != null) ? this.diplomaticRelations[i].State.Name.ToString() : "null",
-                text
+                abilityNames
             });
         }
     }
@@ -890,10 +890,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 DepartmentOfDevelopment departmentOfDevelopment = this.empire.GetAgency<DepartmentOfDevelopment>();
                 // The list is copied because EndTemporaryEffect may change ActiveTemporaryEffects
                 // while it is being walked.
-                List<TemporaryEffect> list = new List<TemporaryEffect>(departmentOfDevelopment.ActiveTemporaryEffects);
-                for (int i = 0; i < list.Count; i++)
+                List<TemporaryEffect> activeEffects = new List<TemporaryEffect>(departmentOfDevelopment.ActiveTemporaryEffects);
+                for (int i = 0; i < activeEffects.Count; i++)
                 {
-                    TemporaryEffect temporaryEffect = list[i];
+                    TemporaryEffect temporaryEffect = activeEffects[i];
                     TemporaryEffectMinorRelationDefinition temporaryEffectMinorRelationDefinition = temporaryEffect.Definition as TemporaryEffectMinorRelationDefinition;
                     if (temporaryEffectMinorRelationDefinition != null && temporaryEffectMinorRelationDefinition.StopOnWar)
                     {
@@ -1146,7 +1146,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             return;
         }
         MinorEmpire minorEmpire = this.empire as MinorEmpire;
-        KeyValuePair<Empire, float> keyValuePair = new KeyValuePair<Empire, float>(minorEmpire, float.MinValue);
+        KeyValuePair<Empire, float> bestSuzerain = new KeyValuePair<Empire, float>(minorEmpire, float.MinValue);
         foreach (MajorEmpire majorEmpire in this.Game.EnumerableNonEliminatedMajorEmpires)
         {
             DiplomaticRelation diplomaticRelation = this.GetDiplomaticRelation(majorEmpire);
@@ -1166,26 +1166,26 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             // Indexed by major index, which matches the creation order of the minor's wrappers.
             SimulationObjectWrapper simulationObjectWrapper = this.relationSimulationWrappers[majorEmpire.Index];
             float value = this.RefreshMinorRelationSimulation(simulationObjectWrapper, majorEmpire, diplomaticRelation);
-            if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && simulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.HasSuzerain) > 0f && (value > keyValuePair.Value || (value == keyValuePair.Value && minorEmpire.Owner == majorEmpire)))
+            if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && simulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.HasSuzerain) > 0f && (value > bestSuzerain.Value || (value == bestSuzerain.Value && minorEmpire.Owner == majorEmpire)))
             {
-                keyValuePair = new KeyValuePair<Empire, float>(majorEmpire, value);
+                bestSuzerain = new KeyValuePair<Empire, float>(majorEmpire, value);
             }
         }
         // SetOwner is only called when the winner differs, so unchanged ownership sends no event.
-        if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && keyValuePair.Key != minorEmpire.Owner)
+        if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && bestSuzerain.Key != minorEmpire.Owner)
         {
             Empire owner = minorEmpire.Owner;
-            minorEmpire.SetOwner(keyValuePair.Key, (keyValuePair.Key != minorEmpire) ? MinorEmpireOwnershipType.Suzerainty : MinorEmpireOwnershipType.Self);
+            minorEmpire.SetOwner(bestSuzerain.Key, (bestSuzerain.Key != minorEmpire) ? MinorEmpireOwnershipType.Suzerainty : MinorEmpireOwnershipType.Self);
             // The previous owner is told unless it was the minor itself. The new owner is told on
             // every change, including when it is the minor itself.
             if (owner != null && owner != minorEmpire)
             {
-                EventSuzerainChanged message = new EventSuzerainChanged(owner, owner, keyValuePair.Key, minorEmpire);
+                EventSuzerainChanged message = new EventSuzerainChanged(owner, owner, bestSuzerain.Key, minorEmpire);
                 this.eventService.Notify(message);
             }
-            if (keyValuePair.Key != null)
+            if (bestSuzerain.Key != null)
             {
-                EventSuzerainChanged message = new EventSuzerainChanged(keyValuePair.Key, owner, keyValuePair.Key, minorEmpire);
+                EventSuzerainChanged message = new EventSuzerainChanged(bestSuzerain.Key, owner, bestSuzerain.Key, minorEmpire);
                 this.eventService.Notify(message);
             }
         }
@@ -1439,9 +1439,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         DepartmentOfForeignAffairs majorForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
         SimulationObject majorRelationSimulationWrapper = majorForeignAffairs.GetMajorRelationSimulationWrapper(base.Empire as MinorEmpire);
-        foreach (object obj in majorRelationSimulationWrapper.Properties)
+        foreach (object propertyEntry in majorRelationSimulationWrapper.Properties)
         {
-            SimulationProperty simulationProperty = (SimulationProperty)obj;
+            SimulationProperty simulationProperty = (SimulationProperty)propertyEntry;
             if (simulationProperty != null && simulationProperty.PropertyDescriptor != null)
             {
                 if (simulationProperty.PropertyDescriptor.IsSealed)
@@ -2669,7 +2669,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             return;
         }
-        List<StaticString> list = new List<StaticString>
+        List<StaticString> visitedStates = new List<StaticString>
         {
             diplomaticRelation.State.Name
         };
@@ -2680,10 +2680,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             for (int i = 0; i < diplomaticRelation.State.AutomaticTransitions.Length; i++)
             {
                 DiplomaticRelationStateTransition diplomaticRelationStateTransition = diplomaticRelation.State.AutomaticTransitions[i];
-                if (!list.Contains(diplomaticRelationStateTransition.DestinationState) && diplomaticRelationStateTransition.IsApplicable(diplomaticRelation))
+                if (!visitedStates.Contains(diplomaticRelationStateTransition.DestinationState) && diplomaticRelationStateTransition.IsApplicable(diplomaticRelation))
                 {
                     this.SetDiplomaticRelationState(otherEmpire, diplomaticRelationStateTransition.DestinationState, false, null);
-                    list.Add(diplomaticRelationStateTransition.DestinationState);
+                    visitedStates.Add(diplomaticRelationStateTransition.DestinationState);
                     transitionApplied = true;
                     break;
                 }
