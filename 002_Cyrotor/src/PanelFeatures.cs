@@ -88,14 +88,14 @@ public class PanelFeatureSlotInfo : GuiPanelFeature
                 this.ModuleTypeRestrictionsTable.ReserveChildren(this.slotInfoProvider.ModuleTypeRestrictions.Length, this.PanelFeatureItemModuleTypeRestrictionItemPrefab, "SlotRestriction");
                 this.ModuleTypeRestrictionsTable.RefreshChildrenArray<string>(this.slotInfoProvider.ModuleTypeRestrictions, new AgeTransform.RefreshTableItem<string>(this.RefreshSlotCategory));
                 this.ModuleTypeRestrictionsTable.ArrangeChildren(false);
-                string text = string.Empty;
+                string restrictionNames = string.Empty;
                 for (int i = 0; i < this.slotInfoProvider.ModuleTypeRestrictions.Length; i++)
                 {
                     if (i > 0)
                     {
-                        text += ", ";
+                        restrictionNames += ", ";
                     }
-                    text += Gui.Localize(Gui.GetTitle(this.slotInfoProvider.ModuleTypeRestrictions[i]));
+                    restrictionNames += Gui.Localize(Gui.GetTitle(this.slotInfoProvider.ModuleTypeRestrictions[i]));
                 }
                 // The group height covers the table plus its top margin.
                 this.ModuleTypeRestrictionsGroup.Height = this.ModuleTypeRestrictionsTable.PixelMarginTop + this.ModuleTypeRestrictionsTable.Height;
@@ -257,16 +257,16 @@ public class PanelFeatureSpecialEffects : GuiPanelFeature
             });
             return;
         }
-        List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+        List<SimulationEffect.EffectDescription> effectDescriptions = new List<SimulationEffect.EffectDescription>();
         SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-        simulationEffectParser.ParseSimulationDescriptors(descriptorSpecialEffectProvider.GetSpecialDescriptors(), ref list, descriptorSpecialEffectProvider.DefaultClass, null, null, true, false, 0, 1f);
+        simulationEffectParser.ParseSimulationDescriptors(descriptorSpecialEffectProvider.GetSpecialDescriptors(), ref effectDescriptions, descriptorSpecialEffectProvider.DefaultClass, null, null, true, false, 0, 1f);
         // With no parsed effects, the panel hides instead of showing an empty effect list.
-        if (list.Count == 0)
+        if (effectDescriptions.Count == 0)
         {
             base.AgeTransform.Visible = false;
             return;
         }
-        this.EffectMapper.LoadEffects(list, true, false, true);
+        this.EffectMapper.LoadEffects(effectDescriptions, true, false, true);
         base.AgeTransform.FitToLastVisibleChildVertically();
         // The height never drops below minimumHeight, even when the fitted children are shorter.
         base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
@@ -318,7 +318,7 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
             return;
         }
         this.politicsSupportStatusDefinitionDatabase = Databases.GetDatabase<PoliticsSupportStatusDefinition>(true);
-        string text = string.Empty;
+        string supportText = string.Empty;
         for (int i = 0; i < prerequisiteProvider.Prerequisites.Length; i++)
         {
             // Prerequisites of other kinds are skipped and add nothing to the text.
@@ -330,19 +330,19 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
                 PoliticsSupportStatusDefinition politicsSupportStatusDefinition = this.GetPoliticsSupportStatusDefinition(supportPrerequisite.SupportLevel);
                 if (politicsSupportStatusDefinition != null)
                 {
-                    if (!string.IsNullOrEmpty(text))
+                    if (!string.IsNullOrEmpty(supportText))
                     {
                         // The separator goes only between entries, never before the first.
-                        text += "\r\n";
+                        supportText += "\r\n";
                     }
                     string politicsText = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
                     if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(simulationObjectWrapper, supportPrerequisite))
                     {
-                        text += Gui.ColorizeText(politicsText, Gui.GetColor("FailedPrerequisite", false));
+                        supportText += Gui.ColorizeText(politicsText, Gui.GetColor("FailedPrerequisite", false));
                     }
                     else
                     {
-                        text += politicsText;
+                        supportText += politicsText;
                     }
                 }
                 // Runs for every support prerequisite, even one whose level has no matching status
@@ -366,7 +366,7 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
                 }
             }
         }
-        this.SupportValue.Text = text;
+        this.SupportValue.Text = supportText;
         // Visibility follows the final text, so the panel shows only when at least one support
         // line was written.
         base.AgeTransform.Visible = !string.IsNullOrEmpty(this.SupportValue.Text);
@@ -788,14 +788,14 @@ public class PanelFeatureTerraformationEffects : GuiPanelFeature
             });
             return;
         }
-        List<StaticString> list = terraformationConstructibleProvider.PlanetGameplayTypes;
+        List<StaticString> planetProperties = terraformationConstructibleProvider.PlanetGameplayTypes;
         // Gives the order size, planet type, then gameplay types. Inserting at index 0 twice puts
         // the size ahead of the type, for example [size, type, gameplay1, gameplay2].
-        list.Insert(0, terraformationConstructibleProvider.PlanetType);
+        planetProperties.Insert(0, terraformationConstructibleProvider.PlanetType);
         ColonizedPlanet colonizedPlanet = context as ColonizedPlanet;
         if (colonizedPlanet != null)
         {
-            list.Insert(0, colonizedPlanet.Planet.Size);
+            planetProperties.Insert(0, colonizedPlanet.Planet.Size);
             this.PlanetPopulationGroup.Visible = true;
             this.MaxPopulationLabel.Text = terraformationConstructibleProvider.GetPopulationDelta(colonizedPlanet);
         }
@@ -803,8 +803,8 @@ public class PanelFeatureTerraformationEffects : GuiPanelFeature
         {
             this.PlanetPopulationGroup.Visible = false;
         }
-        this.PlanetPropertiesTable.ReserveChildren(list.Count, this.PlanetPropertyPrefab, "PlanetProperty");
-        this.PlanetPropertiesTable.RefreshChildrenIList<StaticString>(list, new AgeTransform.RefreshTableItem<StaticString>(this.RefreshPlanetGameplayTypeItem));
+        this.PlanetPropertiesTable.ReserveChildren(planetProperties.Count, this.PlanetPropertyPrefab, "PlanetProperty");
+        this.PlanetPropertiesTable.RefreshChildrenIList<StaticString>(planetProperties, new AgeTransform.RefreshTableItem<StaticString>(this.RefreshPlanetGameplayTypeItem));
         this.PlanetPropertiesTable.ArrangeChildren(false);
         this.FidsiEnumerator.LoadTerraformation(null, AgeTooltipAnchorMode.e_UseParentPrefix);
         // Children are matched to FidsiProperties by position. There must be no more children than
