@@ -218,8 +218,8 @@ public class ChatPanel : GuiPanel, Cyrotor.Unity.Input.IInputHandler
 	protected virtual void OnTextFieldValidateCb(GameObject obj = null)
 	{
 		// Input is trimmed first, so whitespace-only input only drops focus.
-		string text = ChatTextField.Label.Text.Trim();
-		if (string.IsNullOrEmpty(text))
+		string inputText = ChatTextField.Label.Text.Trim();
+		if (string.IsNullOrEmpty(inputText))
 		{
 			if (base.Visible)
 			{
@@ -227,17 +227,17 @@ public class ChatPanel : GuiPanel, Cyrotor.Unity.Input.IInputHandler
 			}
 			return;
 		}
-		string lowerText = text.ToLower();
+		string lowerText = inputText.ToLower();
 		// "/clear" matches in any case. It is the only input recorded in the command history and
 		// is never posted.
 		if (lowerText == "/clear")
 		{
-			RecordCommandInHistory(text);
+			RecordCommandInHistory(inputText);
 			ClearLines();
 			ChatTextField.ReplaceInputText(string.Empty);
 			return;
 		}
-		ChatMessage chatMessage = new ChatMessage(text);
+		ChatMessage chatMessage = new ChatMessage(inputText);
 		ChatClientService.Target.PostMessage(chatMessage);
 		ChatTextField.ReplaceInputText(string.Empty);
 	}

@@ -131,12 +131,12 @@ public class LifeforceStatusPanel : GuiPanel
 		// income, and the label blinks.
 		if (stock >= maximum)
 		{
-			string text = Gui.Localize("%Max");
+			string maxLabel = Gui.Localize("%Max");
 			this.LifeforceValue.Text = Gui.Localize("%LifeforceStatusLifeforceStockFormat", new object[]
 			{
 				stock.ToString(0, false, false),
 				maximum.ToString(0, false, false),
-				text
+				maxLabel
 			});
 			this.AutoTriggerBlinkModifierSets(true);
 			return;
