@@ -125,7 +125,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
     public List<GameNode> GetRootedNeighbours(GameNode node)
     {
-        List<GameNode> list = new List<GameNode>();
+        List<GameNode> rootedNeighbours = new List<GameNode>();
         float rootingRadius = this.empire.RootingIsolatedRadius;
         List<GameNode> graphNeighbours = new List<GameNode>();
         node.FillNeighbours(this.empire, ref graphNeighbours);
@@ -137,10 +137,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // checked.
             if (spaceRoots.Node != node && (graphNeighbours.Contains(spaceRoots.Node) || node.GetDistance(spaceRoots.Node) <= rootingRadius))
             {
-                list.Add(spaceRoots.Node);
+                rootedNeighbours.Add(spaceRoots.Node);
             }
         }
-        return list;
+        return rootedNeighbours;
     }
 
     public bool IsNodeConnectedToRootNetwork(GameNode node)
@@ -163,23 +163,23 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // Candidates are the graph neighbours plus any of this empire's roots within
         // rootingRadius, even when they are not adjacent.
-        List<GameNode> list = new List<GameNode>();
-        node.FillNeighbours(this.empire, ref list);
+        List<GameNode> candidateNodes = new List<GameNode>();
+        node.FillNeighbours(this.empire, ref candidateNodes);
         for (int i = 0; i < this.roots.Count; i++)
         {
             GameNode rootNode = this.roots[i].Node;
-            if (rootNode != node && !list.Contains(rootNode))
+            if (rootNode != node && !candidateNodes.Contains(rootNode))
             {
                 float distance = node.GetDistance(rootNode);
                 if (distance <= rootingRadius && !ignoreNodes.Contains(rootNode))
                 {
-                    list.Add(rootNode);
+                    candidateNodes.Add(rootNode);
                 }
             }
         }
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < candidateNodes.Count; j++)
         {
-            GameNode gameNode = list[j];
+            GameNode gameNode = candidateNodes[j];
             if (ignoreNodes.Contains(gameNode))
             {
                 continue;
@@ -844,10 +844,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return affinityScoreDictionary;
 		}
-		foreach (KeyValuePair<Cyrotor.StaticString, Population> keyValuePair in this.PopulationsByAffinity)
+		foreach (KeyValuePair<Cyrotor.StaticString, Population> affinityPopulation in this.PopulationsByAffinity)
 		{
 			// The share is a percentage of total population, so 30 of 120 gives 25.
-			affinityScoreDictionary.Add(keyValuePair.Key, keyValuePair.Value.Count / number * 100f);
+			affinityScoreDictionary.Add(affinityPopulation.Key, affinityPopulation.Value.Count / number * 100f);
 		}
 		return affinityScoreDictionary;
     }

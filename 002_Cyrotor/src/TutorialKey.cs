@@ -96,14 +96,14 @@ public class TutorialKey : ISerializable
 				dictionary[tags[i]] = 1;
 			}
 		}
-		TutorialKey[] array = new TutorialKey[dictionary.Count];
+		TutorialKey[] tutorialKeys = new TutorialKey[dictionary.Count];
 		int keyIndex = 0;
-		foreach (KeyValuePair<StaticString, int> keyValuePair in dictionary)
+		foreach (KeyValuePair<StaticString, int> tagCount in dictionary)
 		{
-			array[keyIndex] = new TutorialKey(keyValuePair.Key, keyValuePair.Value);
+			tutorialKeys[keyIndex] = new TutorialKey(tagCount.Key, tagCount.Value);
 			keyIndex++;
 		}
-		return array;
+		return tutorialKeys;
 	}
 
 	/// <summary>
