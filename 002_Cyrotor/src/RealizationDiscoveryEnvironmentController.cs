@@ -124,20 +124,20 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		float left = this.HorizontalMargin;
 		GUI.Label(new Rect(left, startTop, width, this.TitleHeight), "Available env", "Title");
 		startTop += this.TitleHeight + this.VerticalSeparator;
-		string text = "null";
+		string sunPrefabName = "null";
 		if (this.SunPrefabs != null && this.SunPrefabIndex >= 0 && this.SunPrefabIndex < this.SunPrefabs.Length)
 		{
-			text = this.SunPrefabs[this.SunPrefabIndex].name;
+			sunPrefabName = this.SunPrefabs[this.SunPrefabIndex].name;
 		}
 		// Strips the shared prefix for display, so "StarSystem_Discovery_Blue" shows as "Blue".
 		string value = "StarSystem_Discovery_";
-		if (text.StartsWith(value))
+		if (sunPrefabName.StartsWith(value))
 		{
-			text = text.Substring(value.Length);
+			sunPrefabName = sunPrefabName.Substring(value.Length);
 		}
 		// Leaves room for the two buttons. With the defaults, 270 - 40 - 10 - 8 = 212.
 		float labelWidth = width - 2 * this.PlusButtonWidth - this.HorizontalSeparator * 2 - 2 * this.HorizontalMargin;
-		GUI.Label(new Rect(left, startTop, labelWidth, this.TitleHeight), text);
+		GUI.Label(new Rect(left, startTop, labelWidth, this.TitleHeight), sunPrefabName);
 		int sunPrefabIndex = this.SunPrefabIndex;
 		if (GUI.Button(new Rect(left + labelWidth + this.HorizontalSeparator, startTop, this.PlusButtonWidth, this.TitleHeight), "+"))
 		{
@@ -264,19 +264,19 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		}
 		else if (this.selectedSequencePlanetSizes.Length < this.selectedSequencePlanetTransforms.Length)
 		{
-			int[] array = new int[this.selectedSequencePlanetTransforms.Length];
-			for (int j = 0; j < array.Length; j++)
+			int[] resizedPlanetSizes = new int[this.selectedSequencePlanetTransforms.Length];
+			for (int j = 0; j < resizedPlanetSizes.Length; j++)
 			{
 				if (j < this.selectedSequencePlanetSizes.Length)
 				{
-					array[j] = this.selectedSequencePlanetSizes[j];
+					resizedPlanetSizes[j] = this.selectedSequencePlanetSizes[j];
 				}
 				else
 				{
-					array[j] = this.DefaultPlanetSizeIndex;
+					resizedPlanetSizes[j] = this.DefaultPlanetSizeIndex;
 				}
 			}
-			this.selectedSequencePlanetSizes = array;
+			this.selectedSequencePlanetSizes = resizedPlanetSizes;
 		}
 		for (int k = 0; k < this.selectedSequencePlanetTransforms.Length; k++)
 		{
@@ -357,11 +357,11 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<SystemDiscoverySequenceDefinition>), overrides, null, new XmlRootAttribute("Datatable"), string.Empty);
 			using (StreamReader streamReader = new StreamReader(openFilePath, false))
 			{
-				List<SystemDiscoverySequenceDefinition> list = xmlSerializer.Deserialize(streamReader) as List<SystemDiscoverySequenceDefinition>;
-				for (int i = 0; i < list.Count; i++)
+				List<SystemDiscoverySequenceDefinition> loadedDefinitions = xmlSerializer.Deserialize(streamReader) as List<SystemDiscoverySequenceDefinition>;
+				for (int i = 0; i < loadedDefinitions.Count; i++)
 				{
-					list[i].PostDeserialization();
-					this.availableSequenceDefinitions.Add(list[i]);
+					loadedDefinitions[i].PostDeserialization();
+					this.availableSequenceDefinitions.Add(loadedDefinitions[i]);
 				}
 			}
 		}
