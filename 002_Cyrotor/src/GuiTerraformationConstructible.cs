@@ -133,15 +133,15 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 				float modifierValue;
 				if (float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				{
-					string text = singleSimulationModifierDescriptor.Path.ToString();
+					string modifierPath = singleSimulationModifierDescriptor.Path.ToString();
 					// The current type is checked first, so a path naming both types is only
 					// subtracted. For example, raw max 10, current +2, target +4: "12 [Population]
 					// (+2)".
-					if (text.Contains(name))
+					if (modifierPath.Contains(name))
 					{
 						delta -= modifierValue;
 					}
-					else if (text.Contains(planetType))
+					else if (modifierPath.Contains(planetType))
 					{
 						delta += modifierValue;
 					}

@@ -18,17 +18,17 @@ public class PlayerBattleGroupSetupPanel : BattleGroupSetupPanel
 		base.Refresh();
 		this.BattleFlotillasPanel.Unbind();
 		this.BattleFlotillasPanel.Hide(true);
-		List<GuiFlotilla> list = new List<GuiFlotilla>();
+		List<GuiFlotilla> guiFlotillas = new List<GuiFlotilla>();
 		for (int i = 0; i < this.EncounterGroup.Setup.FlotillaSetups.Count; i++)
 		{
 			if (!this.EncounterGroup.Setup.FlotillaSetups[i].Reinforcement)
 			{
 				// Unlike the report panel, the count here is every flotilla setup including
 				// reinforcements, and the last argument is always true.
-				list.Add(new GuiFlotilla(this.EncounterGroup.Setup.FlotillaSetups[i], i, this.EncounterGroup.Setup.FlotillaSetups.Count, this.EncounterGroup.Status == EncounterEntityStatus.Destroyed, true));
+				guiFlotillas.Add(new GuiFlotilla(this.EncounterGroup.Setup.FlotillaSetups[i], i, this.EncounterGroup.Setup.FlotillaSetups.Count, this.EncounterGroup.Status == EncounterEntityStatus.Destroyed, true));
 			}
 		}
-		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, list, base.gameObject, this.OtherEmpire);
+		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, guiFlotillas, base.gameObject, this.OtherEmpire);
 		this.BattleFlotillasPanel.Show(true);
 		this.BattleFlotillasPanel.RefreshNow();
 		// Default tooltip. It is replaced below when nothing is selected and reinforcements are
