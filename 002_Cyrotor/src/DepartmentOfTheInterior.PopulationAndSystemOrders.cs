@@ -31,7 +31,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        List<OrderDeliverPopulation.DeliveryInfo> list = new List<OrderDeliverPopulation.DeliveryInfo>();
+        List<OrderDeliverPopulation.DeliveryInfo> deliveryInfos = new List<OrderDeliverPopulation.DeliveryInfo>();
         List<TransitingPopulation> deliveredPopulations = new List<TransitingPopulation>();
         int freePopulationSlots = star.MaximumPopulationCount - star.PopulationCount;
         float freeGrowthStock = star.MaximumSystemGrowthStock - star.SystemGrowthStock;
@@ -60,10 +60,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             deliveryInfo.Populations = deliveredPopulations.ToArray();
             if (deliveryInfo.GrowthStock > 0f || deliveryInfo.Populations.Length > 0)
             {
-                list.Add(deliveryInfo);
+                deliveryInfos.Add(deliveryInfo);
             }
         }
-        if (list.Count == 0)
+        if (deliveryInfos.Count == 0)
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: There is nothing to deliver", new object[]
             {
@@ -72,7 +72,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        order.DeliveryInfos = list.ToArray();
+        order.DeliveryInfos = deliveryInfos.ToArray();
         return true;
     }
 
@@ -107,7 +107,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             fleetAction.IsDelivering = true;
         }
-        List<TransitingPopulation> list = new List<TransitingPopulation>();
+        List<TransitingPopulation> populationsOnBoard = new List<TransitingPopulation>();
         for (int i = 0; i < order.DeliveryInfos.Length; i++)
         {
             OrderDeliverPopulation.DeliveryInfo deliveryInfo = order.DeliveryInfos[i];
@@ -123,17 +123,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
             if (ship.PopulationOnBoard != null)
             {
-                list.Clear();
-                list.AddRange(ship.PopulationOnBoard);
+                populationsOnBoard.Clear();
+                populationsOnBoard.AddRange(ship.PopulationOnBoard);
                 for (int j = 0; j < deliveryInfo.Populations.Length; j++)
                 {
                     TransitingPopulation deliveredPopulation = deliveryInfo.Populations[j];
                     TransitingPopulation transitingPopulation = null;
-                    for (int k = 0; k < list.Count; k++)
+                    for (int k = 0; k < populationsOnBoard.Count; k++)
                     {
-                        if (list[k].Affinity == deliveredPopulation.Affinity)
+                        if (populationsOnBoard[k].Affinity == deliveredPopulation.Affinity)
                         {
-                            transitingPopulation = list[k];
+                            transitingPopulation = populationsOnBoard[k];
                             break;
                         }
                     }
@@ -153,15 +153,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     if (transitingPopulation.Count == 0)
                     {
                         transitingPopulation.Dispose();
-                        list.Remove(transitingPopulation);
+                        populationsOnBoard.Remove(transitingPopulation);
                     }
                 }
                 int populationOnBoardCount = 0;
-                for (int m = 0; m < list.Count; m++)
+                for (int m = 0; m < populationsOnBoard.Count; m++)
                 {
-                    populationOnBoardCount += list[m].Count;
+                    populationOnBoardCount += populationsOnBoard[m].Count;
                 }
-                ship.PopulationOnBoard = list.ToArray();
+                ship.PopulationOnBoard = populationsOnBoard.ToArray();
                 ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, (float)populationOnBoardCount);
             }
             star.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, deliveryInfo.GrowthStock, true);
@@ -300,19 +300,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         order.Log();
         Game.AssertNotNull(order.SystemGrowthCostByGUID);
         Game.Assert(this.gameEntityRepository != null && this.gameEntityRepository.IsAlive);
-        foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in order.SystemGrowthCostByGUID)
+        foreach (KeyValuePair<GameEntityGUID, float> systemGrowthCost in order.SystemGrowthCostByGUID)
         {
-            if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(keyValuePair.Key, out ColonizedStarSystem colonizedStarSystem))
+            if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(systemGrowthCost.Key, out ColonizedStarSystem colonizedStarSystem))
             {
                 Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve game entity #{2}", new object[]
                 {
                     this.empire,
                     order.GetType(),
-                    keyValuePair.Key
+                    systemGrowthCost.Key
                 });
                 yield break;
             }
-            colonizedStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -keyValuePair.Value, true);
+            colonizedStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -systemGrowthCost.Value, true);
         }
         Game.AssertNotNull(this.departmentOfTheTreasury);
         if (!this.departmentOfTheTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, -order.InfluenceCost))
