@@ -99,8 +99,8 @@ public class AnimatedPortraitManager : Manager, IService
                 return animatedPortrait;
             }
         }
-        GameObject obj = Object.Instantiate<GameObject>(portraitGameObject);
-        return obj.GetComponent<AnimatedPortrait>();
+        GameObject portraitInstance = Object.Instantiate<GameObject>(portraitGameObject);
+        return portraitInstance.GetComponent<AnimatedPortrait>();
     }
 
     public void DestroyAnimatedPortrait(AnimatedPortrait portrait)
@@ -249,13 +249,13 @@ public class AnimatedPortraitManager : Manager, IService
                     dictionary[staticString]++;
                 }
             }
-            using (Dictionary<StaticString, int>.Enumerator enumerator = dictionary.GetEnumerator())
+            using (Dictionary<StaticString, int>.Enumerator portraitCountEnumerator = dictionary.GetEnumerator())
             {
-                while (enumerator.MoveNext())
+                while (portraitCountEnumerator.MoveNext())
                 {
-                    KeyValuePair<StaticString, int> keyValuePair = enumerator.Current;
+                    KeyValuePair<StaticString, int> portraitCount = portraitCountEnumerator.Current;
                     GuiElement guiElement;
-                    if (!database.TryGetValue(keyValuePair.Key, out guiElement))
+                    if (!database.TryGetValue(portraitCount.Key, out guiElement))
                     {
                         continue;
                     }
@@ -264,7 +264,7 @@ public class AnimatedPortraitManager : Manager, IService
                     {
                         continue;
                     }
-                    for (int i = 0; i < keyValuePair.Value; i++)
+                    for (int i = 0; i < portraitCount.Value; i++)
                     {
                         AddAnimatedPortaitToPool(affinityGuiElement);
                     }

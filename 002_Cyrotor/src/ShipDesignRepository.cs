@@ -54,11 +54,11 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 	{
 		yield return base.Load(archive);
 		int i = 0;
-		using (IEnumerator<ShipDesign> enumerator = this.GetEnumerator())
+		using (IEnumerator<ShipDesign> shipDesignEnumerator = this.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (shipDesignEnumerator.MoveNext())
 			{
-				ShipDesign shipDesign = enumerator.Current;
+				ShipDesign shipDesign = shipDesignEnumerator.Current;
 				shipDesign.Load();
 				// Designs whose GUID the entity repository already knows are neither registered
 				// again nor announced.
@@ -103,10 +103,10 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 		List<IConstructible> result;
 		lock (this.shipDesigns)
 		{
-			List<IConstructible> list = (from x in this.shipDesigns.Cast<IConstructible>()
+			List<IConstructible> visibleDesigns = (from x in this.shipDesigns.Cast<IConstructible>()
 			where !x.Hidden
 			select x).ToList<IConstructible>();
-			result = list;
+			result = visibleDesigns;
 		}
 		return result;
 	}
