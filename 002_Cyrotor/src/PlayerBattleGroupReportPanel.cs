@@ -29,7 +29,7 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		}
 		// Flotilla buttons are disabled if either side retreated.
 		bool buttonsDisabled = enemyHasRetreated || hasRetreated;
-		List<GuiFlotilla> list = new List<GuiFlotilla>();
+		List<GuiFlotilla> guiFlotillas = new List<GuiFlotilla>();
 		for (int i = 0; i < this.EncounterGroup.Flotillas.Length; i++)
 		{
 			if (!this.EncounterGroup.Flotillas[i].Reinforcement)
@@ -37,10 +37,10 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 				// Each row gets its index in the full Flotillas array, but the count covers only
 				// non-reinforcement flotillas. A flotilla is flagged when the group was destroyed,
 				// or when it retreated with no estimated escape node.
-				list.Add(new GuiFlotilla(this.EncounterGroup.Flotillas[i], i, this.EncounterGroup.Flotillas.Count((EncounterFlotilla flotilla) => !flotilla.Reinforcement), this.EncounterGroup.Status == EncounterEntityStatus.Destroyed || (this.EncounterGroup.HasRetreated() && this.EncounterGroup.GetMainGarrison().EstimatedEscapeNode == null), buttonsDisabled));
+				guiFlotillas.Add(new GuiFlotilla(this.EncounterGroup.Flotillas[i], i, this.EncounterGroup.Flotillas.Count((EncounterFlotilla flotilla) => !flotilla.Reinforcement), this.EncounterGroup.Status == EncounterEntityStatus.Destroyed || (this.EncounterGroup.HasRetreated() && this.EncounterGroup.GetMainGarrison().EstimatedEscapeNode == null), buttonsDisabled));
 			}
 		}
-		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, list, base.gameObject, this.OtherEmpire);
+		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, guiFlotillas, base.gameObject, this.OtherEmpire);
 		this.BattleFlotillasPanel.Show(true);
 		this.RewardsTable.Visible = !this.EncounterGroup.HasRetreated();
 		if (!this.EncounterGroup.HasRetreated())
@@ -72,10 +72,10 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 			{
 				this.ResourcesEarnedTitleLabel.Visible = true;
 				string newValue = string.Empty;
-				foreach (KeyValuePair<string, float> keyValuePair in this.resourcesEarned)
+				foreach (KeyValuePair<string, float> earnedResource in this.resourcesEarned)
 				{
 					// Amounts are rounded up, e.g. 12.2 shows as 13.
-					newValue += string.Format("{0} {1}   ", Gui.HighlightText(Mathf.Ceil(keyValuePair.Value).ToString()), keyValuePair.Key);
+					newValue += string.Format("{0} {1}   ", Gui.HighlightText(Mathf.Ceil(earnedResource.Value).ToString()), earnedResource.Key);
 				}
 				this.ResourcesEarnedTitleLabel.Text = Gui.Localize("%NotificationBattleReportResourcesEarnedTitle", new object[]
 				{
