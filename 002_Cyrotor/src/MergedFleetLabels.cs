@@ -167,11 +167,11 @@ public class MergedFleetLabels : BaseLabelWithPole
 			Fleet fleet = this.mergedLabels[i].GalaxyFleet.Fleet;
 			this.garrisons.Add(fleet);
 			// Teams are deduplicated across fleets, so two fleets in the same team give one row.
-			foreach (KeyValuePair<GameEntityGUID, MinigameTeam> keyValuePair in fleet.TeamByMinigameGUID)
+			foreach (KeyValuePair<GameEntityGUID, MinigameTeam> minigameTeam in fleet.TeamByMinigameGUID)
 			{
-				if (!this.garrisonTeams.Contains(keyValuePair.Value))
+				if (!this.garrisonTeams.Contains(minigameTeam.Value))
 				{
-					this.garrisonTeams.Add(keyValuePair.Value);
+					this.garrisonTeams.Add(minigameTeam.Value);
 				}
 			}
 		}
@@ -271,14 +271,14 @@ public class MergedFleetLabels : BaseLabelWithPole
 		}
 		if (selectedGarrisons != null)
 		{
-			CursorTarget[] array = new CursorTarget[selectedGarrisons.Count];
+			CursorTarget[] cursorTargets = new CursorTarget[selectedGarrisons.Count];
 			for (int k = 0; k < selectedGarrisons.Count; k++)
 			{
-				array[k] = selectedGarrisons[k].CursorTarget;
+				cursorTargets[k] = selectedGarrisons[k].CursorTarget;
 			}
 			ICursorService cursorService = Services.GetService<ICursorService>();
 			Gui.AssertNotNull(cursorService);
-			cursorService.SelectMultiple(array);
+			cursorService.SelectMultiple(cursorTargets);
 			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
 			{
 				selectedGarrisons

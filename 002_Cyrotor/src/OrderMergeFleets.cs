@@ -38,12 +38,12 @@ public class OrderMergeFleets : Order
         }
 
         this.DestinationFleetGUID = destinationFleetGuid;
-        GameEntityGUID[] array = new GameEntityGUID[fleetsGuid.Length];
+        GameEntityGUID[] copiedGuids = new GameEntityGUID[fleetsGuid.Length];
         for (int i = 0; i < fleetsGuid.Length; i++)
         {
-            array[i] = fleetsGuid[i];
+            copiedGuids[i] = fleetsGuid[i];
         }
-        this.FleetsGUID = array;
+        this.FleetsGUID = copiedGuids;
     }
 
     public override Cyrotor.StaticString Path
@@ -106,11 +106,11 @@ public class OrderMergeFleets : Order
     /// </summary>
     public override string ToString()
     {
-        string text = string.Empty;
+        string fleetGuidsText = string.Empty;
         for (int i = 0; i < this.FleetsGUID.Length; i++)
         {
-            text = text + ((i != 0) ? "," : string.Empty) + this.FleetsGUID[i];
+            fleetGuidsText = fleetGuidsText + ((i != 0) ? "," : string.Empty) + this.FleetsGUID[i];
         }
-        return string.Format("{0}, DestinationFleet: {1}, FleetsGUID: {2}", base.ToString(), this.DestinationFleetGUID, text);
+        return string.Format("{0}, DestinationFleet: {1}, FleetsGUID: {2}", base.ToString(), this.DestinationFleetGUID, fleetGuidsText);
     }
 }
