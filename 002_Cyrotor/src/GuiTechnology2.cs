@@ -101,10 +101,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 					{
 						for (int j = 0; j < prerequisite.Flags.Length; j++)
 						{
-							string text = prerequisite.Flags[j];
-							if (text.Contains(GuiTechnology2.affinityPrerequisitePrefix))
+							string prerequisiteFlag = prerequisite.Flags[j];
+							if (prerequisiteFlag.Contains(GuiTechnology2.affinityPrerequisitePrefix))
 							{
-								return text;
+								return prerequisiteFlag;
 							}
 						}
 					}

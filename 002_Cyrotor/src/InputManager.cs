@@ -1163,8 +1163,8 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 	public IEnumerator BindServices_IInputOptionsService()
 	{
 		Cyrotor.Unity.Framework.Services.AddService<IInputOptionsService>(this);
-		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
-		foreach (Cyrotor.Unity.Options.Option option in array)
+		Cyrotor.Unity.Options.Option[] inputOptions = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
+		foreach (Cyrotor.Unity.Options.Option option in inputOptions)
 		{
 			InputBinding fromRegistry = GetFromRegistry(option.OptionTypeAttribute.Name);
 			if (fromRegistry != null)
@@ -1194,8 +1194,8 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 	public void ResetToDefaultBindings()
 	{
 		inputBindings.Clear();
-		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
-		foreach (Cyrotor.Unity.Options.Option option in array)
+		Cyrotor.Unity.Options.Option[] inputOptions = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
+		foreach (Cyrotor.Unity.Options.Option option in inputOptions)
 		{
 			option.SetValue(option.GetValue());
 		}
