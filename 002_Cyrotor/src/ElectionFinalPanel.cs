@@ -102,8 +102,8 @@ public class ElectionFinalPanel : ElectionPanel
         // Example: 12.5 adds a line, 0 does not.
         if (Mathf.Abs(unhappyPopulationPercent) > float.Epsilon)
         {
-            string text = Gui.Localize(ReadOnlySystemHappinessMalusKey, unhappyPopulationPercent.ToString(0, false, false));
-            electionActionOutcomes.Add(new GuiElectionActionOutcome(outcomeResult.ElectionAction, text));
+            string happinessMalusText = Gui.Localize(ReadOnlySystemHappinessMalusKey, unhappyPopulationPercent.ToString(0, false, false));
+            electionActionOutcomes.Add(new GuiElectionActionOutcome(outcomeResult.ElectionAction, happinessMalusText));
         }
         // Copied to an array so later card bindings read a fixed set of redirections.
         voteRedirections = electionResult.VoteRedirections.ToArray();

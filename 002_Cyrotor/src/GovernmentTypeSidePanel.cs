@@ -76,17 +76,17 @@ public class GovernmentTypeSidePanel : SidePanel
 		{
 			failureInfo = new FailureInfo(GovernmentDefinition.Tag.FailureFixed);
 		}
-		string text = "%ChangeGovernmentButtonDescription";
+		string tooltipText = "%ChangeGovernmentButtonDescription";
 		if (failureInfo != null)
 		{
 			this.GovernmentChangeButton.Enable = false;
-			text = Gui.FormatFailureInfo(text, failureInfo);
+			tooltipText = Gui.FormatFailureInfo(tooltipText, failureInfo);
 		}
 		else
 		{
 			this.GovernmentChangeButton.Enable = true;
 		}
-		this.GovernmentChangeButton.AgeTransform.AgeTooltip.Content = text;
+		this.GovernmentChangeButton.AgeTransform.AgeTooltip.Content = tooltipText;
 	}
 
 	private void OnChangeGovernmentCb(UnityEngine.GameObject obj = null)
