@@ -314,8 +314,8 @@ public class GameClientState_DealWithGameEndingConditions : GameClientState {
          new Cyrotor.Unity.UnityCoroutine(this.NotifyAsync(), null)          ; 
    } 
    private IEnumerator NotifyAsync() { 
-      string text =  this.GameClient.Session.GetLobbyData<string>             (VictoryConditionDefinition.ReadOnlyVictory, null)          ;       Cyrotor.Diagnostics.Log         ( "Reading lobby data (key: '{0}', value: '{1}')", 
-         VictoryConditionDefinition.ReadOnlyVictory.ToString(), text); 
+      string victoryLobbyValue =  this.GameClient.Session.GetLobbyData<string>             (VictoryConditionDefinition.ReadOnlyVictory, null)          ;       Cyrotor.Diagnostics.Log         ( "Reading lobby data (key: '{0}', value: '{1}')", 
+         VictoryConditionDefinition.ReadOnlyVictory.ToString(), victoryLobbyValue); 
       this.EventService =         Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>          ();       this.EventService.EventRaised += this.EventService_EventRaised;       yield break; 
    } 
    private void EventService_EventRaised(       object sender,       Cyrotor.Unity.Event.EventRaisedEventArgs e) {       if (e.RaisedEvent is EventDealtWithGameEndingConditions) { 
@@ -347,16 +347,16 @@ public class GameClientState_DisconnectedFromServer : GameClientState {
       base.Begin(parameters); 
       this.acknowledged = false; 
       int errorCode = 0; 
-      string text = string.Empty; 
+      string disconnectionDetails = string.Empty; 
       GameDisconnectionReason gameDisconnectionReason = GameDisconnectionReason.Default; 
       if (parameters.Length >= 3) { 
-         GameClientConnectionState gameClientConnectionState =  (GameClientConnectionState)parameters[0];          text = "state=" + gameClientConnectionState; 
+         GameClientConnectionState gameClientConnectionState =  (GameClientConnectionState)parameters[0];          disconnectionDetails = "state=" + gameClientConnectionState; 
          gameDisconnectionReason  = (GameDisconnectionReason)parameters[1]; 
-         text = text + ",reason=" + gameDisconnectionReason; 
+         disconnectionDetails = disconnectionDetails + ",reason=" + gameDisconnectionReason; 
          errorCode = (int)parameters[2]; 
-         text = text + ",errcode=" + errorCode; 
+         disconnectionDetails = disconnectionDetails + ",errcode=" + errorCode; 
       } 
-      global::GameClient.Log          ( "GameClientState_DisconnectedFromServer {0}", text); 
+      global::GameClient.Log          ( "GameClientState_DisconnectedFromServer {0}", disconnectionDetails); 
       // The message key is built from the reason name, e.g. "%DisconnectedFromServerHostLeft".
       // Reason and code are passed as two-digit hex, e.g. code 3 becomes "0x03".
       string localizedMessage = Gui.Localize(string.Format("%DisconnectedFromServer{0}", gameDisconnectionReason), string.Format("0x{0:x2}", (int)gameDisconnectionReason), string.Format("0x{0:x2}", errorCode));       switch (gameDisconnectionReason) {          case GameDisconnectionReason.Default: 
