@@ -370,9 +370,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 base.Empire.AddChild(this.Probes[i]);
             }
 
-            foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
+            foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.HangarsByGameEntityGUID)
             {
-                base.Empire.AddChild(keyValuePair.Value);
+                base.Empire.AddChild(hangarEntry.Value);
             }
         }
     }
@@ -678,9 +678,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // end of this method.
         base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerUpkeep, 0f);
         base.Empire.Refresh(true);
-        foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
+        foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.HangarsByGameEntityGUID)
         {
-            Garrison garrison = keyValuePair.Value;
+            Garrison garrison = hangarEntry.Value;
             for (int i = 0; i < garrison.Ships.Count; i++)
             {
                 this.entitiesWithManpower.Add(new DepartmentOfDefense.ManpowerRefillableEntity(garrison.Ships[i]));

@@ -78,9 +78,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 							maxAppearancesCount = outputDesireData.AppearancesCount;
 						}
 					}
-					foreach (KeyValuePair<PopulationAspirationDefinition, OutputDesireData> keyValuePair in populationDesiresWithOutputProviders)
+					foreach (KeyValuePair<PopulationAspirationDefinition, OutputDesireData> desireOutput in populationDesiresWithOutputProviders)
 					{
-						candidateDesires.Add(keyValuePair.Key);
+						candidateDesires.Add(desireOutput.Key);
 					}
 				}
 				if (candidateDesires.Count == 0)
@@ -281,9 +281,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 	public void UpdatePopulationCollectionBonuses(bool silent = false)
 	{
-		foreach (KeyValuePair<StaticString, Population> keyValuePair in this.populationsByAffinity)
+		foreach (KeyValuePair<StaticString, Population> affinityPopulation in this.populationsByAffinity)
 		{
-			this.UpdatePopulationCollectionBonuses(keyValuePair.Key, 0, silent);
+			this.UpdatePopulationCollectionBonuses(affinityPopulation.Key, 0, silent);
 		}
 	}
 

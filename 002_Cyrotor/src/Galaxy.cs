@@ -263,9 +263,9 @@ public class Galaxy : ISerializable
                 gameEntityRepositoryService.Register(link);
 			}
 		}
-		foreach (KeyValuePair<StaticString, LuxuryInfo> keyValuePair in this.LuxuryInfos)
+		foreach (KeyValuePair<StaticString, LuxuryInfo> luxuryEntry in this.LuxuryInfos)
 		{
-			MajorEmpire.AddWatchedLuxury(keyValuePair.Value.Name);
+			MajorEmpire.AddWatchedLuxury(luxuryEntry.Value.Name);
 		}
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		Game.AssertNotNull(database);
@@ -314,10 +314,10 @@ public class Galaxy : ISerializable
 			Game.AssertNotNull(this.Links[k]);
 			this.Links[k].Release();
 		}
-		foreach (KeyValuePair<StaticString, LuxuryInfo> keyValuePair in this.LuxuryInfos)
+		foreach (KeyValuePair<StaticString, LuxuryInfo> luxuryEntry in this.LuxuryInfos)
 		{
-			Game.AssertNotNull(keyValuePair.Value);
-			keyValuePair.Value.Release();
+			Game.AssertNotNull(luxuryEntry.Value);
+			luxuryEntry.Value.Release();
 		}
 		// Constellations and GameNodes become empty arrays, so code that loops over them
 		// afterwards sees no items. The other collections become null.
