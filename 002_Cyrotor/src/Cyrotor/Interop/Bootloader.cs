@@ -148,11 +148,11 @@ namespace Cyrotor.Interop {
 					UnityEngine.Debug.Log(ex.InnerException.Message);
 				}
 
-				string text =
+				string errorMessage =
 						"Endless Space 2 has detected an issue related to freetype.dll. The game will not be able to start correctly. Please click \"OK\" to be taken to a forum thread showing how you can fix it.";
 				uint messageBoxType = 0x00001010;
 
-				var result = User32.MessageBox(0, text, Unity.Framework.Application.Name, messageBoxType);
+				var result = User32.MessageBox(0, errorMessage, Unity.Framework.Application.Name, messageBoxType);
 				if (result == 1)
 					System.Diagnostics.Process.Start(
 							"https://forums.example/tech-support/threads/common-issues-guides-and-solutions");
@@ -209,7 +209,7 @@ namespace Cyrotor.Interop {
 				}
 
 				if (!version_fit) {
-					string text =
+					string messageFormat =
 							"Your version of OpenGL[{0}.{1}] does not support {2}.This probably stems from your driver being an older version than what is supported.{2} requires OpenGL version {4}.{5} and newer.";
 					string param_major = major.ToString();
 					string param_minor = minor.ToString();
@@ -217,7 +217,7 @@ namespace Cyrotor.Interop {
 					string param_osxMin = OsXMinVersion;
 					string param_openglMajor = OpenGLMajorMin.ToString();
 					string param_openglMinor = OpenGLMinorMin.ToString();
-					string formattedText = string.Format(text, param_major, param_minor, param_appName, param_osxMin, param_openglMajor, param_openglMinor);
+					string formattedText = string.Format(messageFormat, param_major, param_minor, param_appName, param_osxMin, param_openglMajor, param_openglMinor);
 					uint messageBoxType = 0x00001010;
 					User32.MessageBox(0, formattedText, Unity.Framework.Application.Name, messageBoxType);
 					UnityEngine.Application.Quit();
