@@ -41,7 +41,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 
 	public override void FillAvailableParameters(Empire firstEmpire, Empire empireWithChoice, Empire otherEmpire, List<object> parameters)
 	{
-		List<DiplomaticTribute> list = new List<DiplomaticTribute>();
+		List<DiplomaticTribute> demandedTributes = new List<DiplomaticTribute>();
 		DepartmentOfTheTreasury departmentOfTheTreasury = empireWithChoice.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(departmentOfTheTreasury);
 		// Refreshed first so the net resource values and the game speed multiplier reflect the
@@ -74,16 +74,16 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 				float totalAmount = Math.Max(0f, amountPerTurn * turnCount);
 				if (totalAmount > 0f)
 				{
-					list.Add(new DiplomaticTribute(empireWithChoice, otherEmpire, tributeDefinition.ResourceName, totalAmount, turnCount, DiplomaticTribute.Source.Demand));
+					demandedTributes.Add(new DiplomaticTribute(empireWithChoice, otherEmpire, tributeDefinition.ResourceName, totalAmount, turnCount, DiplomaticTribute.Source.Demand));
 				}
 			}
 		}
 		// When every tribute is zero or could not be read, no parameter is offered at all.
-		if (list.Count == 0)
+		if (demandedTributes.Count == 0)
 		{
 			return;
 		}
-		parameters.Add(new ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.DiplomaticTributeList(list));
+		parameters.Add(new ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.DiplomaticTributeList(demandedTributes));
 	}
 
 	public override void FillEffectDescriptions(Empire empireWithChoice, Empire otherEmpire, IGameEntity context, object parameter, List<string> effectDescriptions)
@@ -126,7 +126,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 			});
 			return string.Empty;
 		}
-		string text = AgeLocalizer.Instance.LocalizeString(this.effectDescription, null);
+		string descriptionFormat = AgeLocalizer.Instance.LocalizeString(this.effectDescription, null);
 		Game game = Game.GetGame();
 		Game.AssertNotNull(game);
 		StringBuilder stringBuilder = new StringBuilder();
@@ -146,7 +146,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		// Same turn formula as FillAvailableParameters. The two must stay in step, or the shown
 		// turns differ from the tributes actually created.
 		int turnCount = (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
-		return string.Format(text, stringBuilder.ToString(), Gui.HighlightText(turnCount.ToString()));
+		return string.Format(descriptionFormat, stringBuilder.ToString(), Gui.HighlightText(turnCount.ToString()));
 	}
 
 	/// <summary>
