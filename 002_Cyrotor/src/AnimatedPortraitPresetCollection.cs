@@ -9,12 +9,12 @@ public class AnimatedPortraitPresetCollection : ScriptableObject
     public string[] GetPresetNameList()
     {
         // Presets must be non-null, and the names come out in list order.
-        string[] list = new string[Presets.Count];
-        for (int i = 0; i < list.Length; i++)
+        string[] presetNames = new string[Presets.Count];
+        for (int i = 0; i < presetNames.Length; i++)
         {
-            list[i] = Presets[i].Name;
+            presetNames[i] = Presets[i].Name;
         }
-        return list;
+        return presetNames;
     }
 
     /// <summary>

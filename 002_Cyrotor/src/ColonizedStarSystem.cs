@@ -4975,16 +4975,16 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         {
             if (this.cachedAllImprovements == null)
             {
-                List<Improvement> list = new List<Improvement>();
+                List<Improvement> allImprovements = new List<Improvement>();
                 for (int index = 0; index < this.starSystemImprovements.Count; index++)
                 {
-                    list.Add(this.starSystemImprovements[index]);
+                    allImprovements.Add(this.starSystemImprovements[index]);
                 }
                 for (int index = 0; index < this.recipeImprovements.Count; index++)
                 {
-                    list.Add(this.recipeImprovements[index]);
+                    allImprovements.Add(this.recipeImprovements[index]);
                 }
-                this.cachedAllImprovements = list.AsReadOnly();
+                this.cachedAllImprovements = allImprovements.AsReadOnly();
             }
             return this.cachedAllImprovements;
         }
