@@ -88,12 +88,12 @@ public class VictoryScreenGraph : GuiBehaviour
 	{
 		Gui.Assert(this.rawValues.ContainsKey(figureName));
 		float valueRange = maxValue - minValue;
-		float[] array = this.rawValues[figureName];
+		float[] figureValues = this.rawValues[figureName];
 		Vector2[] points = this.Polyline.Points;
 		for (int i = 0; i < this.turnCount; i++)
 		{
 			// For example, min 0, max 200 and value 50 give 0.25, which is drawn at y 0.75.
-			float normalizedValue = (array[i] - minValue) / valueRange;
+			float normalizedValue = (figureValues[i] - minValue) / valueRange;
 			points[i].y = 1f - normalizedValue;
 		}
 		this.Polyline.ApplyPoints(this.turnCount, this.AnimationDuration);

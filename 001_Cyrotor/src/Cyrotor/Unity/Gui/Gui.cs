@@ -369,19 +369,19 @@ namespace Cyrotor.Unity.Gui
 				});
 				return fallbackTexture ?? Texture2D.whiteTexture;
 			}
-			string text = guiElement.Icons[size];
+			string iconPath = guiElement.Icons[size];
 			// The indexer returns empty for a size that has no icon, and this case logs no
 			// warning.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(iconPath))
 			{
 				return fallbackTexture ?? Texture2D.whiteTexture;
 			}
-			Texture2D texture2D = AgeManager.Instance.FindDynamicTexture(text, true, false);
+			Texture2D texture2D = AgeManager.Instance.FindDynamicTexture(iconPath, true, false);
 			if (texture2D == null)
 			{
 				global::Cyrotor.Unity.Gui.Gui.LogWarning("Texture '{0}' not found for GuiElement '{1}'", new object[]
 				{
-					text,
+					iconPath,
 					guiElement.Name
 				});
 				return fallbackTexture ?? Texture2D.whiteTexture;
