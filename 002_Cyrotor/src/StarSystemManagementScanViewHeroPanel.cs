@@ -299,7 +299,7 @@ public class StarSystemManagementScanViewHeroPanel : GuiPanel
 			if (fidsiSector.AgeTransform.Visible)
 			{
 				float angle = (minAngle + maxAngle) * 0.5f;
-				string text = this.fidsiTmpValues[i].ToString(0, false, false) + " " + Gui.GetSymbolString(this.fidsiGuiElements[i], true);
+				string fidsiValueText = this.fidsiTmpValues[i].ToString(0, false, false) + " " + Gui.GetSymbolString(this.fidsiGuiElements[i], true);
 				// A midpoint below 180° goes to the right label, appended so entries read in
 				// property order.
 				if (angle < 180f)
@@ -308,17 +308,17 @@ public class StarSystemManagementScanViewHeroPanel : GuiPanel
 					{
 						this.RightFidsiLabel.Text += "\n";
 					}
-					this.RightFidsiLabel.Text += text;
+					this.RightFidsiLabel.Text += fidsiValueText;
 				}
 				else
 				{
 					if (!string.IsNullOrEmpty(LeftFidsiLabel.Text))
 					{
-						text += "\n";
+						fidsiValueText += "\n";
 					}
 					// Left entries are prepended, so a later property appears above an earlier
 					// one.
-					this.LeftFidsiLabel.Text = text + this.LeftFidsiLabel.Text;
+					this.LeftFidsiLabel.Text = fidsiValueText + this.LeftFidsiLabel.Text;
 				}
 			}
 		}

@@ -136,10 +136,10 @@ public class TradeOverviewSidePanel : SidePanel
 		this.activeBranches = 0;
 		this.inactiveBranches = 0;
 		// Copied into a list so it can be counted and indexed more than once.
-		var list = new List<TradingCompanyStructure>(this.DepartmentOfCommerce.EnumerableTradingCompanySubsidiaries);
-		for (int s = 0; s < list.Count; s++)
+		var subsidiaries = new List<TradingCompanyStructure>(this.DepartmentOfCommerce.EnumerableTradingCompanySubsidiaries);
+		for (int s = 0; s < subsidiaries.Count; s++)
 		{
-			var tradingCompanyStructure = list[s];
+			var tradingCompanyStructure = subsidiaries[s];
 			if (tradingCompanyStructure.IsLost || tradingCompanyStructure.IsDisabled)
 			{
 				this.inactiveBranches++;
@@ -154,13 +154,13 @@ public class TradeOverviewSidePanel : SidePanel
 		{
 			activeCompaniesText = activeCompaniesText + "#E73C3C# (" + this.inactiveBranches.ToString() + ")" + Gui.RevertString;
 		}
-		this.NumberOfTradingCompanySubsidiariesValue.Text = Gui.Localize(list.Count > 1 ? "%EconomySideTradeSubsidiariesTitlePlural" : "%EconomySideTradeSubsidiariesTitleSingle", activeCompaniesText, this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanySubsidiaries).ToString(0, false, false));
+		this.NumberOfTradingCompanySubsidiariesValue.Text = Gui.Localize(subsidiaries.Count > 1 ? "%EconomySideTradeSubsidiariesTitlePlural" : "%EconomySideTradeSubsidiariesTitleSingle", activeCompaniesText, this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanySubsidiaries).ToString(0, false, false));
 
-		this.BranchLocationsTable.Visible = list.Count > 0;
+		this.BranchLocationsTable.Visible = subsidiaries.Count > 0;
 		if (this.BranchLocationsTable.Visible)
 		{
-			this.BranchLocationsTable.ReserveChildren(list.Count, this.TradeLocationPrefab, "TradeBranch");
-			this.BranchLocationsTable.RefreshChildrenIList(list, this.RefreshTradeBranch);
+			this.BranchLocationsTable.ReserveChildren(subsidiaries.Count, this.TradeLocationPrefab, "TradeBranch");
+			this.BranchLocationsTable.RefreshChildrenIList(subsidiaries, this.RefreshTradeBranch);
 			this.BranchLocationsTable.ArrangeChildren();
 		}
 
