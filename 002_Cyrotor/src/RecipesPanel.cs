@@ -83,10 +83,10 @@ public class RecipesPanel : GuiPanel
             }
 
             // Every existing line is unbound before the table is rebound.
-            RecipeLine[] array = this.RecipeLinesTable.GetChildren<RecipeLine>(true).ToArray();
-            for (int i = 0; i < array.Length; i++)
+            RecipeLine[] recipeLines = this.RecipeLinesTable.GetChildren<RecipeLine>(true).ToArray();
+            for (int i = 0; i < recipeLines.Length; i++)
             {
-                array[i].Unbind();
+                recipeLines[i].Unbind();
             }
 
             this.RecipeLinesTable.Visible = true;

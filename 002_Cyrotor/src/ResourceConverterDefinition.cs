@@ -84,13 +84,13 @@ public class ResourceConverterDefinition : IDatatableElement
             /// </summary>
             public float GetValue(InterpreterContext interpreterContext)
             {
-                object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
-                if (obj == null || !(obj is float))
+                object executionResult = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+                if (executionResult == null || !(executionResult is float))
                 {
                     Diagnostics.LogWarning("The interpreter has return a null value. InitialValue={0}.", this.initialValue);
                     return 0f;
                 }
-                return (float)obj;
+                return (float)executionResult;
             }
         }
 

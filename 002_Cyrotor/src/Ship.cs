@@ -1597,8 +1597,8 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         ShipDesign latestShipDesign = this.Empire.GetAgency<DepartmentOfDefense>().GetLatestShipDesignOfModel(this.ShipDesign.Model);
         if (latestShipDesign != null)
         {
-            System.Collections.Generic.List<RetrofitCost> list;
-            return DepartmentOfDefense.CanRetrofitShip(this.Empire, this, latestShipDesign, out list, null);
+            System.Collections.Generic.List<RetrofitCost> retrofitCosts;
+            return DepartmentOfDefense.CanRetrofitShip(this.Empire, this, latestShipDesign, out retrofitCosts, null);
         }
 
         return false;
