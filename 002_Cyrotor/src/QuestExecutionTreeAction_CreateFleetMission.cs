@@ -98,7 +98,7 @@ public class QuestExecutionTreeAction_CreateFleetMission : QuestExecutionTreeAct
     public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
     {
         string missionDefinitionName;
-        List<ulong> list = new List<ulong>();
+        List<ulong> missionGUIDs = new List<ulong>();
         IEnumerable<ulong> fleetGUIDs = null;
         IEnumerable<Empire> targetEmpires = null;
         IEnumerable<IGameEntity> targets = null;
@@ -164,11 +164,11 @@ public class QuestExecutionTreeAction_CreateFleetMission : QuestExecutionTreeAct
             // Appended whether or not an order was posted, so the output list stays index-aligned
             // with the input fleets. For example, fleets [7, 0, 9] give three mission GUIDs, but
             // only the first and third have orders.
-            list.Add(missionGUID);
+            missionGUIDs.Add(missionGUID);
         }
         if (this.OutputMissionGUIDs != null)
         {
-            this.OutputMissionGUIDs.OutputVariable.Object = list;
+            this.OutputMissionGUIDs.OutputVariable.Object = missionGUIDs;
         }
         return QuestExecutionState.Success;
     }

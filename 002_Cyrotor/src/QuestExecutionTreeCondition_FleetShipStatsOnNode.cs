@@ -342,11 +342,11 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
       if (fleet.Empire == empire)
       {
         fleetCount++;
-        using (IEnumerator<Ship> enumerator = fleet.ShipsIncludingHero.GetEnumerator())
+        using (IEnumerator<Ship> shipEnumerator = fleet.ShipsIncludingHero.GetEnumerator())
         {
-          while (enumerator.MoveNext())
+          while (shipEnumerator.MoveNext())
           {
-            Ship ship = enumerator.Current;
+            Ship ship = shipEnumerator.Current;
             // Ships without a design are never counted, whatever the filters.
             if (ship.ShipDesign != null)
             {

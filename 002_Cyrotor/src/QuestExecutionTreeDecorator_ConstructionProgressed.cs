@@ -99,8 +99,8 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 		Game.AssertNotNull((object)constructibleElement);
 		if (this.TargetConstruction != null)
 		{
-			string text = null;
-			if (!this.TargetConstruction.TryGetValue<string>(out text))
+			string targetConstructionName = null;
+			if (!this.TargetConstruction.TryGetValue<string>(out targetConstructionName))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction name !", new object[]
 				{
@@ -111,7 +111,7 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				return QuestExecutionState.Running;
 			}
 			// Rejects an empty name before text[0] is read, which would throw.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(targetConstructionName))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction name !", new object[]
 				{
@@ -121,14 +121,14 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				return QuestExecutionState.Running;
 			}
 			// A leading '!' negates the filter. "!Foo" accepts every construction except Foo.
-			if (text[0] == '!')
+			if (targetConstructionName[0] == '!')
 			{
-				if (constructibleElement.Name.Equals(text.Substring(1)))
+				if (constructibleElement.Name.Equals(targetConstructionName.Substring(1)))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (!constructibleElement.Name.Equals(text))
+			else if (!constructibleElement.Name.Equals(targetConstructionName))
 			{
 				return QuestExecutionState.Running;
 			}

@@ -127,15 +127,15 @@ public class QuestStepExecutable : ISerializable
 		}
 		if (definition.StartActions != null)
 		{
-			QuestExecutionTreeAction[] array = new QuestExecutionTreeAction[definition.StartActions.Actions.Length];
+			QuestExecutionTreeAction[] startActions = new QuestExecutionTreeAction[definition.StartActions.Actions.Length];
 			for (int l = 0; l < definition.StartActions.Actions.Length; l++)
 			{
 				// Each step runs its own cloned actions instead of the definition's instances.
 				QuestExecutionTreeAction questExecutionTreeAction = definition.StartActions.Actions[l].Clone() as QuestExecutionTreeAction;
 				Game.AssertNotNull(questExecutionTreeAction);
-				array[l] = questExecutionTreeAction;
+				startActions[l] = questExecutionTreeAction;
 			}
-			StartActions = array;
+			StartActions = startActions;
 		}
 		else
 		{
