@@ -33,10 +33,10 @@ public class PopulationCard : GuiBehaviour
 	{
 		this.GuiPopulation = guiPopulation;
 		this.TitleLabel.Text = this.GuiPopulation.Title;
-		List<EffectDescription> list = new List<EffectDescription>();
+		List<EffectDescription> effectDescriptions = new List<EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-		simulationEffectParser.ParseDescriptorEffectProvider(this.GuiPopulation, ref list, null, true, false);
-		this.BonusesEffectMapper.LoadEffects(list, true, false, true);
+		simulationEffectParser.ParseDescriptorEffectProvider(this.GuiPopulation, ref effectDescriptions, null, true, false);
+		this.BonusesEffectMapper.LoadEffects(effectDescriptions, true, false, true);
 		this.BonusesGroup.Height = Mathf.Max(this.BonusesTable.Height, 20f);
 		// One table item per will is reserved from WillPrefab before the items are bound.
 		this.WillsTable.ReserveChildren(this.GuiPopulation.GuiDefinition.Wills.Length, this.WillPrefab, "Will");

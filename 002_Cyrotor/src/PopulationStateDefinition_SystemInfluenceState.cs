@@ -20,19 +20,19 @@ public class PopulationStateDefinition_SystemInfluenceState : PopulationStateDef
 		}
 		// The enum value is formatted into the name, so every state other than None needs a
 		// matching definition. A missing one only logs a warning.
-		string text = this.FormatEventName(new object[]
+		string eventName = this.FormatEventName(new object[]
 		{
 			colonizedStarSystem.InfluenceState
 		});
 		PopulationEventDefinition populationEventDefinition = null;
-		if (database.TryGetValue(text, out populationEventDefinition))
+		if (database.TryGetValue(eventName, out populationEventDefinition))
 		{
 			eventService.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
 			return;
 		}
 		global::Cyrotor.Diagnostics.LogWarning((global::Cyrotor.Diagnostics.Flags)8, "'{0}' not found in database.", new object[]
 		{
-			text
+			eventName
 		});
 	}
 }
