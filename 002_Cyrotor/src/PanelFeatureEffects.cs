@@ -38,10 +38,10 @@ public class PanelFeatureEffects : GuiPanelFeature
 				simulationObject = simulationObjectWrapper.SimulationObject;
 			}
 		}
-		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+		List<SimulationEffect.EffectDescription> effectDescriptions = new List<SimulationEffect.EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-		simulationEffectParser.ParseDescriptorEffectProvider(descriptorEffectProvider, ref list, simulationObject, false, false);
-		if (list.Count == 0)
+		simulationEffectParser.ParseDescriptorEffectProvider(descriptorEffectProvider, ref effectDescriptions, simulationObject, false, false);
+		if (effectDescriptions.Count == 0)
 		{
 			base.AgeTransform.Visible = false;
 			return;
@@ -50,12 +50,12 @@ public class PanelFeatureEffects : GuiPanelFeature
 		// kept. The loop runs backwards so RemoveAt does not skip entries.
 		if (this.PropertyFilters != null && this.PropertyFilters.Length > 0)
 		{
-			for (int i = list.Count - 1; i >= 0; i--)
+			for (int i = effectDescriptions.Count - 1; i >= 0; i--)
 			{
 				bool matchesFilter = false;
 				for (int j = 0; j < this.PropertyFilters.Length; j++)
 				{
-					if (list[i].TargetPropertyName == this.PropertyFilters[j].PropertyName)
+					if (effectDescriptions[i].TargetPropertyName == this.PropertyFilters[j].PropertyName)
 					{
 						matchesFilter = true;
 						break;
@@ -63,7 +63,7 @@ public class PanelFeatureEffects : GuiPanelFeature
 				}
 				if (!matchesFilter)
 				{
-					list.RemoveAt(i);
+					effectDescriptions.RemoveAt(i);
 				}
 			}
 		}
@@ -73,7 +73,7 @@ public class PanelFeatureEffects : GuiPanelFeature
 			this.EffectMapper.EffectLinesTable.PixelMarginTop = this.TitleLabel.AgeTransform.Y + this.TitleLabel.AgeTransform.Height + 2f * AgeUtils.CurrentUpscaleFactor();
 		}
 		// OrderByValue decides whether the effect lines are sorted by value.
-		this.EffectMapper.LoadEffects(list, true, false, this.OrderByValue);
+		this.EffectMapper.LoadEffects(effectDescriptions, true, false, this.OrderByValue);
 		base.AgeTransform.FitToLastVisibleChildVertically();
 	}
 }

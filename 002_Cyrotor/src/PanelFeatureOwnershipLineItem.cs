@@ -6,11 +6,11 @@ public class PanelFeatureOwnershipLineItem : GuiBehaviour
 	{
 		this.EmpireLabel.Text = colony.Owner();
 		float ownership = colony.GetOwnership();
-		string text = ownership.ToString(0, true, false);
+		string ownershipText = ownership.ToString(0, true, false);
 		float ownershipPerTurn = colony.GetOwnershipPerTurn();
 		// The per-turn change is appended only when it is non-zero, e.g. "40%" alone, or "40%"
 		// followed by "+5%/[turn]".
-		this.ValueLabel.Text = ((ownershipPerTurn == 0f) ? text : string.Format(PanelFeatureOwnershipLineItem.valueFormat, text, ownershipPerTurn.ToString(0, true, true)));
+		this.ValueLabel.Text = ((ownershipPerTurn == 0f) ? ownershipText : string.Format(PanelFeatureOwnershipLineItem.valueFormat, ownershipText, ownershipPerTurn.ToString(0, true, true)));
 	}
 
 	public AgePrimitiveLabel EmpireLabel;
