@@ -564,10 +564,10 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         // Iterates over a copy so that entries can be removed from the dictionary. Conditions with
         // no definition, or not in the allowed list, are dropped.
-        List<VictoryCondition> list = new List<VictoryCondition>(victoryConditions.Values);
-        for (int i = 0; i < list.Count; i++)
+        List<VictoryCondition> existingConditions = new List<VictoryCondition>(victoryConditions.Values);
+        for (int i = 0; i < existingConditions.Count; i++)
         {
-            VictoryCondition victoryCondition = list[i];
+            VictoryCondition victoryCondition = existingConditions[i];
             if (victoryCondition.Definition == null || !allowedVictories.Contains(victoryCondition.VictoryConditionDefinitionName))
             {
                 victoryConditions.Remove(victoryCondition.VictoryConditionDefinitionName);

@@ -60,10 +60,10 @@ public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 		{
 			writer.Write(true);
 			writer.Write(this.ShipAmountsByName.Count);
-			foreach (KeyValuePair<StaticString, int> keyValuePair in this.ShipAmountsByName)
+			foreach (KeyValuePair<StaticString, int> shipAmount in this.ShipAmountsByName)
 			{
-				writer.Write(keyValuePair.Key);
-				writer.Write(keyValuePair.Value);
+				writer.Write(shipAmount.Key);
+				writer.Write(shipAmount.Value);
 			}
 			writer.Write((ulong)this.FleetGUID);
 			writer.Write((ulong)this.MissionGUID);
