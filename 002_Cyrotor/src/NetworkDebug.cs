@@ -233,12 +233,12 @@ public class NetworkDebug
 		{
 			return false;
 		}
-		string text = System.IO.Path.Combine(Application.GameDirectory, "netd.json");
-		if (!File.Exists(text))
+		string configFilePath = System.IO.Path.Combine(Application.GameDirectory, "netd.json");
+		if (!File.Exists(configFilePath))
 		{
 			return false;
 		}
-		this.LoadConfigFile(text);
+		this.LoadConfigFile(configFilePath);
 		// Files are applied in list order, so a later file overrides values set by earlier ones.
 		// The loop re-reads this.Includes on every pass.
 		if (this.Includes != null && this.Includes.Length > 0)

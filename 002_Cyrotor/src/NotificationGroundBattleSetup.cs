@@ -164,18 +164,18 @@ public class NotificationGroundBattleSetup : NotificationBattleSetupCommon
 		bool playerNotAttacker = this.GroundBattle.AttackerEmpire != Gui.PlayerEmpire;
 		Empire empire = playerNotAttacker ? this.GroundBattle.DisplayedAttackerEmpire : this.GroundBattle.DefenderEmpire;
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
-		string text;
+		string leaderAndFaction;
 		if (playerNotAttacker)
 		{
-			text = guiEmpire.GetLeaderAndFaction(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, true);
+			leaderAndFaction = guiEmpire.GetLeaderAndFaction(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, true);
 		}
 		else
 		{
-			text = guiEmpire.GetLeaderAndFaction(this.GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, true);
+			leaderAndFaction = guiEmpire.GetLeaderAndFaction(this.GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, true);
 		}
 		return Gui.Localize(this.guiElement.Description, new object[]
 		{
-			text,
+			leaderAndFaction,
 			Gui.HighlightText(this.GroundBattle.DefenderNode.LocalizedName)
 		});
 	}

@@ -91,12 +91,12 @@ public class NotificationQuestCompleted : NotificationQuest
 
 	public override string GetTitle()
 	{
-		Cyrotor.StaticString text = this.GetRawTitle();
+		Cyrotor.StaticString titleKey = this.GetRawTitle();
 		if (this.Quest.State == QuestState.Failed)
 		{
-			text = NotificationQuestCompleted.QuestFailedTitleLocalization;
+			titleKey = NotificationQuestCompleted.QuestFailedTitleLocalization;
 		}
-		return Gui.Localize(text, new object[]
+		return Gui.Localize(titleKey, new object[]
 		{
 			this.GuiQuest.LocalizedQuestType,
 			this.GuiQuest.Title
