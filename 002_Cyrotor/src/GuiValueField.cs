@@ -477,7 +477,7 @@ public class GuiValueField : GuiBehaviour
     private void UpdateValue()
     {
         float inverseDuration = 1f / this.Duration;
-        string text = string.Empty;
+        string valueText = string.Empty;
         float progress = 0f;
         // Maps time to a blend factor. With duration 1 and time 0.25: Linear gives 0.25,
         // QuadraticIn 0.0625, QuadraticOut 0.5. Any other mode stays at 0 and shows the previous
@@ -503,12 +503,12 @@ public class GuiValueField : GuiBehaviour
         float displayedValue = Mathf.Lerp(this.PreviousValue, this.TargetValue, progress);
         if (this.ValueMode == ValueModeEnum.Custom)
         {
-            text = global::Cyrotor.Extensions.FloatExtensions.ToString(displayedValue,
+            valueText = global::Cyrotor.Extensions.FloatExtensions.ToString(displayedValue,
                 this.ValueDecimals, this.ValuePercent, this.valueSigned);
         }
         else
         {
-            text = Gui.FormatAmount(displayedValue, this.HandleHighAmount, this.ValueForceFloor, this.ValueSigned);
+            valueText = Gui.FormatAmount(displayedValue, this.HandleHighAmount, this.ValueForceFloor, this.ValueSigned);
         }
         // The plain colour is used at either end, when tinting is off, or when nothing changed.
         // Otherwise the gain or loss colour blends toward ValueColor by (2·|0.5−t|)². That gives
@@ -564,12 +564,12 @@ public class GuiValueField : GuiBehaviour
         // appended to the value.
         if (this.deltaLabel != null)
         {
-            this.Label.Text = text;
+            this.Label.Text = valueText;
             this.deltaLabel.Text = deltaText;
         }
         else
         {
-            this.Label.Text = text + deltaText;
+            this.Label.Text = valueText + deltaText;
         }
         if (this.OnAnimationCompleted != null)
         {

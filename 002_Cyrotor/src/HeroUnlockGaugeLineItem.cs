@@ -55,12 +55,12 @@ public class HeroUnlockGaugeLineItem : GuiBehaviour
 			this.guiHeroPropertyClass.Title.ToUpper(),
 			this.ClassGauge.GetPointsStock().ToString(0, false, false)
 		});
-		string text = this.ClassGauge.GetDetails();
-		if (string.IsNullOrEmpty(text))
+		string gaugeDetails = this.ClassGauge.GetDetails();
+		if (string.IsNullOrEmpty(gaugeDetails))
 		{
-			text = Gui.Localize("%AcademySideHeroClassUnlockNoProgressTitle");
+			gaugeDetails = Gui.Localize("%AcademySideHeroClassUnlockNoProgressTitle");
 		}
-		this.guiHeroPropertyClass.AdditionalDescription = "\r\n" + arg + "\r\n" + text;
+		this.guiHeroPropertyClass.AdditionalDescription = "\r\n" + arg + "\r\n" + gaugeDetails;
 		this.ClassIcon.Image = this.guiHeroPropertyClass.GetImage("Small");
 		float classShare = 0f;
 		// The class share is its next-turn points over the gauge total, and stays 0 when that

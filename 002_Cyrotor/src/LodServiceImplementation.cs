@@ -87,12 +87,12 @@ public class LodServiceImplementation : ILodService, IGraphicsService, Cyrotor.U
 	}
 	private void Load()
 	{
-		Array array = Enum.GetValues(typeof(LodContextIndex));
-		this.lodContextValues = new int[array.Length];
+		Array contextIndexValues = Enum.GetValues(typeof(LodContextIndex));
+		this.lodContextValues = new int[contextIndexValues.Length];
 		int maxContextValue = -1;
 		for (int i = 0; i < this.lodContextValues.Length; i++)
 		{
-			int contextValue = (int)array.GetValue(i);
+			int contextValue = (int)contextIndexValues.GetValue(i);
 			this.lodContextValues[i] = contextValue;
 			maxContextValue = ((contextValue <= maxContextValue) ? maxContextValue : contextValue);
 		}
