@@ -763,13 +763,13 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		// with an invalid design, the list stays empty and the no-cost text is used.
 		bool hasFailure = false;
 		List<FailureInfo> failureInfos = new List<FailureInfo>();
-		List<RetrofitCost> list = new List<RetrofitCost>();
+		List<RetrofitCost> retrofitCosts = new List<RetrofitCost>();
 		if (!this.GuiShipDesign.ShipDesign.IsValid)
 		{
 			FailureInfo.Add(FailureFlags.ShipDesignIsInvalid, failureInfos);
 			hasFailure = true;
 		}
-		else if (this.GuiShip != null && !DepartmentOfDefense.CanRetrofitShip(this.InspectedEmpire, this.GuiShip.Ship, this.GuiShipDesign.ShipDesign, out list, failureInfos))
+		else if (this.GuiShip != null && !DepartmentOfDefense.CanRetrofitShip(this.InspectedEmpire, this.GuiShip.Ship, this.GuiShipDesign.ShipDesign, out retrofitCosts, failureInfos))
 		{
 			hasFailure = true;
 		}
@@ -779,22 +779,22 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			hasFailure = true;
 		}
 		button.Enable = (!hasFailure && Gui.GuiGameWindowService.IsCurrentClientStateReady());
-		string text;
-		if (list == null || list.Count == 0)
+		string tooltipText;
+		if (retrofitCosts == null || retrofitCosts.Count == 0)
 		{
 			// The key is built from the piece. For example, "ShipDesignApplyDesign" becomes
 			// "%ShipDesignApplyDesignNoCostDescription", or "%ShipDesignApplyDesignDescription"
 			// when there are costs.
-			text = Gui.Localize("%" + descriptionPiece + "NoCostDescription");
+			tooltipText = Gui.Localize("%" + descriptionPiece + "NoCostDescription");
 		}
 		else
 		{
-			text = Gui.Localize("%" + descriptionPiece + "Description", new object[]
+			tooltipText = Gui.Localize("%" + descriptionPiece + "Description", new object[]
 			{
-				Gui.FormatCosts(list.ToArray(), Gui.PlayerEmpire, null)
+				Gui.FormatCosts(retrofitCosts.ToArray(), Gui.PlayerEmpire, null)
 			});
 		}
-		button.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, failureInfos);
+		button.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(tooltipText, failureInfos);
 	}
 
 	/// <summary>
@@ -851,9 +851,9 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 				this.guiEditionModulesByFamilies[moduleDefinition.Family].Add(GuiModule.Create(moduleDefinition, new List<FailureInfo>()));
 			}
 		}
-		foreach (KeyValuePair<StaticString, List<GuiEditionModule>> keyValuePair in this.guiEditionModulesByFamilies)
+		foreach (KeyValuePair<StaticString, List<GuiEditionModule>> familyModules in this.guiEditionModulesByFamilies)
 		{
-			keyValuePair.Value.Sort(new Comparison<GuiEditionModule>(this.HighestLevelModuleFirstComparison));
+			familyModules.Value.Sort(new Comparison<GuiEditionModule>(this.HighestLevelModuleFirstComparison));
 		}
 	}
 
@@ -895,9 +895,9 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		// This list is reused for every module. CanShowModule clears it first, so each module only
 		// gets its own failures.
 		List<StaticString> failureInfos = new List<StaticString>();
-		foreach (KeyValuePair<StaticString, List<GuiEditionModule>> keyValuePair in this.guiEditionModulesByFamilies)
+		foreach (KeyValuePair<StaticString, List<GuiEditionModule>> familyModules in this.guiEditionModulesByFamilies)
 		{
-			List<GuiEditionModule> value = keyValuePair.Value;
+			List<GuiEditionModule> value = familyModules.Value;
 			int highestLevelShown = 0;
 			for (int i = 0; i < value.Count; i++)
 			{
@@ -1307,33 +1307,33 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			if (dictionary.Count > 0)
 			{
 				this.ConstructionCostGroup.Visible = true;
-				List<Pair<Gui.CostProperties, float>> list = new List<Pair<Gui.CostProperties, float>>();
+				List<Pair<Gui.CostProperties, float>> mainCosts = new List<Pair<Gui.CostProperties, float>>();
 				float industryCost = 0f;
 				// Both templates are used as lookup keys into the merged cost dictionary. Removing
 				// each one after copying keeps it out of the strategic group.
 				if (dictionary.TryGetValue(this.industryCostPropertiesTemplate, out industryCost))
 				{
-					list.Add(new Pair<Gui.CostProperties, float>(this.industryCostPropertiesTemplate, industryCost));
+					mainCosts.Add(new Pair<Gui.CostProperties, float>(this.industryCostPropertiesTemplate, industryCost));
 					dictionary.Remove(this.industryCostPropertiesTemplate);
 				}
 				float essenceCost = 0f;
 				if (dictionary.TryGetValue(this.essenceCostPropertiesTemplate, out essenceCost))
 				{
-					list.Add(new Pair<Gui.CostProperties, float>(this.essenceCostPropertiesTemplate, essenceCost));
+					mainCosts.Add(new Pair<Gui.CostProperties, float>(this.essenceCostPropertiesTemplate, essenceCost));
 					dictionary.Remove(this.essenceCostPropertiesTemplate);
 				}
-				this.ConstructionCostMainGroup.ReserveChildren(list.Count, this.ResourceItemLargePrefab, "ConstructionMainCosts");
-				this.ConstructionCostMainGroup.RefreshChildrenIList<Pair<Gui.CostProperties, float>>(list, new AgeTransform.RefreshTableItem<Pair<Gui.CostProperties, float>>(this.RefreshConstructionCostItem));
+				this.ConstructionCostMainGroup.ReserveChildren(mainCosts.Count, this.ResourceItemLargePrefab, "ConstructionMainCosts");
+				this.ConstructionCostMainGroup.RefreshChildrenIList<Pair<Gui.CostProperties, float>>(mainCosts, new AgeTransform.RefreshTableItem<Pair<Gui.CostProperties, float>>(this.RefreshConstructionCostItem));
 				this.ConstructionCostMainGroup.ArrangeChildren(false);
-				Pair<Gui.CostProperties, float>[] array = new Pair<Gui.CostProperties, float>[dictionary.Count];
+				Pair<Gui.CostProperties, float>[] strategicCosts = new Pair<Gui.CostProperties, float>[dictionary.Count];
 				int costIndex = 0;
-				foreach (KeyValuePair<Gui.CostProperties, float> keyValuePair in dictionary)
+				foreach (KeyValuePair<Gui.CostProperties, float> mergedCost in dictionary)
 				{
-					array[costIndex++] = new Pair<Gui.CostProperties, float>(keyValuePair.Key, keyValuePair.Value);
+					strategicCosts[costIndex++] = new Pair<Gui.CostProperties, float>(mergedCost.Key, mergedCost.Value);
 				}
-				Array.Sort<Pair<Gui.CostProperties, float>>(array, (Pair<Gui.CostProperties, float> lhs, Pair<Gui.CostProperties, float> rhs) => lhs.First.ResourceName.CompareTo(rhs.First.ResourceName));
-				this.ConstructionCostStrategyGroup.ReserveChildren(array.Length, this.ResourceItemPrefab, "ConstructionStratCosts");
-				this.ConstructionCostStrategyGroup.RefreshChildrenArray<Pair<Gui.CostProperties, float>>(array, new AgeTransform.RefreshTableItem<Pair<Gui.CostProperties, float>>(this.RefreshConstructionCostItem));
+				Array.Sort<Pair<Gui.CostProperties, float>>(strategicCosts, (Pair<Gui.CostProperties, float> lhs, Pair<Gui.CostProperties, float> rhs) => lhs.First.ResourceName.CompareTo(rhs.First.ResourceName));
+				this.ConstructionCostStrategyGroup.ReserveChildren(strategicCosts.Length, this.ResourceItemPrefab, "ConstructionStratCosts");
+				this.ConstructionCostStrategyGroup.RefreshChildrenArray<Pair<Gui.CostProperties, float>>(strategicCosts, new AgeTransform.RefreshTableItem<Pair<Gui.CostProperties, float>>(this.RefreshConstructionCostItem));
 				this.ConstructionCostStrategyGroup.ArrangeChildren(false);
 				this.ConstructionCostGroup.Height = Mathf.Max(this.ConstructionCostStrategyGroup.Height, this.ConstructionCostMainGroup.Height);
 			}
