@@ -364,16 +364,16 @@ public class RuntimeState_Lobby : RuntimeState
 			}
 			return;
 		}
-		List<LobbySlot> list = new List<LobbySlot>();
+		List<LobbySlot> occupiedSlots = new List<LobbySlot>();
         for (int i = count; i < lobbySlotController.Count; i++)
 		{
             if (!lobbySlotController[i].IsFree)
 			{
-                list.Add(lobbySlotController[i]);
+                occupiedSlots.Add(lobbySlotController[i]);
 			}
 		}
         lobbySlotController.RefreshLobbySlotCount(count);
-		foreach (LobbySlot occupiedSlot in list)
+		foreach (LobbySlot occupiedSlot in occupiedSlots)
 		{
 			if (this.AttributeSlotToUser(occupiedSlot.SteamIDMember))
 			{
@@ -388,8 +388,8 @@ public class RuntimeState_Lobby : RuntimeState
 				{
 					occupiedSlot.SteamIDMember
 				});
-				string text = string.Format("k:/{0}/{1}", occupiedSlot.SteamIDMember, "%KickReasonCouldNotRelocate");
-				this.Session.SendLobbyChatMessage(text);
+				string kickMessage = string.Format("k:/{0}/{1}", occupiedSlot.SteamIDMember, "%KickReasonCouldNotRelocate");
+				this.Session.SendLobbyChatMessage(kickMessage);
 			}
 		}
         foreach (LobbySlot lobbySlot in lobbySlotController)
@@ -527,7 +527,7 @@ public class RuntimeState_Lobby : RuntimeState
 
 	private void Session_LobbyChatUpdate(object sender, LobbyChatUpdateEventArgs e)
 	{
-        string text = LobbySlot.FindUsername(lobbySlotController, e.SteamIDUserChanged);
+        string username = LobbySlot.FindUsername(lobbySlotController, e.SteamIDUserChanged);
 		switch (e.ChatMemberStateChange)
 		{
             case LobbyChatUpdateStateChange.EnteredChat:
@@ -547,7 +547,7 @@ public class RuntimeState_Lobby : RuntimeState
             case LobbyChatUpdateStateChange.Disconnected:
                 Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] player '{0}' has disconnected from the lobby", new object[]
 				{
-					text
+					username
 				});
                 if (this.Session != null && this.Session.IsHosting)
                 {
@@ -557,7 +557,7 @@ public class RuntimeState_Lobby : RuntimeState
             case LobbyChatUpdateStateChange.Kicked:
                 Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] player '{0}' has been kicked from the lobby", new object[]
 				{
-					text
+					username
 				});
                 if (this.Session != null && this.Session.IsHosting)
                 {
@@ -597,32 +597,32 @@ public class RuntimeState_Lobby : RuntimeState
 			bool xACK = false;
 			try
 			{
-				string text = e.Message.Substring(3);
-				string[] array = text.Split(new char[]
+				string queryText = e.Message.Substring(3);
+				string[] queryParts = queryText.Split(new char[]
 				{
 					'/'
 				});
-                if (string.CompareOrdinal(array[0], "join") == 0)
+                if (string.CompareOrdinal(queryParts[0], "join") == 0)
 				{
-					Runtime.Assert(array.Length == 2);
+					Runtime.Assert(queryParts.Length == 2);
 					int wantedSlotIndex;
-					bool parsed = int.TryParse(array[1], out wantedSlotIndex);
+					bool parsed = int.TryParse(queryParts[1], out wantedSlotIndex);
 					Runtime.Assert(parsed);
                     xACK = this.TryChangeSlot(e.SteamIDUser, wantedSlotIndex);
                 }
-                else if (string.CompareOrdinal(array[0], "name") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "name") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
-					bool parsed = int.TryParse(array[1], out slotIndex);
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
 					Runtime.Assert(parsed);
-                    xACK = this.TryChangeName(slotIndex, ref array[2]);
+                    xACK = this.TryChangeName(slotIndex, ref queryParts[2]);
                 }
-                else if (string.CompareOrdinal(array[0], "faction") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "faction") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
-					bool parsed = int.TryParse(array[1], out slotIndex);
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
 					Runtime.Assert(parsed);
 					string factionDescription = null;
 					string factionLocDescription = null;
@@ -636,13 +636,13 @@ public class RuntimeState_Lobby : RuntimeState
                         this.customFactionDescCache[slotIndex] = null;
                         this.customPopCache[slotIndex] = null;
 					}
-                    xACK = this.TryChangeFaction(slotIndex, array[2], factionDescription, factionLocDescription, populationDescription);
+                    xACK = this.TryChangeFaction(slotIndex, queryParts[2], factionDescription, factionLocDescription, populationDescription);
                 }
-                else if (string.CompareOrdinal(array[0], "customfaction") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "customfaction") == 0)
                 {
-                    Runtime.Assert(array.Length == 3);
+                    Runtime.Assert(queryParts.Length == 3);
                     int slotIndex;
-                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    bool parsed = int.TryParse(queryParts[1], out slotIndex);
                     Runtime.Assert(parsed);
                     if (this.customFactionCache.Length <= slotIndex)
                     {
@@ -651,17 +651,17 @@ public class RuntimeState_Lobby : RuntimeState
                         Array.Copy(this.customFactionCache, destinationArray, this.customFactionCache.Length);
                         this.customFactionCache = destinationArray;
                     }
-                    this.customFactionCache[slotIndex] = array[2];
+                    this.customFactionCache[slotIndex] = queryParts[2];
                     xACK = true;
                 }
-                else if (string.CompareOrdinal(array[0], "customfactiondesc") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "customfactiondesc") == 0)
                 {
-                    Runtime.Assert(array.Length >= 3);
+                    Runtime.Assert(queryParts.Length >= 3);
                     int slotIndex;
-                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    bool parsed = int.TryParse(queryParts[1], out slotIndex);
                     Runtime.Assert(parsed);
-                    string[] descriptionParts = new string[array.Length - 2];
-                    Array.Copy(array, 2, descriptionParts, 0, descriptionParts.Length);
+                    string[] descriptionParts = new string[queryParts.Length - 2];
+                    Array.Copy(queryParts, 2, descriptionParts, 0, descriptionParts.Length);
                     string value = string.Join("/", descriptionParts);
                     if (this.customFactionDescCache.Length <= slotIndex)
                     {
@@ -673,11 +673,11 @@ public class RuntimeState_Lobby : RuntimeState
                     this.customFactionDescCache[slotIndex] = value;
                     xACK = true;
                 }
-                else if (string.CompareOrdinal(array[0], "custompop") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "custompop") == 0)
                 {
-                    Runtime.Assert(array.Length > 2);
+                    Runtime.Assert(queryParts.Length > 2);
                     int slotIndex;
-                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    bool parsed = int.TryParse(queryParts[1], out slotIndex);
                     Runtime.Assert(parsed);
                     if (this.customPopCache.Length <= slotIndex)
                     {
@@ -686,56 +686,56 @@ public class RuntimeState_Lobby : RuntimeState
                         Array.Copy(this.customPopCache, destinationArray, this.customPopCache.Length);
                         this.customPopCache = destinationArray;
                     }
-                    this.customPopCache[slotIndex] = array[2];
+                    this.customPopCache[slotIndex] = queryParts[2];
                     xACK = true;
                 }
-                else if (string.CompareOrdinal(array[0], "color") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "color") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
 					int colorIndex;
-					bool parsed = int.TryParse(array[1], out slotIndex);
-					parsed &= int.TryParse(array[2], out colorIndex);
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
+					parsed &= int.TryParse(queryParts[2], out colorIndex);
 					Runtime.Assert(parsed);
                     xACK = this.TryChangeColor(slotIndex, colorIndex);
                 }
-                else if (string.CompareOrdinal(array[0], "lock") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "lock") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
 					bool isLocked;
-					bool parsed = int.TryParse(array[1], out slotIndex);
-					parsed &= bool.TryParse(array[2], out isLocked);
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
+					parsed &= bool.TryParse(queryParts[2], out isLocked);
 					Runtime.Assert(parsed);
                     xACK = this.TryLockSlot(slotIndex, isLocked);
                 }
-                else if (string.CompareOrdinal(array[0], "ready") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "ready") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
 					bool isReady;
-					bool parsed = int.TryParse(array[1], out slotIndex);
-					parsed &= bool.TryParse(array[2], out isReady);
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
+					parsed &= bool.TryParse(queryParts[2], out isReady);
 					Runtime.Assert(parsed);
                     xACK = this.TryReadySlot(slotIndex, isReady);
                 }
-                else if (string.CompareOrdinal(array[0], "factionSkin") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "factionSkin") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
 					string factionCustomSkin;
-					bool parsed = int.TryParse(array[1], out slotIndex);
-					factionCustomSkin = array[2];
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
+					factionCustomSkin = queryParts[2];
 					Runtime.Assert(parsed);
                     xACK = this.TryChangeFactionShipsCustomSkin(slotIndex, factionCustomSkin);
                 }
-                else if (string.CompareOrdinal(array[0], "heroSkin") == 0)
+                else if (string.CompareOrdinal(queryParts[0], "heroSkin") == 0)
 				{
-					Runtime.Assert(array.Length == 3);
+					Runtime.Assert(queryParts.Length == 3);
 					int slotIndex;
 					string heroesCustomSkin;
-					bool parsed = int.TryParse(array[1], out slotIndex);
-					heroesCustomSkin = array[2];
+					bool parsed = int.TryParse(queryParts[1], out slotIndex);
+					heroesCustomSkin = queryParts[2];
 					Runtime.Assert(parsed);
                     xACK = this.TryChangeHeroShipsCustomSkin(slotIndex, heroesCustomSkin);
                 }
@@ -1106,11 +1106,11 @@ public class RuntimeState_Lobby : RuntimeState
 					username
 				});
 				Gui.PlaySound(2151087825u);
-                using (IEnumerator<LobbySlot> enumerator = lobbySlotController.GetEnumerator())
+                using (IEnumerator<LobbySlot> slotEnumerator = lobbySlotController.GetEnumerator())
                 {
-                    while (enumerator.MoveNext())
+                    while (slotEnumerator.MoveNext())
                     {
-                        LobbySlot lobbySlot = enumerator.Current;
+                        LobbySlot lobbySlot = slotEnumerator.Current;
                         this.Session.ReplicateLobbySlot(lobbySlot);
                     }
                     return;
