@@ -206,14 +206,14 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             }
             if (fleet != null)
             {
-                GameEntityGUID[] array = new GameEntityGUID[fleet.ShipsCount];
+                GameEntityGUID[] shipGuids = new GameEntityGUID[fleet.ShipsCount];
                 int shipIndex = 0;
                 foreach (Ship ship in fleet.Ships)
                 {
-                    array[shipIndex] = ship.GUID;
+                    shipGuids[shipIndex] = ship.GUID;
                     shipIndex++;
                 }
-                OrderScrapShips scrapOrder = new OrderScrapShips(minorEmpire.Index, array, false, true);
+                OrderScrapShips scrapOrder = new OrderScrapShips(minorEmpire.Index, shipGuids, false, true);
                 minorEmpire.PlayerControllers.Server.PostOrder(scrapOrder);
             }
             else
@@ -297,12 +297,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                         // Retrofitting never adds ships. Example: 5 needed designs and a fleet of
                         // 3 use the first 3 names.
                         int retrofitShipCount = Math.Min(minorData.PickedMission.NeededShips.Length, fleet.ShipsCount);
-                        StaticString[] array = new StaticString[retrofitShipCount];
-                        for (int j = 0; j < array.Length; j++)
+                        StaticString[] neededShipNames = new StaticString[retrofitShipCount];
+                        for (int j = 0; j < neededShipNames.Length; j++)
                         {
-                            array[j] = minorData.PickedMission.NeededShips[j].Name;
+                            neededShipNames[j] = minorData.PickedMission.NeededShips[j].Name;
                         }
-                        Order item = new OrderRetrofitMinorFleet(minorEmpire.Index, fleet.GUID, array, name);
+                        Order item = new OrderRetrofitMinorFleet(minorEmpire.Index, fleet.GUID, neededShipNames, name);
                         minorEmpire.PlayerControllers.Server.PostOrder(item);
                         OrderCreateFleetMission missionOrder = new OrderCreateFleetMission(minorData.PickedMission.FleetMissionDefinition.Name, fleet.GUID, new GameEntityGUID[0], new GameEntityGUID[0]);
                         minorEmpire.PlayerControllers.Server.PostOrder(missionOrder);
@@ -366,7 +366,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 }
             }
         }
-        List<StaticString> list = new List<StaticString>();
+        List<StaticString> boughtImprovementNames = new List<StaticString>();
         bool canBuyImprovements = true;
         float totalWithdrawal = 0f;
         if (homeSystem.PopulationCount >= homeSystem.MaximumPopulationCount && homeSystem.PlanetsColonized.Count < homeSystem.Node.Planets.Count)
@@ -432,7 +432,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 if (canBuyImprovements)
                 {
                     totalWithdrawal = newTotalWithdrawal;
-                    list.Add(minorData.PickedImprovement.Name);
+                    boughtImprovementNames.Add(minorData.PickedImprovement.Name);
                     minorData.PickedImprovement = null;
                 }
             }
@@ -446,9 +446,9 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         // where the colonization found nothing affordable.
         if (totalWithdrawal < 0f && minorEmpire.PlayerControllers.Server != null)
         {
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < boughtImprovementNames.Count; k++)
             {
-                StaticString name = list[k];
+                StaticString name = boughtImprovementNames[k];
                 // Bought improvements are spawned on the home system, not on a planet.
                 OrderSpawnImprovement spawnOrder = new OrderSpawnImprovement(minorEmpire.Index, homeSystem.GUID, name);
                 minorEmpire.PlayerControllers.Server.PostOrder(spawnOrder);
@@ -597,22 +597,22 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     private List<GameEntityGUID> GetShipsFittingComposition(List<Ship> ships, ShipDesignDefinition[] composition)
     {
         Game.AssertNotNull(composition);
-        List<Ship> list = new List<Ship>(ships);
+        List<Ship> remainingShips = new List<Ship>(ships);
         List<GameEntityGUID> result = new List<GameEntityGUID>();
         for (int i = 0; i < composition.Length; i++)
         {
             ShipDesignDefinition shipDesignDefinition = composition[i];
             Game.AssertNotNull(shipDesignDefinition);
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < remainingShips.Count; j++)
             {
-                Ship ship = list[j];
+                Ship ship = remainingShips[j];
                 Game.AssertNotNull(ship);
                 if (ship.ShipDesign != null)
                 {
                     if (shipDesignDefinition.Name == ship.ShipDesign.DefaultName)
                     {
-                        result.Add(list[j].GUID);
-                        list.RemoveAt(j);
+                        result.Add(remainingShips[j].GUID);
+                        remainingShips.RemoveAt(j);
                         break;
                     }
                 }
@@ -628,21 +628,21 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     /// </summary>
     private List<ShipDesignDefinition> GetMissingShipsFromComposition(List<Ship> ships, ShipDesignDefinition[] composition)
     {
-        List<ShipDesignDefinition> list = new List<ShipDesignDefinition>(composition);
+        List<ShipDesignDefinition> missingShips = new List<ShipDesignDefinition>(composition);
         for (int i = 0; i < ships.Count; i++)
         {
             ShipDesign shipDesign = ships[i].ShipDesign;
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < missingShips.Count; j++)
             {
-                ShipDesignDefinition shipDesignDefinition = list[j];
+                ShipDesignDefinition shipDesignDefinition = missingShips[j];
                 if (shipDesignDefinition.Name == shipDesign.DefaultName)
                 {
-                    list.RemoveAt(j);
+                    missingShips.RemoveAt(j);
                     break;
                 }
             }
         }
-        return list;
+        return missingShips;
     }
 
     void IMinorManagementService.OnServerBeginTurn()
@@ -771,10 +771,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     {
         // Works on a snapshot, so the loop is not disturbed if the repository changes while
         // cancellations are posted.
-        FleetMission[] array = Enumerable.ToArray<FleetMission>(this.fleetMissionRepositoryService.Target);
-        for (int i = 0; i < array.Length; i++)
+        FleetMission[] fleetMissions = Enumerable.ToArray<FleetMission>(this.fleetMissionRepositoryService.Target);
+        for (int i = 0; i < fleetMissions.Length; i++)
         {
-            FleetMission fleetMission = array[i];
+            FleetMission fleetMission = fleetMissions[i];
             if (fleetMission.OwnerEmpireGUID == minorEmpire.GUID)
             {
                 OrderCancelFleetMission item = new OrderCancelFleetMission(fleetMission.GUID);
@@ -850,10 +850,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 minorData.PickedMission = null;
             }
             bool noMissionCancelled = true;
-            FleetMission[] array = Enumerable.ToArray<FleetMission>(this.fleetMissionRepositoryService.Target);
-            for (int i = 0; i < array.Length; i++)
+            FleetMission[] fleetMissions = Enumerable.ToArray<FleetMission>(this.fleetMissionRepositoryService.Target);
+            for (int i = 0; i < fleetMissions.Length; i++)
             {
-                FleetMission fleetMission = array[i];
+                FleetMission fleetMission = fleetMissions[i];
                 if (fleetMission.OwnerEmpireGUID == empire.GUID)
                 {
                     if (!stateDefinition.AllowsMission(fleetMission.Definition))
@@ -999,7 +999,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         string stress = string.Empty;
         string stateName = string.Empty;
         string pickedImprovement = string.Empty;
-        string[] array = new string[0];
+        string[] pickedShipNames = new string[0];
         string pickedMission = string.Empty;
         float shipsPrice = 0f;
         if (departmentOfAutomation != null)
@@ -1027,14 +1027,14 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             }
             if (minorData.PickedMission != null && minorData.PickedMission.NeededShips != null)
             {
-                array = new string[minorData.PickedMission.NeededShips.Length];
+                pickedShipNames = new string[minorData.PickedMission.NeededShips.Length];
                 ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
                 for (int i = 0; i < minorData.PickedMission.NeededShips.Length; i++)
                 {
-                    array[i] = minorData.PickedMission.NeededShips[i].Name;
+                    pickedShipNames[i] = minorData.PickedMission.NeededShips[i].Name;
                     if (homeSystem != null)
                     {
-                        ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, array[i]);
+                        ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, pickedShipNames[i]);
                         if (shipDesignByDefinitionName != null)
                         {
                             // ShipsPrice is the positive buyout total of all needed ships, not
@@ -1051,7 +1051,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             StateName = stateName,
             PickedImprovement = pickedImprovement,
             PickedMission = pickedMission,
-            PickedShips = array,
+            PickedShips = pickedShipNames,
             ShipsPrice = shipsPrice
         };
         return result;
