@@ -144,9 +144,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             this.gameEntityRepositoryService.Target.Unregister(questToUnregister);
 		}
 		this.State.VariableRepository.Release();
-		foreach (KeyValuePair<int, QuestVariableRepository> keyValuePair in this.State.GlobalQuestVariables)
+		foreach (KeyValuePair<int, QuestVariableRepository> globalVariablesEntry in this.State.GlobalQuestVariables)
 		{
-			keyValuePair.Value.Release();
+			globalVariablesEntry.Value.Release();
 		}
 		this.State.GlobalQuestVariables.Clear();
 		this.State.Targets.Clear();
@@ -292,7 +292,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
 	private List<QuestReward> DebugGetRewardsFromQuest(QuestDefinition definition, Empire empire)
 	{
-		List<QuestReward> list = new List<QuestReward>();
+		List<QuestReward> debugRewards = new List<QuestReward>();
 		// Always empty, so rewards that read a DropVar find no variable and log an error.
 		List<QuestVariableRepository> emptyVariableRepositories = new List<QuestVariableRepository>();
 		for (int i = 0; i < definition.Steps.Length; i++)
@@ -305,7 +305,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					for (int j = 0; j < questStepDefinition.Rewards.Length; j++)
 					{
 						QuestRewardDefinition questRewardDefinition = questStepDefinition.Rewards[j];
-						this.DebugEvaluateReward(questRewardDefinition, definition, empire, ref list, emptyVariableRepositories);
+						this.DebugEvaluateReward(questRewardDefinition, definition, empire, ref debugRewards, emptyVariableRepositories);
 					}
 				}
 				// Step Rewards may be null, but ObjectiveSets is read without a check and must be
@@ -318,13 +318,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 						for (int l = 0; l < questObjectiveSetDefinition.Rewards.Length; l++)
 						{
 							QuestRewardDefinition objectiveSetRewardDefinition = questObjectiveSetDefinition.Rewards[l];
-							this.DebugEvaluateReward(objectiveSetRewardDefinition, definition, empire, ref list, emptyVariableRepositories);
+							this.DebugEvaluateReward(objectiveSetRewardDefinition, definition, empire, ref debugRewards, emptyVariableRepositories);
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return debugRewards;
 	}
 
 	private void DebugEvaluateReward(QuestRewardDefinition rewardDefinition, QuestDefinition definition, Empire empire, ref List<QuestReward> rewards, List<QuestVariableRepository> dummy)
@@ -432,9 +432,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			}
 		}
 		QuestManager.orderedMarkers.Clear();
-		foreach (KeyValuePair<ulong, List<QuestMarker>> keyValuePair in this.questMarkersByTarget)
+		foreach (KeyValuePair<ulong, List<QuestMarker>> targetMarkers in this.questMarkersByTarget)
 		{
-			QuestManager.orderedMarkers.AddRange(keyValuePair.Value);
+			QuestManager.orderedMarkers.AddRange(targetMarkers.Value);
 		}
 		QuestManager.orderedMarkers.Sort((QuestMarker left, QuestMarker right) => left.GUID.CompareTo(right.GUID));
 		for (int j = 0; j < QuestManager.orderedMarkers.Count; j++)
@@ -493,9 +493,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				}
 			}
 			QuestManager.orderedMarkers.Clear();
-			foreach (KeyValuePair<ulong, List<QuestMarker>> keyValuePair in this.questMarkersByTarget)
+			foreach (KeyValuePair<ulong, List<QuestMarker>> targetMarkers in this.questMarkersByTarget)
 			{
-				QuestManager.orderedMarkers.AddRange(keyValuePair.Value);
+				QuestManager.orderedMarkers.AddRange(targetMarkers.Value);
 			}
 			QuestManager.orderedMarkers.Sort((QuestMarker left, QuestMarker right) => left.GUID.CompareTo(right.GUID));
 			List<QuestMarker> markers = QuestManager.orderedMarkers;
@@ -593,10 +593,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		if (questPrerequisiteArray != null && questPrerequisiteArray.Length != 0)
 		{
 			PrerequisiteContext prerequisiteContext = new PrerequisiteContext();
-			object obj = this.interpreterContext;
+			object interpreterContextLock = this.interpreterContext;
 			// The interpreter context is one shared instance, so it is locked and cleared before
 			// this quest's variables are loaded. The early return inside still releases the lock.
-			lock (obj)
+			lock (interpreterContextLock)
 			{
 				this.interpreterContext.Clear();
 				prerequisiteContext.InterpreterContext = this.interpreterContext;
@@ -699,7 +699,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		else
 		{
 			int picks = rewardDefinition.Picks;
-			List<IDroppable> list = new List<IDroppable>();
+			List<IDroppable> droppedItems = new List<IDroppable>();
 			if (!string.IsNullOrEmpty(rewardDefinition.DropVar))
 			{
 				QuestVariable questVariable = null;
@@ -734,7 +734,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					}
 					else
 					{
-						list.AddRange(enumerable);
+						droppedItems.AddRange(enumerable);
 					}
 				}
 			}
@@ -742,9 +742,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			{
 				// With no DropVar the loot comes from the droplist. Picks of 0 lets the droplist
 				// choose how many.
-				this.questManagementService.Target.Drop(rewardDefinition.Droplist, list, picks, empire, new object[0]);
+				this.questManagementService.Target.Drop(rewardDefinition.Droplist, droppedItems, picks, empire, new object[0]);
 			}
-			IDroppable[] loot = list.ToArray();
+			IDroppable[] loot = droppedItems.ToArray();
 			string localizationKey = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewLocalizationKey : rewardDefinition.LocalizationKey;
 			string descriptionLocalizationKey = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewDescriptionLocalizationKey : rewardDefinition.DescriptionLocalizationKey;
 			// A reward is kept if it has loot or a localization key. With neither, it is logged
