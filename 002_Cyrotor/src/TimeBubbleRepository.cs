@@ -52,15 +52,15 @@ public class TimeBubbleRepository : GameAncillary, ITimeBubbleRepositoryService,
 	{
 		IGameEntityRepositoryService gameEntityRepositoryService = this.gameEntityRepositoryWk.Target;
 		Game.AssertNotNull(gameEntityRepositoryService);
-		List<GameEntityGUID> list = null;
-		if (!this.timeBubblesGuidByNodePosition.TryGetValue(position, out list))
+		List<GameEntityGUID> bubbleGuids = null;
+		if (!this.timeBubblesGuidByNodePosition.TryGetValue(position, out bubbleGuids))
 		{
 			return null;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < bubbleGuids.Count; i++)
 		{
 			TimeBubble timeBubble = null;
-			if (!gameEntityRepositoryService.TryGetValue<TimeBubble>(list[i], out timeBubble))
+			if (!gameEntityRepositoryService.TryGetValue<TimeBubble>(bubbleGuids[i], out timeBubble))
 			{
 				continue;
 			}
@@ -99,16 +99,16 @@ public class TimeBubbleRepository : GameAncillary, ITimeBubbleRepositoryService,
 
 	public void Register(TimeBubble instance)
 	{
-		List<GameEntityGUID> list = null;
-		if (!this.timeBubblesGuidByNodePosition.TryGetValue(instance.NodePosition, out list))
+		List<GameEntityGUID> bubbleGuids = null;
+		if (!this.timeBubblesGuidByNodePosition.TryGetValue(instance.NodePosition, out bubbleGuids))
 		{
-			list = new List<GameEntityGUID>();
-			this.timeBubblesGuidByNodePosition.Add(instance.NodePosition, list);
+			bubbleGuids = new List<GameEntityGUID>();
+			this.timeBubblesGuidByNodePosition.Add(instance.NodePosition, bubbleGuids);
 		}
 		// A duplicate GUID is only logged. The Add event is still raised.
-		if (!list.Contains(instance.GUID))
+		if (!bubbleGuids.Contains(instance.GUID))
 		{
-			list.Add(instance.GUID);
+			bubbleGuids.Add(instance.GUID);
 		}
 		else
 		{
@@ -125,8 +125,8 @@ public class TimeBubbleRepository : GameAncillary, ITimeBubbleRepositoryService,
 
 	public void Unregister(TimeBubble instance)
 	{
-		List<GameEntityGUID> list = null;
-		if (!this.timeBubblesGuidByNodePosition.TryGetValue(instance.NodePosition, out list) || !list.Remove(instance.GUID))
+		List<GameEntityGUID> bubbleGuids = null;
+		if (!this.timeBubblesGuidByNodePosition.TryGetValue(instance.NodePosition, out bubbleGuids) || !bubbleGuids.Remove(instance.GUID))
 		{
 			Game.LogWarning("Cannot unregister TimeBubble {0}", new object[]
 			{
@@ -135,7 +135,7 @@ public class TimeBubbleRepository : GameAncillary, ITimeBubbleRepositoryService,
 		}
 		// Emptied lists are dropped so the node leaves no key behind. The Remove event fires even
 		// when the unregister failed.
-		if (list != null && list.Count == 0)
+		if (bubbleGuids != null && bubbleGuids.Count == 0)
 		{
 			this.timeBubblesGuidByNodePosition.Remove(instance.NodePosition);
 		}
@@ -152,17 +152,17 @@ public class TimeBubbleRepository : GameAncillary, ITimeBubbleRepositoryService,
 		{
 			Dictionary<NodePosition, List<TimeBubble>> dictionary = new Dictionary<NodePosition, List<TimeBubble>>();
 			dictionary = serializer.SerializeElement<NodePosition, List<TimeBubble>>("TimeBubblesByNodePosition", dictionary);
-			foreach (KeyValuePair<NodePosition, List<TimeBubble>> keyValuePair in dictionary)
+			foreach (KeyValuePair<NodePosition, List<TimeBubble>> nodeBubbles in dictionary)
 			{
-				if (keyValuePair.Value != null)
+				if (nodeBubbles.Value != null)
 				{
-					List<GameEntityGUID> list = new List<GameEntityGUID>();
-					for (int i = 0; i < keyValuePair.Value.Count; i++)
+					List<GameEntityGUID> bubbleGuids = new List<GameEntityGUID>();
+					for (int i = 0; i < nodeBubbles.Value.Count; i++)
 					{
-						list.Add(keyValuePair.Value[i].GUID);
+						bubbleGuids.Add(nodeBubbles.Value[i].GUID);
 					}
 					// Add throws if the same position appears twice in the old save data.
-					this.timeBubblesGuidByNodePosition.Add(keyValuePair.Key, list);
+					this.timeBubblesGuidByNodePosition.Add(nodeBubbles.Key, bubbleGuids);
 				}
 			}
 		}
