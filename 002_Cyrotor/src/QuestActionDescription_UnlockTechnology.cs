@@ -43,9 +43,9 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 
 	public override string BuildContextString()
 	{
-		string text = base.BuildContextString();
+		string contextText = base.BuildContextString();
 		// Falls back to the empire title only when the base class produced no context text.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(contextText))
 		{
 			IGameService gameService = Services.GetService<IGameService>();
 			Game.AssertNotNull(gameService);
@@ -56,7 +56,7 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 			if (this.EmpireIndex >= 0 && this.EmpireIndex < game.Empires.Length)
 			{
 				Empire empire = game.Empires[this.EmpireIndex];
-				text = Gui.Localize("%ClassEmpireTitle") + " " + empire.LocalizedName;
+				contextText = Gui.Localize("%ClassEmpireTitle") + " " + empire.LocalizedName;
 			}
 			else
 			{
@@ -66,12 +66,12 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 				});
 			}
 		}
-		return text;
+		return contextText;
 	}
 
 	public override List<EffectDescription> BuildEffectDescriptions()
 	{
-		List<EffectDescription> list = new List<EffectDescription>();
+		List<EffectDescription> effectDescriptions = new List<EffectDescription>();
 		// An empty ConstructibleName means the entry names the technology. Otherwise it names the
 		// constructible. A failed database lookup is logged and leaves the list empty, never null.
 		if (StaticString.IsNullOrEmpty(this.ConstructibleName))
@@ -81,10 +81,10 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 			ConstructibleElement constructibleElement = null;
 			if (database.TryGetValue(this.TechnologyDefinitionName, out constructibleElement))
 			{
-				string text = Gui.Localize(Gui.GetTitle(this.TechnologyDefinitionName));
-				list.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockTechnologyTitle", new object[]
+				string technologyTitle = Gui.Localize(Gui.GetTitle(this.TechnologyDefinitionName));
+				effectDescriptions.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockTechnologyTitle", new object[]
 				{
-					text
+					technologyTitle
 				})));
 			}
 			else
@@ -103,7 +103,7 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 			if (constructibleDatabase.TryGetValue(this.TechnologyDefinitionName, out unlockedConstructible))
 			{
 				string constructibleTitle = Gui.Localize(Gui.GetTitle(this.ConstructibleName));
-				list.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockConstructibleTitle", new object[]
+				effectDescriptions.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockConstructibleTitle", new object[]
 				{
 					constructibleTitle
 				})));
@@ -116,7 +116,7 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 				});
 			}
 		}
-		return list;
+		return effectDescriptions;
 	}
 
 	/// <summary>
