@@ -34,11 +34,11 @@ public class ElectionLocalPanel : ElectionPanel
             // Later changes to the shared dictionaries in ComputeCounts therefore leave this
             // snapshot unchanged. Keys come from the cumulated dictionary, so the local one must
             // hold every same key or the lookup throws.
-            foreach (KeyValuePair<PoliticsDefinition, int> keyValuePair in cumulatedRepresentativesByPolitics)
+            foreach (KeyValuePair<PoliticsDefinition, int> politicsRepresentatives in cumulatedRepresentativesByPolitics)
             {
-                KeyValuePair<PoliticsDefinition, int[]> value = new KeyValuePair<PoliticsDefinition, int[]>(keyValuePair.Key, new int[2]);
-                value.Value[0] = localRepresentativesByPolitics[keyValuePair.Key];
-                value.Value[1] = cumulatedRepresentativesByPolitics[keyValuePair.Key];
+                KeyValuePair<PoliticsDefinition, int[]> value = new KeyValuePair<PoliticsDefinition, int[]>(politicsRepresentatives.Key, new int[2]);
+                value.Value[0] = localRepresentativesByPolitics[politicsRepresentatives.Key];
+                value.Value[1] = cumulatedRepresentativesByPolitics[politicsRepresentatives.Key];
                 this.PoliticsWithLocalScoresAndCumulatedScores.Add(value);
             }
         }
@@ -312,10 +312,10 @@ public class ElectionLocalPanel : ElectionPanel
         this.representativesCounts.Clear();
         for (int i = 0; i < starSystemElectionInformation.PoliticsWithLocalScoresAndCumulatedScores.Count; i++)
         {
-            KeyValuePair<PoliticsDefinition, int[]> keyValuePair = starSystemElectionInformation.PoliticsWithLocalScoresAndCumulatedScores[i];
-            if (keyValuePair.Value[0] > 0)
+            KeyValuePair<PoliticsDefinition, int[]> politicsScores = starSystemElectionInformation.PoliticsWithLocalScoresAndCumulatedScores[i];
+            if (politicsScores.Value[0] > 0)
             {
-                this.representativesCounts.Add(new Pair<PoliticsDefinition, int>(keyValuePair.Key, keyValuePair.Value[0]));
+                this.representativesCounts.Add(new Pair<PoliticsDefinition, int>(politicsScores.Key, politicsScores.Value[0]));
             }
         }
         this.SystemRepresentativeTable.ReserveChildren(this.representativesCounts.Count, this.SystemRepresentativeItemPrefab, "Item");
