@@ -520,9 +520,9 @@ public class AgeControlTextArea : AgeControl {
 				} else {
 					// Split the text in lines here for better performance as repeatidly calling Label.TextLines is a bad idea
 					int newParagraphCount = 0;
-					string text = this.Label.Text;
+					string labelText = this.Label.Text;
 					for (int i = 0; i < this.cursorPositionInText; ++i) {
-						if (text[i] == '\r') {
+						if (labelText[i] == '\r') {
 							++newParagraphCount;
 						}
 					}
@@ -723,14 +723,14 @@ public class AgeControlTextArea : AgeControl {
 	/// where the next line's first character appears.
 	/// </summary>
 	private int FindCursorTextIndex(int lineIndex, int indexInLine) {
-		string text = Label.Text;
+		string remainingText = Label.Text;
 		int count = Label.TextLines.Count;
 		int index = 0;
 		for (int i = 0; i < lineIndex; ++i) {
 			int length = Label.TextLines[i].Length;
-			int newIndex = text.IndexOf(Label.TextLines[i + 1][0], length);
+			int newIndex = remainingText.IndexOf(Label.TextLines[i + 1][0], length);
 			index += newIndex;
-			text = text.Substring(newIndex);
+			remainingText = remainingText.Substring(newIndex);
 		}
 		// Text that matchs current cursor
 		index += indexInLine;
@@ -756,7 +756,7 @@ public class AgeControlTextArea : AgeControl {
         }
 
 
-		string text = Label.Text;
+		string remainingText = Label.Text;
 		int count = Label.TextLines.Count;
 		int index = 0;
 		lineIndex = 0;
@@ -766,8 +766,8 @@ public class AgeControlTextArea : AgeControl {
 			if (lineIndex < count - 1) {
 				// Line lengths skip the break characters between lines, so the next line's first
 				// character is searched to find the real boundary.
-				length = text.IndexOf(Label.TextLines[lineIndex + 1][0], length);
-				text = text.Substring(length);
+				length = remainingText.IndexOf(Label.TextLines[lineIndex + 1][0], length);
+				remainingText = remainingText.Substring(length);
 				hasNewLine = true;
 			}
 			if (textIndex <= index + length) {
