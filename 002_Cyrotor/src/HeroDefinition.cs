@@ -221,31 +221,31 @@ public class HeroDefinition : HeroSkillProviderDefinition, IDescriptorEffectSetP
             }
 
             // One set is added per target, and only when that target has at least one descriptor.
-            List<DescriptorEffectSet> list = new List<DescriptorEffectSet>();
+            List<DescriptorEffectSet> effectSets = new List<DescriptorEffectSet>();
             if (heroSimulationDescriptors.Count > 0)
             {
-                list.Add(new DescriptorEffectSet("%OnHero", "ClassHero", heroSimulationDescriptors));
+                effectSets.Add(new DescriptorEffectSet("%OnHero", "ClassHero", heroSimulationDescriptors));
             }
 
             if (senateSimulationDescriptors.Count > 0)
             {
-                list.Add(new DescriptorEffectSet("%OnSenate", "ClassCharacterSenator", senateSimulationDescriptors));
+                effectSets.Add(new DescriptorEffectSet("%OnSenate", "ClassCharacterSenator", senateSimulationDescriptors));
             }
 
             if (shipSimulationDescriptors.Count > 0)
             {
-                list.Add(new DescriptorEffectSet("%OnShip", "ClassShip", shipSimulationDescriptors));
+                effectSets.Add(new DescriptorEffectSet("%OnShip", "ClassShip", shipSimulationDescriptors));
             }
 
             if (systemSimulationDescriptors.Count > 0)
             {
-                list.Add(new DescriptorEffectSet("%OnSystem", "ClassColonizedStarSystem", systemSimulationDescriptors));
+                effectSets.Add(new DescriptorEffectSet("%OnSystem", "ClassColonizedStarSystem", systemSimulationDescriptors));
             }
 
             // Null, not an empty list, when no starting skill gives any effect.
-            if (list.Count > 0)
+            if (effectSets.Count > 0)
             {
-                return list;
+                return effectSets;
             }
         }
 
