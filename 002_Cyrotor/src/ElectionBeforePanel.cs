@@ -338,13 +338,13 @@ public class ElectionBeforePanel : ElectionPanel
         // Gui laws are updated from the senate first so the failure flags read below are current.
         Gui.GuiWrapperProviderService.UpdateGuiLaws(senate);
         LawDefinition[] lawDefinitions = SelectedCandidateCard.GuiPolitics.PoliticsDefinition.LawDefinitions;
-        List<GuiLaw> list = new List<GuiLaw>();
+        List<GuiLaw> politicsLaws = new List<GuiLaw>();
         foreach (LawDefinition forcedLawCandidate in lawDefinitions)
         {
             GuiLaw guiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(forcedLawCandidate.Name);
             if (forcedLawCandidate.IsForced && !guiLaw.ActivationFailureFlags.Contains(LawDefinition.Tags.FailureGovernment))
             {
-                list.Add(Gui.GuiWrapperProviderService.GetGuiLaw(forcedLawCandidate.Name));
+                politicsLaws.Add(Gui.GuiWrapperProviderService.GetGuiLaw(forcedLawCandidate.Name));
                 break;
             }
         }
@@ -353,12 +353,12 @@ public class ElectionBeforePanel : ElectionPanel
             GuiLaw optionalGuiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition.Name);
             if (!lawDefinition.IsForced && !optionalGuiLaw.ActivationFailureFlags.Contains(LawDefinition.Tags.Discard))
             {
-                list.Add(optionalGuiLaw);
+                politicsLaws.Add(optionalGuiLaw);
             }
         }
-        list.Sort(lawComparer);
-        PoliticsLawsTable.ReserveChildren(list.Count, PoliticsLawPrefab, "PoliticsLawCard");
-        PoliticsLawsTable.RefreshChildrenIList(list, BindPoliticsLawCard);
+        politicsLaws.Sort(lawComparer);
+        PoliticsLawsTable.ReserveChildren(politicsLaws.Count, PoliticsLawPrefab, "PoliticsLawCard");
+        PoliticsLawsTable.RefreshChildrenIList(politicsLaws, BindPoliticsLawCard);
         PoliticsLawsTable.ArrangeChildren();
         // Scroll bounds are recomputed after the table changes size.
         PoliticsLawsScrollView.OnPositionRecomputed();
