@@ -75,13 +75,13 @@ public class SenatorCard : SenatorBaseCard
 			if (this.RepresentativeGuiHero != null)
 			{
 				this.NoMatchingHeroLabel.Visible = false;
-				List<GuiSkill> list = this.RepresentativeGuiHero.GetSenateGuiSkills().ToList<GuiSkill>();
-				this.NoSkillsLabel.Visible = (list.Count == 0);
+				List<GuiSkill> senateSkills = this.RepresentativeGuiHero.GetSenateGuiSkills().ToList<GuiSkill>();
+				this.NoSkillsLabel.Visible = (senateSkills.Count == 0);
 				this.SenatorSkillsTable.Visible = !this.NoSkillsLabel.Visible;
 				if (this.SenatorSkillsTable.Visible)
 				{
-					this.SenatorSkillsTable.ReserveChildren(list.Count, this.SenatorSkillItemPrefab, "SenatorSkillItem");
-					this.SenatorSkillsTable.RefreshChildrenIList(list, new AgeTransform.RefreshTableItem<GuiSkill>(this.RefreshSenatorSkillItem));
+					this.SenatorSkillsTable.ReserveChildren(senateSkills.Count, this.SenatorSkillItemPrefab, "SenatorSkillItem");
+					this.SenatorSkillsTable.RefreshChildrenIList(senateSkills, new AgeTransform.RefreshTableItem<GuiSkill>(this.RefreshSenatorSkillItem));
 				}
 			}
 			else
