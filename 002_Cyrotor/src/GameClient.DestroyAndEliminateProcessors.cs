@@ -144,16 +144,16 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// side.
 		if (order.AttackerWarExhaustCompensation != null)
 		{
-			foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in order.AttackerWarExhaustCompensation)
+			foreach (KeyValuePair<GameEntityGUID, float> compensation in order.AttackerWarExhaustCompensation)
 			{
-				warInstance.AttackerGroup.RecordWarExhaustCompensation(keyValuePair.Key, keyValuePair.Value);
+				warInstance.AttackerGroup.RecordWarExhaustCompensation(compensation.Key, compensation.Value);
 			}
 		}
 		if (order.DefenderWarExhaustCompensation != null)
 		{
-			foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in order.DefenderWarExhaustCompensation)
+			foreach (KeyValuePair<GameEntityGUID, float> compensation in order.DefenderWarExhaustCompensation)
 			{
-				warInstance.DefenderGroup.RecordWarExhaustCompensation(keyValuePair.Key, keyValuePair.Value);
+				warInstance.DefenderGroup.RecordWarExhaustCompensation(compensation.Key, compensation.Value);
 			}
 		}
 		// Truce cooldowns are always taken from the order, with no sentinel value to keep the
@@ -423,9 +423,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			DepartmentOfTheTreasury attackerTreasury = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(attackerTreasury);
 			// Loot goes only to the attacker, one transfer per resource entry.
-			foreach (KeyValuePair<StaticString, float> keyValuePair in order.BattleReport.AttackerLoot)
+			foreach (KeyValuePair<StaticString, float> lootedResource in order.BattleReport.AttackerLoot)
 			{
-				attackerTreasury.TryTransferResources(groundBattle.AttackerEmpire, keyValuePair.Key, keyValuePair.Value);
+				attackerTreasury.TryTransferResources(groundBattle.AttackerEmpire, lootedResource.Key, lootedResource.Value);
 			}
 		}
 		yield break;
