@@ -692,11 +692,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Game game = gameService.Game as Game;
 			Game.AssertNotNull(game);
 			Empire pirateEmpire;
-			using (IEnumerator<PirateEmpire> enumerator = game.EnumerablePirateEmpires.GetEnumerator())
+			using (IEnumerator<PirateEmpire> pirateEmpireEnumerator = game.EnumerablePirateEmpires.GetEnumerator())
 			{
-				if (enumerator.MoveNext())
+				if (pirateEmpireEnumerator.MoveNext())
 				{
-					pirateEmpire = enumerator.Current;
+					pirateEmpire = pirateEmpireEnumerator.Current;
 					DepartmentOfDefense pirateDepartmentOfDefense = pirateEmpire.GetAgency<DepartmentOfDefense>();
 					Game.AssertNotNull(pirateDepartmentOfDefense);
 					fleet.PrivateerName = pirateDepartmentOfDefense.fleetNameGenerator.GenerateLocalizedFleetName();
@@ -717,11 +717,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	public void CreateFleetsFromDescriptions(Garrison sourceGarrison, OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions, NodePosition nodePosition)
 	{
 		int movedShipCount = 0;
-		List<Ship> list = new List<Ship>();
+		List<Ship> fleetShips = new List<Ship>();
 		for (int i = 0; i < fleetDescriptions.Length; i++)
 		{
 			OrderCreateFleetsFromGarrison.FleetDescription fleetDescription = fleetDescriptions[i];
-			list.Clear();
+			fleetShips.Clear();
 			for (int j = 0; j < fleetDescription.ShipGUIDs.Length; j++)
 			{
 				Ship shipByGUID = sourceGarrison.GetShipByGUID(fleetDescription.ShipGUIDs[j]);
@@ -730,19 +730,19 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					Game.LogError("CreateFleetsFromDescriptions failed: Ship not found in source garrison.", new object[0]);
 					return;
 				}
-				list.Add(shipByGUID);
+				fleetShips.Add(shipByGUID);
 			}
 			Fleet fleet = this.CreateFleet(fleetDescription.FleetGUID, nodePosition, false, null);
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < fleetShips.Count; k++)
 			{
 				// Only the very last removal from the source is not discreet. Each new fleet gets
 				// one non-discreet add, on its last ship.
-				bool isLastRemoval = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
-				sourceGarrison.RemoveShip(list[k], true, !isLastRemoval);
-				bool isLastShip = k == list.Count - 1;
-				fleet.AddShip(list[k], !isLastShip);
+				bool isLastRemoval = i == fleetDescriptions.Length - 1 && k == fleetShips.Count - 1;
+				sourceGarrison.RemoveShip(fleetShips[k], true, !isLastRemoval);
+				bool isLastShip = k == fleetShips.Count - 1;
+				fleet.AddShip(fleetShips[k], !isLastShip);
 			}
-			movedShipCount += list.Count;
+			movedShipCount += fleetShips.Count;
 		}
 		Game.Log("[Fleets] Moved {0} ships from {1} to {2} new garrison(s)", new object[]
 		{
@@ -761,7 +761,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		float maximumCommandPoints = this.MaximumCommandPoints;
 		float currentCommandPoints = 0f;
-		List<OrderCreateFleetsFromGarrison.FleetDescription> list = new List<OrderCreateFleetsFromGarrison.FleetDescription>();
+		List<OrderCreateFleetsFromGarrison.FleetDescription> fleetDescriptions = new List<OrderCreateFleetsFromGarrison.FleetDescription>();
 		List<GameEntityGUID> currentShipGUIDs = new List<GameEntityGUID>();
 		for (int i = 0; i < shipGUIDs.Length; i++)
 		{
@@ -776,7 +776,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					Game.LogWarning("CreateFleetDescriptions failed: GUID generation failed.", new object[0]);
 					return null;
 				}
-				list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, currentShipGUIDs.ToArray()));
+				fleetDescriptions.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, currentShipGUIDs.ToArray()));
 				currentShipGUIDs.Clear();
 				currentCommandPoints = 0f;
 			}
@@ -791,10 +791,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				Game.LogError("CreateFleetDescriptions failed because the generated GUID is not valid.", new object[0]);
 				return null;
 			}
-			list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(lastFleetGUID, currentShipGUIDs.ToArray()));
+			fleetDescriptions.Add(new OrderCreateFleetsFromGarrison.FleetDescription(lastFleetGUID, currentShipGUIDs.ToArray()));
 			currentShipGUIDs.Clear();
 		}
-		return list.ToArray();
+		return fleetDescriptions.ToArray();
 	}
 
 	public Probe CreateProbe(GameEntityGUID probeGuid, GalaxyPosition position)
