@@ -117,11 +117,11 @@ public class BattleScanViewWindow : GuiScanViewWindow
 	{
 		// Unsubscribe every handler before the collections are cleared. After clearing, the
 		// sections and ships could no longer be reached to detach them.
-		foreach (KeyValuePair<GameEntityGUID, GalaxyEncounterShipSection> keyValuePair in this.galaxyEncounterShipSectionsByGUIDs)
+		foreach (KeyValuePair<GameEntityGUID, GalaxyEncounterShipSection> shipSection in this.galaxyEncounterShipSectionsByGUIDs)
 		{
-			if (keyValuePair.Value != null)
+			if (shipSection.Value != null)
 			{
-				keyValuePair.Value.SimulationPropertyChanged -= new EventHandler<GalaxyEncounterEntitySimulationPropertyChangedEventArgs>(this.GalaxyEncounterShipSection_SimulationPropertyChanged);
+				shipSection.Value.SimulationPropertyChanged -= new EventHandler<GalaxyEncounterEntitySimulationPropertyChangedEventArgs>(this.GalaxyEncounterShipSection_SimulationPropertyChanged);
 			}
 		}
 		foreach (BattleShipCardController battleShipCardController in this.battleShipCardControllers)
@@ -327,10 +327,10 @@ public class BattleScanViewWindow : GuiScanViewWindow
 		// j.
 		while (j < this.damageTextsToRender.Count)
 		{
-			TextToRender text = this.damageTextsToRender[j].Text;
+			TextToRender damageText = this.damageTextsToRender[j].Text;
 			// Used turns false once the self-destroying text has expired, and the entry is then
 			// dropped.
-			if (text.Used)
+			if (damageText.Used)
 			{
 				IGuiBattleCardHolder galaxyEncounterShip = this.damageTextsToRender[j].Ship.GalaxyEncounterShip;
 				if (galaxyEncounterShip != null)
@@ -341,7 +341,7 @@ public class BattleScanViewWindow : GuiScanViewWindow
 					{
 						if (this.battleShipCardControllers[k].GuiBattleCardHolder == galaxyEncounterShip)
 						{
-							text.Visible = this.battleShipCardControllers[k].IsVisible;
+							damageText.Visible = this.battleShipCardControllers[k].IsVisible;
 							break;
 						}
 					}
@@ -501,17 +501,17 @@ public class BattleScanViewWindow : GuiScanViewWindow
 		Vector4 damageTextParameters = Vector4.zero;
 		damageTextParameters.x = (critical ? 1f : 0f);
 		damageTextParameters.y = (isPlayer ? 1f : 0f);
-		string text = damage.ToString(0);
+		string damageLabelText = damage.ToString(0);
 		if (!string.IsNullOrEmpty(additionalIcon))
 		{
-			text += additionalIcon;
+			damageLabelText += additionalIcon;
 			// Only text with an icon appended is cleaned. The cleaned result lives in the shared
 			// AgePrimitiveLabel.CleanLine buffer and is copied out right away.
-			AgeUtils.CleanLine(text, ref AgePrimitiveLabel.CleanLine);
-			text = AgePrimitiveLabel.CleanLine.ToString();
+			AgeUtils.CleanLine(damageLabelText, ref AgePrimitiveLabel.CleanLine);
+			damageLabelText = AgePrimitiveLabel.CleanLine.ToString();
 		}
 		// Requires textRenderer, which is set only from OnBeginShow until OnBeginHide.
-		TextToRender textToRender = this.textRenderer.AddAutoSuicideText(text, section.transform.position, section.GalaxyEncounterShip.GuiBattleCardScaleFactor, this.DamageLabelLifeTime, damageTextParameters, 1);
+		TextToRender textToRender = this.textRenderer.AddAutoSuicideText(damageLabelText, section.transform.position, section.GalaxyEncounterShip.GuiBattleCardScaleFactor, this.DamageLabelLifeTime, damageTextParameters, 1);
 		// The offset lies in [-DamageLabelDispersion, +DamageLabelDispersion]; for example, 0.4
 		// gives [-0.4, 0.4]. UpdateTextPosition scales it by the ship's half-depth.
 		float randomOffset = UnityEngine.Random.Range(-1f, 1f) * this.DamageLabelDispersion;
