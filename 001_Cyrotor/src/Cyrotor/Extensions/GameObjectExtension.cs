@@ -54,10 +54,10 @@ namespace Cyrotor.Extensions
         /// </summary>
         public static void SendMessageNullable<T>(this U.GameObject instance, string methodName/* name, arg1, arg2, ...*/, T methodParameter)
         {
-            var list = instance.GetComponents<U.Component>();
-            for (int i = 0; i < list.Length; i++)
+            var components = instance.GetComponents<U.Component>();
+            for (int i = 0; i < components.Length; i++)
             {
-                var select = list[i];
+                var select = components[i];
                 if (select == null)
                 {
                     // Missing scripts appear as null entries. Skipping them keeps the remaining
@@ -86,10 +86,10 @@ namespace Cyrotor.Extensions
         /// </summary>
         public static void SendMessageNullable<T, U>(this UnityEngine.GameObject instance, string methodName/* name, arg1, arg2, ...*/, T firstMethodParameter, U secondMethodParameter)
         {
-            var list = instance.GetComponents<UnityEngine.Component>();
-            for (int i = 0; i < list.Length; i++)
+            var components = instance.GetComponents<UnityEngine.Component>();
+            for (int i = 0; i < components.Length; i++)
             {
-                var select = list[i];
+                var select = components[i];
                 if (select == null)
                 {
                     Diagnostics.LogError("Found a null component in GameObject '{0}'", instance.GetPath());
@@ -111,10 +111,10 @@ namespace Cyrotor.Extensions
         }
         public static void SendMessageNullable<T, U, V>(this UnityEngine.GameObject instance, string methodName/* name, arg1, arg2, ...*/, T firstMethodParameter, U secondMethodParameter, V thirdMethodParameter)
         {
-            var list = instance.GetComponents<UnityEngine.Component>();
-            for (int i = 0; i < list.Length; i++)
+            var components = instance.GetComponents<UnityEngine.Component>();
+            for (int i = 0; i < components.Length; i++)
             {
-                var select = list[i];
+                var select = components[i];
                 if (select == null)
                 {
                     Diagnostics.LogError("Found a null component in GameObject '{0}'", instance.GetPath());
