@@ -45,22 +45,22 @@ public class QuestVariableRepository : ISerializable
 				// enumerable are skipped.
 				if (questVariable.TryGetValue<IGameEntity>(out var value) && value != null)
 				{
-					List<GameEntityGUID> list = new List<GameEntityGUID>();
+					List<GameEntityGUID> entityGuids = new List<GameEntityGUID>();
 					if (questVariable.TryGetEnumerableValue<IGameEntity>(out var enumerableValue))
 					{
 						foreach (IGameEntity item in enumerableValue)
 						{
 							if (item != null)
 							{
-								list.Add(item.GUID);
+								entityGuids.Add(item.GUID);
 							}
 						}
 					}
 					else
 					{
-						list.Add(value.GUID);
+						entityGuids.Add(value.GUID);
 					}
-					questManagementService.SerializeVariable(serializer, versionProvider, list);
+					questManagementService.SerializeVariable(serializer, versionProvider, entityGuids);
 				}
 				else
 				{
@@ -109,7 +109,7 @@ public class QuestVariableRepository : ISerializable
 		Game.AssertNotNull(gameEntityRepositoryService);
 		foreach (KeyValuePair<string, List<GameEntityGUID>> item in variableGUIDsToLoad)
 		{
-			List<object> list = new List<object>();
+			List<object> entities = new List<object>();
 			List<GameEntityGUID> value = item.Value;
 			for (int i = 0; i < value.Count; i++)
 			{
@@ -117,7 +117,7 @@ public class QuestVariableRepository : ISerializable
 				// than saved, or empty.
 				if (gameEntityRepositoryService.TryGetValue(value[i], out var entity))
 				{
-					list.Add(entity);
+					entities.Add(entity);
 				}
 				else if (GameManager.Preferences.QuestVerboseMode)
 				{
@@ -125,7 +125,7 @@ public class QuestVariableRepository : ISerializable
 				}
 			}
 			// The value is always rebuilt as a list, even when a single entity was saved.
-			QuestVariable rebuiltVariable = new QuestVariable(item.Key, list);
+			QuestVariable rebuiltVariable = new QuestVariable(item.Key, entities);
 			QuestVariables.Add(rebuiltVariable);
 		}
 		// Cleared so a second Load adds no duplicate variables.
