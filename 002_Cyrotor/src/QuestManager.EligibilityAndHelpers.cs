@@ -146,16 +146,16 @@ public partial class QuestManager : GameAncillary, IQuestManagementService, IQue
 	/// </summary>
 	private Empire[] GetLivingEmpiresArray()
 	{
-		List<Empire> list = new List<Empire>();
+		List<Empire> livingEmpires = new List<Empire>();
 		for (int i = 0; i < this.Game.Empires.Length; i++)
 		{
 			MajorEmpire majorEmpire = this.Game.Empires[i] as MajorEmpire;
 			if (majorEmpire != null && !majorEmpire.HasBeenEliminated)
 			{
-				list.Add(majorEmpire);
+				livingEmpires.Add(majorEmpire);
 			}
 		}
-		return list.ToArray();
+		return livingEmpires.ToArray();
 	}
 
 	private void GameEntityRepositoryService_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e)
@@ -188,10 +188,10 @@ public partial class QuestManager : GameAncillary, IQuestManagementService, IQue
 				ulong gameEntityGuid = e.GameEntityGuid;
 				if (this.questMarkersByTarget.ContainsKey(gameEntityGuid))
 				{
-					List<QuestMarker> list = this.questMarkersByTarget[gameEntityGuid];
-					for (int i = 0; i < list.Count; i++)
+					List<QuestMarker> targetMarkers = this.questMarkersByTarget[gameEntityGuid];
+					for (int i = 0; i < targetMarkers.Count; i++)
 					{
-						this.gameEntityRepositoryService.Target.Unregister(list[i]);
+						this.gameEntityRepositoryService.Target.Unregister(targetMarkers[i]);
 					}
 					this.questMarkersByTarget.Remove(gameEntityGuid);
 				}
