@@ -413,7 +413,7 @@ public class PopulationModalWindow : GuiModalWindow
     /// </summary>
     private void RefreshCollectionEffects()
     {
-        List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+        List<SimulationEffect.EffectDescription> collectionEffects = new List<SimulationEffect.EffectDescription>();
         SimulationObjectWrapper simulationObjectWrapper = this.DepartmentOfTheInterior.GetPopulationByAffinity(this.SelectedGuiPopulation.AffinityName);
         if (simulationObjectWrapper != null)
         {
@@ -421,13 +421,13 @@ public class PopulationModalWindow : GuiModalWindow
             if (collectionBonuses != null)
             {
                 SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-                PopulationCollectionBonusTrait.Item[] array = collectionBonuses;
-                for (int i = 0; i < array.Length; i++)
+                PopulationCollectionBonusTrait.Item[] bonusItems = collectionBonuses;
+                for (int i = 0; i < bonusItems.Length; i++)
                 {
-                    PopulationCollectionBonusTrait.Item item = array[i];
+                    PopulationCollectionBonusTrait.Item item = bonusItems[i];
                     if (this.SelectedGuiPopulation.GetCount() >= item.Threshold)
                     {
-                        simulationEffectParser.ParseSimulationDescriptors(item.Descriptors, ref list, item.DefaultClass, null, simulationObjectWrapper);
+                        simulationEffectParser.ParseSimulationDescriptors(item.Descriptors, ref collectionEffects, item.DefaultClass, null, simulationObjectWrapper);
                     }
                 }
 
@@ -441,14 +441,14 @@ public class PopulationModalWindow : GuiModalWindow
             }
         }
 
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < collectionEffects.Count; j++)
         {
             // Every gathered description is simplified before display.
-            list[j].SimplifyEffect();
+            collectionEffects[j].SimplifyEffect();
         }
 
-        this.CollectionEffectsTable.ReserveChildren(list.Count, this.CollectionEffectsItem, "Item");
-        this.CollectionEffectsTable.RefreshChildrenIList(list, this.refreshCollectionEffectLineHook);
+        this.CollectionEffectsTable.ReserveChildren(collectionEffects.Count, this.CollectionEffectsItem, "Item");
+        this.CollectionEffectsTable.RefreshChildrenIList(collectionEffects, this.refreshCollectionEffectLineHook);
     }
 
     private void RefreshCollectionEffectLine(AgeTransform tableitem, SimulationEffect.EffectDescription elementDescription, int index)
