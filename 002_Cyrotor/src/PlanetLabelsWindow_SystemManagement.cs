@@ -191,10 +191,10 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
   private void StartDrag()
   {
     List<IDragDropTarget> dragDropTargets = new List<IDragDropTarget>();
-    IEnumerator<IDragDropTarget> enumerator = this.GetPopulationDragDropTargets().GetEnumerator();
-    while (enumerator.MoveNext())
+    IEnumerator<IDragDropTarget> dragDropTargetEnumerator = this.GetPopulationDragDropTargets().GetEnumerator();
+    while (dragDropTargetEnumerator.MoveNext())
     {
-      IDragDropTarget dragDropTarget = enumerator.Current;
+      IDragDropTarget dragDropTarget = dragDropTargetEnumerator.Current;
       dragDropTargets.Add(dragDropTarget);
     }
 
