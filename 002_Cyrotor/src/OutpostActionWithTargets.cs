@@ -113,7 +113,7 @@ public class OutpostActionWithTargets : OutpostAction
         }
         IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
         Game.AssertNotNull(colonizedStarSystemRepositoryService);
-        List<ColonizedStarSystem> list = new List<ColonizedStarSystem>();
+        List<ColonizedStarSystem> outposts = new List<ColonizedStarSystem>();
         foreach (ColonizedStarSystem value in colonizedStarSystemRepositoryService.GetValues(this.ColonizedStarSystem.NodePosition)) 
         {
             // Only other systems that are currently outposts can be targets.
@@ -121,13 +121,13 @@ public class OutpostActionWithTargets : OutpostAction
             {
                 continue;
             }
-            list.Add(value);
+            outposts.Add(value);
         }
-        ColonizedStarSystem[] array = null;
+        ColonizedStarSystem[] newTargets = null;
         switch (this.OutpostActionWithTargetsDefinition.Target)
         {
         case OutpostActionWithTargetsDefinition.TargetType.AllOutposts:
-            array = list.ToArray();
+            newTargets = outposts.ToArray();
             break;
         case OutpostActionWithTargetsDefinition.TargetType.MostAdvancedOutpost:
             {
@@ -137,9 +137,9 @@ public class OutpostActionWithTargets : OutpostAction
                 // is never picked.
                 float bestScore = -1f;
                 ColonizedStarSystem colonizedStarSystem = null;
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < outposts.Count; i++)
                 {
-                    ColonizedStarSystem candidate = list[i];
+                    ColonizedStarSystem candidate = outposts[i];
                     float minGrowth = 0f;
                     float maxGrowth = 0f;
                     float score = 0f;
@@ -165,14 +165,14 @@ public class OutpostActionWithTargets : OutpostAction
                 // the new one is taken in the same refresh.
                 if (colonizedStarSystem != null)
                 {
-                    array = new ColonizedStarSystem[]
+                    newTargets = new ColonizedStarSystem[]
 					{
 						colonizedStarSystem
 					};
                 }
                 else
                 {
-                    array = new ColonizedStarSystem[0];
+                    newTargets = new ColonizedStarSystem[0];
                 }
                 break;
             }
@@ -187,7 +187,7 @@ public class OutpostActionWithTargets : OutpostAction
             // keep their target descriptors.
             if (!oldTarget.Destroyed)
             {
-                if (Array.Exists<ColonizedStarSystem>(array, delegate (ColonizedStarSystem target)
+                if (Array.Exists<ColonizedStarSystem>(newTargets, delegate (ColonizedStarSystem target)
                 {
                     return target == oldTarget;
                 }))
@@ -211,9 +211,9 @@ public class OutpostActionWithTargets : OutpostAction
                 }
             }
         }
-        for (int m = 0; m < array.Length; m++)
+        for (int m = 0; m < newTargets.Length; m++)
         {
-            ColonizedStarSystem newTarget = array[m];
+            ColonizedStarSystem newTarget = newTargets[m];
             if (newTarget.Destroyed)
             {
                 continue;
@@ -243,7 +243,7 @@ public class OutpostActionWithTargets : OutpostAction
         }
         this.ColonizedStarSystem.Refresh(false);
         // Assigned last, because both diff loops compare against the previous array.
-        this.Targets = array;
+        this.Targets = newTargets;
     }
 
     private void ColonizedStarSystem_OnStarSystemStateChanged(object sender, StarSystemStateChangedEventArgs e)
