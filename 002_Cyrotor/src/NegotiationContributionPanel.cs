@@ -185,12 +185,12 @@ public class NegotiationContributionPanel : GuiPanel
 		{
             SymmetricalTermsTable.Children[lineIndex].GetComponent<TermLine>().Unbind();
 		}
-		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
+		List<IGuiDiplomaticTerm> symmetricalTerms = new List<IGuiDiplomaticTerm>();
 		// While a contextual term is selected, it replaces the contract's symmetrical terms in
 		// this table.
 		if (SelectedGuiContextualDiplomaticTerm != null)
 		{
-			list.Add(SelectedGuiContextualDiplomaticTerm);
+			symmetricalTerms.Add(SelectedGuiContextualDiplomaticTerm);
 		}
 		else
 		{
@@ -199,15 +199,15 @@ public class NegotiationContributionPanel : GuiPanel
 				DiplomaticTerm diplomaticTerm = DiplomaticContract.Options[DiplomaticContract.SelectedOptionIndex].Terms[i];
 				if (diplomaticTerm.Definition.ApplicationMethod == DiplomaticTerm.ApplicationMethod.Symmetrical)
 				{
-					list.Add(new GuiDiplomaticTerm(diplomaticTerm));
+					symmetricalTerms.Add(new GuiDiplomaticTerm(diplomaticTerm));
 				}
 			}
 		}
 		// Reset before ArrangeChildren recomputes it; the other tables are placed from this
 		// height.
 		SymmetricalTermsTable.Height = 0f;
-		SymmetricalTermsTable.ReserveChildren(list.Count, ContributionTermLinePrefab, "ContributionTermLine");
-		SymmetricalTermsTable.RefreshChildrenIList(list, RefreshTermLine);
+		SymmetricalTermsTable.ReserveChildren(symmetricalTerms.Count, ContributionTermLinePrefab, "ContributionTermLine");
+		SymmetricalTermsTable.RefreshChildrenIList(symmetricalTerms, RefreshTermLine);
 		SymmetricalTermsTable.ArrangeChildren();
 	}
 
@@ -217,7 +217,7 @@ public class NegotiationContributionPanel : GuiPanel
 		{
             termsTable.Children[lineIndex].GetComponent<TermLine>().Unbind();
 		}
-		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
+		List<IGuiDiplomaticTerm> contributionTerms = new List<IGuiDiplomaticTerm>();
 		if (SelectedGuiContextualDiplomaticTerm == null)
 		{
 			for (int i = 0; i < DiplomaticContract.Options[DiplomaticContract.SelectedOptionIndex].Terms.Count; i++)
@@ -225,7 +225,7 @@ public class NegotiationContributionPanel : GuiPanel
 				DiplomaticTerm diplomaticTerm = DiplomaticContract.Options[DiplomaticContract.SelectedOptionIndex].Terms[i];
 				if (diplomaticTerm.Definition.ApplicationMethod != DiplomaticTerm.ApplicationMethod.Symmetrical && diplomaticTerm.EmpireWhichProvides == empireWhichProvides)
 				{
-					list.Add(new GuiDiplomaticTerm(diplomaticTerm));
+					contributionTerms.Add(new GuiDiplomaticTerm(diplomaticTerm));
 				}
 			}
 		}
@@ -250,17 +250,17 @@ public class NegotiationContributionPanel : GuiPanel
 				// term attached to it.
 				if (contextualDiplomaticTermDynamicEffectContext.Parameter is DiplomaticTerm)
 				{
-					list.Add(new GuiDiplomaticTerm((DiplomaticTerm)contextualDiplomaticTermDynamicEffectContext.Parameter, item));
+					contributionTerms.Add(new GuiDiplomaticTerm((DiplomaticTerm)contextualDiplomaticTermDynamicEffectContext.Parameter, item));
 				}
 				else
 				{
-					list.Add(item);
+					contributionTerms.Add(item);
 				}
 			}
 		}
 		termsTable.Height = 0f;
-		termsTable.ReserveChildren(list.Count, ContributionTermLinePrefab, "ContributionTermLine");
-		termsTable.RefreshChildrenIList(list, RefreshTermLine);
+		termsTable.ReserveChildren(contributionTerms.Count, ContributionTermLinePrefab, "ContributionTermLine");
+		termsTable.RefreshChildrenIList(contributionTerms, RefreshTermLine);
 		termsTable.ArrangeChildren();
 		// With no symmetrical lines the table starts at the top and ignores its offset. Otherwise
 		// it sits below them, e.g. height 90 + offset 10 = Y 100.
