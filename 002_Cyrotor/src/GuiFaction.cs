@@ -262,7 +262,7 @@ public class GuiFaction : GuiWrapper
 
 	public void EnumerateTraits(AgeTransform table, Transform itemPrefab, AgeTransform anchor)
 	{
-		List<FactionTrait> list = new List<FactionTrait>();
+		List<FactionTrait> visibleTraits = new List<FactionTrait>();
 		foreach (FactionTrait factionTrait in this.Faction.Traits)
 		{
 			if (factionTrait != null)
@@ -270,15 +270,15 @@ public class GuiFaction : GuiWrapper
 				// Hidden traits and the affinity trait itself are not listed.
 				if (!factionTrait.IsHidden && !(factionTrait is FactionAffinity))
 				{
-					list.Add(factionTrait);
+					visibleTraits.Add(factionTrait);
 				}
 			}
 		}
 		// RefreshTrait reads this field during RefreshChildrenIList, so it is set only for that
 		// call and cleared afterwards.
 		this.traitTooltipAnchor = anchor;
-		table.ReserveChildren(list.Count, itemPrefab, "FactionTraitItem");
-		table.RefreshChildrenIList(list, new AgeTransform.RefreshTableItem<FactionTrait>(this.RefreshTrait));
+		table.ReserveChildren(visibleTraits.Count, itemPrefab, "FactionTraitItem");
+		table.RefreshChildrenIList(visibleTraits, new AgeTransform.RefreshTableItem<FactionTrait>(this.RefreshTrait));
 		this.traitTooltipAnchor = null;
 	}
 
@@ -302,13 +302,13 @@ public class GuiFaction : GuiWrapper
 				{
 					for (int i = 0; i < factionTrait.UnlockedAbstractShipDesigns.Length; i++)
 					{
-						string text = null;
+						string shipDesignDefinitionName = null;
 						// Abstract designs with no mapping entry or no ship design in the database
 						// are skipped.
-						if (factionAffinityMapping.AbstractToShipDesignDictionary.TryGetValue(factionTrait.UnlockedAbstractShipDesigns[i], out text))
+						if (factionAffinityMapping.AbstractToShipDesignDictionary.TryGetValue(factionTrait.UnlockedAbstractShipDesigns[i], out shipDesignDefinitionName))
 						{
 							ShipDesignDefinition shipDesignDefinition = null;
-							if (database.TryGetValue(text, out shipDesignDefinition))
+							if (database.TryGetValue(shipDesignDefinitionName, out shipDesignDefinition))
 							{
 								HullDefinition hullDefinition = shipDesignDefinition.GetHullDefinition();
 								// A hull shared by several designs is added only once.
