@@ -76,10 +76,10 @@ public class GameServerState_Turn_AI_PrepareSync : GameServerState<GameServerSta
 		// An empty repository skips creating the enumerator.
 		if (this.ServerEncounterRepositoryService.Target.ServerEncountersCount > 0)
 		{
-			IEnumerator<ServerEncounter> enumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
-			while (enumerator.MoveNext())
+			IEnumerator<ServerEncounter> encounterEnumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
+			while (encounterEnumerator.MoveNext())
 			{
-				ServerEncounter serverEncounter = enumerator.Current;
+				ServerEncounter serverEncounter = encounterEnumerator.Current;
 				serverEncounter.Update();
 			}
 		}
@@ -93,10 +93,10 @@ public class GameServerState_Turn_AI_PrepareSync : GameServerState<GameServerSta
 		}
 		if (this.ServerGroundBattleRepositoryService.Target.ServerGroundBattlesCount > 0)
 		{
-			IEnumerator<ServerGroundBattle> enumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
-			while (enumerator.MoveNext())
+			IEnumerator<ServerGroundBattle> groundBattleEnumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
+			while (groundBattleEnumerator.MoveNext())
 			{
-				ServerGroundBattle serverGroundBattle = enumerator.Current;
+				ServerGroundBattle serverGroundBattle = groundBattleEnumerator.Current;
 				serverGroundBattle.Update();
 			}
 		}
