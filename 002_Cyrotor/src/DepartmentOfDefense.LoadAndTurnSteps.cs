@@ -20,18 +20,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		Game.Assert(Fleets.Contains(fleet));
 		// The loop works on a copy so that destroying a ship does not disturb the list being
 		// walked.
-		List<Ship> list = null;
+		List<Ship> shipsToHeal = null;
 		if (includeHeroShip)
 		{
-			list = new List<Ship>(fleet.ShipsIncludingHero);
+			shipsToHeal = new List<Ship>(fleet.ShipsIncludingHero);
 		}
 		else
 		{
-			list = new List<Ship>(fleet.Ships);
+			shipsToHeal = new List<Ship>(fleet.Ships);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < shipsToHeal.Count; i++)
 		{
-			Ship ship = list[i];
+			Ship ship = shipsToHeal[i];
 			Game.AssertNotNull(ship);
 			ShipSection coreSection = ship.GetCoreSection();
 			Game.AssertNotNull(coreSection);
@@ -208,9 +208,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// Ships in hangars carry population too, and they get the same affinity swap as fleet
 		// ships.
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.HangarsByGameEntityGUID)
 		{
-			foreach (Ship hangarShip in keyValuePair.Value.ShipsIncludingHero)
+			foreach (Ship hangarShip in hangarEntry.Value.ShipsIncludingHero)
 			{
 				if (hangarShip.PopulationOnBoard != null)
 				{
@@ -234,11 +234,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	protected override IEnumerator OnLoad()
 	{
-		IEnumerator enumerator = base.OnLoad();
-		while (enumerator.MoveNext())
+		IEnumerator baseSteps = base.OnLoad();
+		while (baseSteps.MoveNext())
 		{
-			object obj = enumerator.Current;
-			yield return obj;
+			object step = baseSteps.Current;
+			yield return step;
 		}
 		if (this.fleetNameGenerator == null)
 		{
@@ -324,11 +324,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
 	{
-		IEnumerator enumerator = base.OnLoadGame(game);
-		while (enumerator.MoveNext())
+		IEnumerator baseSteps = base.OnLoadGame(game);
+		while (baseSteps.MoveNext())
 		{
-			object obj = enumerator.Current;
-			yield return obj;
+			object step = baseSteps.Current;
+			yield return step;
 		}
 		for (int i = 0; i < this.fleets.Count; i++)
 		{
@@ -336,9 +336,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			fleet.LoadGame((Game)game);
 		}
 		List<GameEntityGUID> failureList = new List<GameEntityGUID>();
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.hangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.hangarsByGameEntityGUID)
 		{
-			Hangar value = keyValuePair.Value;
+			Hangar value = hangarEntry.Value;
 			// Only hangars not yet in the repository are loaded and attached to their star system.
 			// A hangar without an owner is scheduled for deletion.
 			if (!this.gameEntityRepositoryService.Target.Contains(value.GUID))
@@ -350,7 +350,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					{
 						value.GUID
 					});
-					failureList.Add(keyValuePair.Key);
+					failureList.Add(hangarEntry.Key);
 				}
 				else
 				{
@@ -385,11 +385,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	protected override IEnumerator OnInitialize()
 	{
-		IEnumerator enumerator = base.OnInitialize();
-		while (enumerator.MoveNext())
+		IEnumerator baseSteps = base.OnInitialize();
+		while (baseSteps.MoveNext())
 		{
-			object obj = enumerator.Current;
-			yield return obj;
+			object step = baseSteps.Current;
+			yield return step;
 		}
 		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		this.gameEntityRepositoryService = new Cyrotor.WeakReference<IGameEntityRepositoryService>(gameEntityRepository);
@@ -604,9 +604,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet = this.Fleets[i];
 			this.TransferExcessManpowerToEmpire(fleet);
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.hangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.hangarsByGameEntityGUID)
 		{
-			Hangar value = keyValuePair.Value;
+			Hangar value = hangarEntry.Value;
 			this.TransferExcessManpowerToEmpire(value);
 		}
 		for (int j = 0; j < this.departmentOfTheInterior.ColonizedStarSystems.Count; j++)
@@ -634,9 +634,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				fleet.Ships[j].AddExperience(fleet.Ships[j].ExperiencePerTurn);
 			}
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.HangarsByGameEntityGUID)
 		{
-			Hangar value = keyValuePair.Value;
+			Hangar value = hangarEntry.Value;
 			for (int k = 0; k < value.ShipsCount; k++)
 			{
 				value.Ships[k].AddExperience(value.Ships[k].ExperiencePerTurn);
@@ -658,9 +658,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				fleet.Ships[j].AutoRepair();
 			}
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.HangarsByGameEntityGUID)
 		{
-			Hangar value = keyValuePair.Value;
+			Hangar value = hangarEntry.Value;
 			for (int k = 0; k < value.ShipsCount; k++)
 			{
 				value.Ships[k].AutoRepair();
