@@ -631,11 +631,11 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		if (departmentOfTheInterior != null)
 		{
 			list.Clear();
-			foreach (KeyValuePair<TimeBubbleDefinition, int> keyValuePair in departmentOfTheInterior.TimeBubblesStock)
+			foreach (KeyValuePair<TimeBubbleDefinition, int> stockEntry in departmentOfTheInterior.TimeBubblesStock)
 			{
-				for (int i = 0; i < keyValuePair.Value; i++)
+				for (int i = 0; i < stockEntry.Value; i++)
 				{
-					list.Add(keyValuePair.Key.Name);
+					list.Add(stockEntry.Key.Name);
 				}
 			}
 		}
@@ -815,11 +815,11 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		this.SwapDescriptor(value);
 		// Humans and AI get separate difficulty descriptors, e.g. "GameDifficultyAI" plus the
 		// difficulty name.
-		string text = (!this.IsControlledByAI) ? "GameDifficultyHuman" : "GameDifficultyAI";
-		text += (string)game.GameDifficulty;
-		if (!database.TryGetValue(text, out value))
+		string difficultyDescriptorName = (!this.IsControlledByAI) ? "GameDifficultyHuman" : "GameDifficultyAI";
+		difficultyDescriptorName += (string)game.GameDifficulty;
+		if (!database.TryGetValue(difficultyDescriptorName, out value))
 		{
-			Game.LogError("Could not retrieve descriptor {0}", new object[] { text });
+			Game.LogError("Could not retrieve descriptor {0}", new object[] { difficultyDescriptorName });
 			return;
 		}
 		this.SwapDescriptor(value);
