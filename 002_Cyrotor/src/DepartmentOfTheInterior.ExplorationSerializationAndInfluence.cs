@@ -127,17 +127,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return 0f;
 		}
 		int reachedNodeCount = 0;
-		using (Dictionary<EntityExploration.State, int>.Enumerator enumerator = this.nodeExplorationStatesProgress.GetEnumerator())
+		using (Dictionary<EntityExploration.State, int>.Enumerator stateProgressEnumerator = this.nodeExplorationStatesProgress.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (stateProgressEnumerator.MoveNext())
 			{
-				KeyValuePair<EntityExploration.State, int> keyValuePair = enumerator.Current;
+				KeyValuePair<EntityExploration.State, int> stateProgress = stateProgressEnumerator.Current;
 				// Counts every state at or beyond the requested one, so this relies on the enum
 				// order of EntityExploration.State. With 40 counted nodes and 10 at Identified or
 				// beyond, the result is 10 / 40 = 0.25.
-				if (keyValuePair.Key >= state)
+				if (stateProgress.Key >= state)
 				{
-					reachedNodeCount += keyValuePair.Value;
+					reachedNodeCount += stateProgress.Value;
 				}
 			}
 		}
@@ -302,12 +302,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			if (this.TimeBubblesStock != null)
 			{
 				this.timeBubbleStockByName = new Dictionary<string, int>();
-				using (Dictionary<TimeBubbleDefinition, int>.Enumerator enumerator = this.TimeBubblesStock.GetEnumerator())
+				using (Dictionary<TimeBubbleDefinition, int>.Enumerator stockEnumerator = this.TimeBubblesStock.GetEnumerator())
 				{
-					while (enumerator.MoveNext())
+					while (stockEnumerator.MoveNext())
 					{
-						KeyValuePair<TimeBubbleDefinition, int> keyValuePair = enumerator.Current;
-						this.timeBubbleStockByName.Add((string)keyValuePair.Key.Name, keyValuePair.Value);
+						KeyValuePair<TimeBubbleDefinition, int> stockEntry = stockEnumerator.Current;
+						this.timeBubbleStockByName.Add((string)stockEntry.Key.Name, stockEntry.Value);
 					}
 				}
 			}
@@ -363,8 +363,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// again.
 			if (DepartmentOfTheInterior.influenceConversionGainNoneFormulaTokens == null)
 			{
-				string text = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainNoneFormulaRegistryKey);
-				if (string.IsNullOrEmpty(text))
+				string formula = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainNoneFormulaRegistryKey);
+				if (string.IsNullOrEmpty(formula))
 				{
 					Game.LogError("Cannot retrieve '{0}' from Registry.", new object[]
 					{
@@ -374,7 +374,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				try
 				{
-					DepartmentOfTheInterior.influenceConversionGainNoneFormulaTokens = Interpreter.TokenizeToReversePolishNotation(text);
+					DepartmentOfTheInterior.influenceConversionGainNoneFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 				}
 				catch (Exception exception)
 				{
@@ -392,8 +392,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			if (DepartmentOfTheInterior.influenceConversionGainOwnerFormulaTokens == null)
 			{
-				string text = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainOwnerFormulaRegistryKey);
-				if (string.IsNullOrEmpty(text))
+				string formula = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainOwnerFormulaRegistryKey);
+				if (string.IsNullOrEmpty(formula))
 				{
 					Game.LogError("Cannot retrieve '{0}' from Registry.", new object[]
 					{
@@ -403,7 +403,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				try
 				{
-					DepartmentOfTheInterior.influenceConversionGainOwnerFormulaTokens = Interpreter.TokenizeToReversePolishNotation(text);
+					DepartmentOfTheInterior.influenceConversionGainOwnerFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 				}
 				catch (Exception exception)
 				{
@@ -421,8 +421,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			if (DepartmentOfTheInterior.influenceConversionGainFriendFormulaTokens == null)
 			{
-				string text = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainFriendFormulaRegistryKey);
-				if (string.IsNullOrEmpty(text))
+				string formula = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainFriendFormulaRegistryKey);
+				if (string.IsNullOrEmpty(formula))
 				{
 					Game.LogError("Cannot retrieve '{0}' from Registry.", new object[]
 					{
@@ -432,7 +432,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				try
 				{
-					DepartmentOfTheInterior.influenceConversionGainFriendFormulaTokens = Interpreter.TokenizeToReversePolishNotation(text);
+					DepartmentOfTheInterior.influenceConversionGainFriendFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 				}
 				catch (Exception exception)
 				{
@@ -450,8 +450,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			if (DepartmentOfTheInterior.influenceConversionGainNeutralFormulaTokens == null)
 			{
-				string text = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainNeutralFormulaRegistryKey);
-				if (string.IsNullOrEmpty(text))
+				string formula = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainNeutralFormulaRegistryKey);
+				if (string.IsNullOrEmpty(formula))
 				{
 					Game.LogError("Cannot retrieve '{0}' from Registry.", new object[]
 					{
@@ -461,7 +461,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				try
 				{
-					DepartmentOfTheInterior.influenceConversionGainNeutralFormulaTokens = Interpreter.TokenizeToReversePolishNotation(text);
+					DepartmentOfTheInterior.influenceConversionGainNeutralFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 				}
 				catch (Exception exception)
 				{
@@ -479,8 +479,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			if (DepartmentOfTheInterior.influenceConversionGainFoeFormulaTokens == null)
 			{
-				string text = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainFoeFormulaRegistryKey);
-				if (string.IsNullOrEmpty(text))
+				string formula = Runtime.Registry.GetValue<string>(DepartmentOfTheInterior.InfluenceConversionGainFoeFormulaRegistryKey);
+				if (string.IsNullOrEmpty(formula))
 				{
 					Game.LogError("Cannot retrieve '{0}' from Registry.", new object[]
 					{
@@ -490,7 +490,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				try
 				{
-					DepartmentOfTheInterior.influenceConversionGainFoeFormulaTokens = Interpreter.TokenizeToReversePolishNotation(text);
+					DepartmentOfTheInterior.influenceConversionGainFoeFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 				}
 				catch (Exception exception)
 				{
@@ -654,9 +654,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		influenceCost = 0f;
 		float result = this.CalculateEnrollCosts(ref influenceCost, ref dictionary);
 		empireGrowthCost = 0f;
-		foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in dictionary)
+		foreach (KeyValuePair<GameEntityGUID, float> growthCostEntry in dictionary)
 		{
-			empireGrowthCost += keyValuePair.Value;
+			empireGrowthCost += growthCostEntry.Value;
 		}
 		return result;
 	}
