@@ -186,18 +186,18 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			if (traits == null)
 			{
 				XmlNamedReference.GetInstancesFromXmlReferences(XmlSerializableTraits, ref traits);
-				List<PopulationTrait> list = new List<PopulationTrait>(traits);
+				List<PopulationTrait> foundTraits = new List<PopulationTrait>(traits);
 				// Walking from the end means RemoveAt never shifts entries not yet visited. i
 				// still indexes the same position in traitsReferences for the warning.
-				for (int i = list.Count - 1; i >= 0; i--)
+				for (int i = foundTraits.Count - 1; i >= 0; i--)
 				{
-					if (list[i] == null)
+					if (foundTraits[i] == null)
 					{
 						Game.LogWarning("Removed trait '{0}' from Population '{1}' because it could not be found", traitsReferences[i].Name, Name);
-						list.RemoveAt(i);
+						foundTraits.RemoveAt(i);
 					}
 				}
-				traits = list.ToArray();
+				traits = foundTraits.ToArray();
 			}
 			return traits;
 		}
@@ -534,49 +534,49 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		try
 		{
 			PopulationDefinition populationDefinition = new PopulationDefinition();
-			string[] array = encodedPop.Split(String.Separators);
+			string[] encodedFields = encodedPop.Split(String.Separators);
 			// cursor advances once per consumed field, so reads must follow
 			// Encode's write order exactly.
 			int cursor = 0;
-			populationDefinition.XmlSerializableName = array[cursor++];
-			populationDefinition.LocalizedName = array[cursor++];
-			int uniquePopulationId = int.Parse(array[cursor++]);
+			populationDefinition.XmlSerializableName = encodedFields[cursor++];
+			populationDefinition.LocalizedName = encodedFields[cursor++];
+			int uniquePopulationId = int.Parse(encodedFields[cursor++]);
 			populationDefinition.UniquePopulationId = uniquePopulationId;
-			string affinityMappingName = array[cursor++];
+			string affinityMappingName = encodedFields[cursor++];
 			if (!string.IsNullOrEmpty(affinityMappingName))
 			{
 				populationDefinition.AffinityMapping = new XmlNamedReference(affinityMappingName);
 			}
-			populationDefinition.SupervisorGains = new SupervisorGain[int.Parse(array[cursor++])];
+			populationDefinition.SupervisorGains = new SupervisorGain[int.Parse(encodedFields[cursor++])];
 			for (int i = 0; i < populationDefinition.SupervisorGains.Length; i++)
 			{
-				populationDefinition.SupervisorGains[i] = new SupervisorGain(array[cursor++], float.Parse(array[cursor++], CultureInfo.InvariantCulture));
+				populationDefinition.SupervisorGains[i] = new SupervisorGain(encodedFields[cursor++], float.Parse(encodedFields[cursor++], CultureInfo.InvariantCulture));
 				cursor++;
 			}
-			populationDefinition.DefaultPolitics = new PopulationPoliticsDefinition[int.Parse(array[cursor++])];
+			populationDefinition.DefaultPolitics = new PopulationPoliticsDefinition[int.Parse(encodedFields[cursor++])];
 			for (int j = 0; j < populationDefinition.DefaultPolitics.Length; j++)
 			{
-				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(array[cursor++], float.Parse(array[cursor++], CultureInfo.InvariantCulture), float.Parse(array[cursor++], CultureInfo.InvariantCulture));
+				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(encodedFields[cursor++], float.Parse(encodedFields[cursor++], CultureInfo.InvariantCulture), float.Parse(encodedFields[cursor++], CultureInfo.InvariantCulture));
 			}
-			populationDefinition.XmlSerializableTraits = new XmlNamedReference[int.Parse(array[cursor++])];
+			populationDefinition.XmlSerializableTraits = new XmlNamedReference[int.Parse(encodedFields[cursor++])];
 			for (int k = 0; k < populationDefinition.XmlSerializableTraits.Length; k++)
 			{
-				populationDefinition.XmlSerializableTraits[k] = new XmlNamedReference(array[cursor++]);
+				populationDefinition.XmlSerializableTraits[k] = new XmlNamedReference(encodedFields[cursor++]);
 			}
-			populationDefinition.Desires = new XmlNamedReference[int.Parse(array[cursor++])];
+			populationDefinition.Desires = new XmlNamedReference[int.Parse(encodedFields[cursor++])];
 			for (int l = 0; l < populationDefinition.Desires.Length; l++)
 			{
-				populationDefinition.Desires[l] = new XmlNamedReference(array[cursor++]);
+				populationDefinition.Desires[l] = new XmlNamedReference(encodedFields[cursor++]);
 			}
-			populationDefinition.Wills = new XmlNamedReference[int.Parse(array[cursor++])];
+			populationDefinition.Wills = new XmlNamedReference[int.Parse(encodedFields[cursor++])];
 			for (int m = 0; m < populationDefinition.Wills.Length; m++)
 			{
-				populationDefinition.Wills[m] = new XmlNamedReference(array[cursor++]);
+				populationDefinition.Wills[m] = new XmlNamedReference(encodedFields[cursor++]);
 			}
-			populationDefinition.GrowthBoostLuxuryOptions = new string[int.Parse(array[cursor++])];
+			populationDefinition.GrowthBoostLuxuryOptions = new string[int.Parse(encodedFields[cursor++])];
 			for (int n = 0; n < populationDefinition.GrowthBoostLuxuryOptions.Length; n++)
 			{
-				populationDefinition.GrowthBoostLuxuryOptions[n] = array[cursor++];
+				populationDefinition.GrowthBoostLuxuryOptions[n] = encodedFields[cursor++];
 			}
 			return populationDefinition;
 		}
@@ -592,8 +592,8 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	/// </summary>
 	public static StaticString ExtractAffinityMapping(string encodedPop)
 	{
-		string[] array = encodedPop.Split(String.Separators);
-		return array[3];
+		string[] encodedFields = encodedPop.Split(String.Separators);
+		return encodedFields[3];
 	}
 
 	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -615,27 +615,27 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		// political, modifiers, collection bonus. Elements are read in the order they were saved.
 		if (versionNumber < 1)
 		{
-			List<XmlNamedReference> list = new List<XmlNamedReference>();
+			List<XmlNamedReference> mergedTraitReferences = new List<XmlNamedReference>();
 			XmlNamedReference[] other = null;
 			AffinityMapping = serializer.SerializeElement("AffinityMapping", AffinityMapping);
 			SupervisorGains = serializer.SerializeElement("SupervisorGains", SupervisorGains);
 			DefaultPolitics = serializer.SerializeElement("DefaultPolitics", DefaultPolitics);
 			other = serializer.SerializeElement("PoliticalTraits", other);
-			list.AddRange(other);
+			mergedTraitReferences.AddRange(other);
 			other = null;
 			Desires = serializer.SerializeElement("Desires", Desires);
 			other = serializer.SerializeElement("ModifiersTraits", other);
-			list.AddRange(other);
+			mergedTraitReferences.AddRange(other);
 			other = null;
 			Wills = serializer.SerializeElement("Wills", Wills);
 			PopulationPlanetScoreFormulae = serializer.SerializeElement("PlanetScoreFormulae", PopulationPlanetScoreFormulae);
 			XmlNamedReference item = default(XmlNamedReference);
 			item = serializer.SerializeElement("CollectionBonusTrait", item);
-			list.Add(item);
+			mergedTraitReferences.Add(item);
 			item = default(XmlNamedReference);
 			LocalizedName = serializer.SerializeElement("LocalizedName", LocalizedName);
 			// Assigning through the setter also clears every derived trait cache.
-			XmlSerializableTraits = list.ToArray();
+			XmlSerializableTraits = mergedTraitReferences.ToArray();
 		}
 		else
 		{
@@ -691,15 +691,15 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		{
 			return;
 		}
-		List<XmlNamedReference> list = new List<XmlNamedReference>(XmlSerializableTraits.Length);
-		list.AddRange(XmlSerializableTraits);
+		List<XmlNamedReference> keptTraitReferences = new List<XmlNamedReference>(XmlSerializableTraits.Length);
+		keptTraitReferences.AddRange(XmlSerializableTraits);
 		PopulationTrait[] traits = Traits;
-		for (int i = list.Count - 1; i >= 0; i--)
+		for (int i = keptTraitReferences.Count - 1; i >= 0; i--)
 		{
 			if (traits[i] == null)
 			{
-				Data.LogWarning("Could not retrieve PopulationTrait '{0}', removing it from PopulationDefinition '{1}'", list[i].Name, Name);
-				list.RemoveAt(i);
+				Data.LogWarning("Could not retrieve PopulationTrait '{0}', removing it from PopulationDefinition '{1}'", keptTraitReferences[i].Name, Name);
+				keptTraitReferences.RemoveAt(i);
 			}
 		}
 		// Moves the trait whose SubCategory is PopulationModifiersTrait.SubCategoryCount to the
@@ -710,19 +710,19 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			Game.Assert(countTrait != null);
 			if (countTrait != null)
 			{
-				int countTraitIndex = list.FindIndex((XmlNamedReference traitRef) => traitRef.Name == countTrait.Name);
+				int countTraitIndex = keptTraitReferences.FindIndex((XmlNamedReference traitRef) => traitRef.Name == countTrait.Name);
 				Game.Assert(countTraitIndex != -1);
 				if (countTraitIndex != -1)
 				{
-					XmlNamedReference item = list[countTraitIndex];
-					list.RemoveAt(countTraitIndex);
-					list.Insert(0, item);
+					XmlNamedReference item = keptTraitReferences[countTraitIndex];
+					keptTraitReferences.RemoveAt(countTraitIndex);
+					keptTraitReferences.Insert(0, item);
 				}
 			}
 		}
 		// The setter clears every cached trait array, so Traits and the derived views rebuild in
 		// the new order.
-		XmlSerializableTraits = list.ToArray();
+		XmlSerializableTraits = keptTraitReferences.ToArray();
 	}
 
 	/// <summary>
