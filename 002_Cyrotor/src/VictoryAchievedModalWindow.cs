@@ -68,35 +68,35 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 		Gui.Assert(allianceRepositoryService != null);
 		// Marks the members of alliances already recorded, so each alliance is added once even
 		// when several of its members won.
-		bool[] array = new bool[game.EmpiresCount];
-		Array.Clear(array, 0, array.Length);
+		bool[] recordedAllianceMembers = new bool[game.EmpiresCount];
+		Array.Clear(recordedAllianceMembers, 0, recordedAllianceMembers.Length);
 		foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
 		{
 			if (enumerableMajorEmpire.HasAchievedAnyVictory())
 			{
-				List<StaticString> list = new List<StaticString>();
+				List<StaticString> achievedVictories = new List<StaticString>();
 				foreach (VictoryConditionDefinition item in victoryManagementService.VictoryConditionsEnabledThisGame)
 				{
 					if (enumerableMajorEmpire.HasAchievedVictory(item.Name))
 					{
-						list.Add(item.Name);
+						achievedVictories.Add(item.Name);
 					}
 				}
 				Alliance alliance = allianceRepositoryService.FindAllianceOf(enumerableMajorEmpire);
-				if (alliance != null && !array[enumerableMajorEmpire.Index])
+				if (alliance != null && !recordedAllianceMembers[enumerableMajorEmpire.Index])
 				{
 					// The first alliance stores its name and any later one stores an empty string:
 					// alliances A then B give "A", then "". The fill methods reset it to null.
 					localizedAlliance = ((localizedAlliance == null) ? alliance.LocalizedName : string.Empty);
-					alliancesAndVictories.Add(new Pair<string, List<StaticString>>(alliance.LocalizedName, list));
+					alliancesAndVictories.Add(new Pair<string, List<StaticString>>(alliance.LocalizedName, achievedVictories));
 					foreach (AllianceEmpire allianceEmpire in alliance)
 					{
-						array[allianceEmpire.Empire.Index] = true;
+						recordedAllianceMembers[allianceEmpire.Empire.Index] = true;
 					}
 				}
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(enumerableMajorEmpire.Index);
 				// Every winning empire is listed, whether or not it belongs to an alliance.
-				winnersAndVictories.Add(new Pair<string, List<StaticString>>(guiEmpire.GetLeaderName(Gui.PlayerEmpire), list));
+				winnersAndVictories.Add(new Pair<string, List<StaticString>>(guiEmpire.GetLeaderName(Gui.PlayerEmpire), achievedVictories));
 			}
 		}
 		// Victory reflects the player's own empire only.
@@ -209,20 +209,20 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 
 	private string BuildVictoriesString(List<StaticString> victories)
 	{
-		string text = string.Empty;
+		string victoriesText = string.Empty;
 		if (victories == null)
 		{
-			return text;
+			return victoriesText;
 		}
 		for (int i = 0; i < victories.Count; i++)
 		{
 			if (i > 0)
 			{
-				text += ", ";
+				victoriesText += ", ";
 			}
-			text += Gui.Localize(Gui.GetTitle(victories[i]));
+			victoriesText += Gui.Localize(Gui.GetTitle(victories[i]));
 		}
-		return text;
+		return victoriesText;
 	}
 
 	private void FillMultipleWinnersInformation()
