@@ -167,15 +167,15 @@ public class QuestJournal : ISerializable
     {
         get
         {
-            List<Quest> list;
-            return this.quests.TryGetValue(questState, out list) ? list.AsReadOnly() : null;
+            List<Quest> questsInState;
+            return this.quests.TryGetValue(questState, out questsInState) ? questsInState.AsReadOnly() : null;
         }
     }
 
     public ReadOnlyCollection<Quest> Read(QuestState questState)
     {
-        List<Quest> list;
-        return this.quests.TryGetValue(questState, out list) ? list.AsReadOnly() : null;
+        List<Quest> questsInState;
+        return this.quests.TryGetValue(questState, out questsInState) ? questsInState.AsReadOnly() : null;
     }
 
     /// <summary>
@@ -223,12 +223,12 @@ public class QuestJournal : ISerializable
         {
             if (pair.Value != null && pair.Value.Count > 0)
             {
-                var list = pair.Value;
-                for (int i = 0; i < list.Count; i++)
+                var questsInState = pair.Value;
+                for (int i = 0; i < questsInState.Count; i++)
                 {
-                    if (list[i].IsParticipantActive &&
-                        list[i].QuestDefinition != null &&
-                        !list[i].QuestDefinition.Hidden)
+                    if (questsInState[i].IsParticipantActive &&
+                        questsInState[i].QuestDefinition != null &&
+                        !questsInState[i].QuestDefinition.Hidden)
                     {
                         return true;
                     }
@@ -263,10 +263,10 @@ public class QuestJournal : ISerializable
                     }
                 }
 
-                var list = this.quests[quest.State];
-                if (!list.Contains(quest))
+                var questsInState = this.quests[quest.State];
+                if (!questsInState.Contains(quest))
                 {
-                    list.Add(quest);
+                    questsInState.Add(quest);
 
                     // JournalChange fires before any ActiveQuestChange caused by the pin below.
                     this.OnChange(new QuestJournalChangeEventArgs(quest));
@@ -333,13 +333,13 @@ public class QuestJournal : ISerializable
                 // quest that is neither hidden nor a narrative event, or to null if there is none.
                 if (quest == this.ActiveQuest)
                 {
-                    var list = this.quests[QuestState.InProgress];
-                    if (list.Count > 0)
+                    var inProgressQuests = this.quests[QuestState.InProgress];
+                    if (inProgressQuests.Count > 0)
                     {
                         Quest newActiveQuest = null;
-                        for (var i = list.Count - 1; i >= 0; i--)
+                        for (var i = inProgressQuests.Count - 1; i >= 0; i--)
                         {
-                            var availableQuest = list[i];
+                            var availableQuest = inProgressQuests[i];
                             if (availableQuest.QuestDefinition.Hidden == false && ((availableQuest.Category != QuestDefinition.CategoryNarrativeEvent)))
                             {
                                 newActiveQuest = availableQuest;
@@ -374,10 +374,10 @@ public class QuestJournal : ISerializable
 
         foreach (var pair in this.quests)
         {
-            var list = pair.Value;
-            for (int index = 0; index < list.Count; index++)
+            var questsInState = pair.Value;
+            for (int index = 0; index < questsInState.Count; index++)
             {
-                var quest = list[index];
+                var quest = questsInState[index];
                 // Strictly greater, so among quests started on the same turn the first one found
                 // is kept.
                 if (quest.Name == name && quest.TurnWhenStarted > latestStartTurn)
