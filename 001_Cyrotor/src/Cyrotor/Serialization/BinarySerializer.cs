@@ -110,17 +110,17 @@ namespace Cyrotor.Serialization
 			{
 				return array;
 			}
-			List<T> list = array != null ? new List<T>(array) : null;
-			list = SerializeElement(elementName, list, subElementName, serializationOptions & ~SerializationOption.AppendContent);
-			if (Mode == SerializationMode.Write || list == null)
+			List<T> elementList = array != null ? new List<T>(array) : null;
+			elementList = SerializeElement(elementName, elementList, subElementName, serializationOptions & ~SerializationOption.AppendContent);
+			if (Mode == SerializationMode.Write || elementList == null)
 			{
 				return Mode == SerializationMode.Write ? array : null;
 			}
 			if ((serializationOptions & SerializationOption.AppendContent) != 0 && array != null)
 			{
-				list.InsertRange(0, array);
+				elementList.InsertRange(0, array);
 			}
-			return list.ToArray();
+			return elementList.ToArray();
 		}
 
 		public override List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName, SerializationOption serializationOptions)
@@ -324,11 +324,11 @@ namespace Cyrotor.Serialization
 					writer.Write(number);
 					break;
 				default:
-					string text = ToString(value);
-					writer.Write(text != null);
-					if (text != null)
+					string valueText = ToString(value);
+					writer.Write(valueText != null);
+					if (valueText != null)
 					{
-						writer.Write(text);
+						writer.Write(valueText);
 					}
 					break;
 				}
