@@ -13,11 +13,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 {
 	List<Quest> IQuestManagementService.GetQuestsByInstanceId(ulong instanceId)
 	{
-		List<Quest> list = quests.Values.Where((Quest quest) => quest.QuestInstanceID == instanceId).ToList();
+		List<Quest> matchingQuests = quests.Values.Where((Quest quest) => quest.QuestInstanceID == instanceId).ToList();
 		// Returns null rather than an empty list when no quest has this instance id.
-		if (list.Count > 0)
+		if (matchingQuests.Count > 0)
 		{
-			return list;
+			return matchingQuests;
 		}
 		return null;
 	}
@@ -140,15 +140,15 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		}
 		if (!state.Targets.ContainsKey(EmpiresTargetName))
 		{
-			List<SimulationObjectWrapper> list = new List<SimulationObjectWrapper>();
+			List<SimulationObjectWrapper> majorEmpires = new List<SimulationObjectWrapper>();
 			for (int i = 0; i < Game.EmpiresCount; i++)
 			{
 				if (Game.Empires[i] is MajorEmpire)
 				{
-					list.Add(Game.Empires[i]);
+					majorEmpires.Add(Game.Empires[i]);
 				}
 			}
-			state.Targets[EmpiresTargetName] = list;
+			state.Targets[EmpiresTargetName] = majorEmpires;
 		}
 	}
 
@@ -295,7 +295,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		// Markers are collected first and unregistered afterwards. This keeps Unregister out of
 		// the foreach over questMarkersByTarget, which would throw if that dictionary changed
 		// during enumeration.
-		List<QuestMarker> list = new List<QuestMarker>();
+		List<QuestMarker> markersToUnregister = new List<QuestMarker>();
 		foreach (KeyValuePair<ulong, List<QuestMarker>> item in questMarkersByTarget)
 		{
 			List<QuestMarker> value = item.Value;
@@ -304,43 +304,43 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				QuestMarker questMarker = value[index];
 				if (questMarker.QuestInstanceID == questInstanceID)
 				{
-					list.Add(questMarker);
+					markersToUnregister.Add(questMarker);
 				}
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < markersToUnregister.Count; i++)
 		{
-			questManagementService.Target.Unregister(list[i]);
+			questManagementService.Target.Unregister(markersToUnregister[i]);
 		}
 	}
 
 	object IQuestManagementService.SerializeVariable(IElementsSerializer serializer, IVersionProvider versionProvider, object value)
 	{
-		string text = null;
+		string typeName = null;
 		// The Type element stores the assembly-qualified type name. An empty name stands for a
 		// null value and ends serialization there, on both write and read.
 		if (serializer.Mode == global::Cyrotor.Serialization.Serializer.SerializationMode.Write)
 		{
 			if (value == null)
 			{
-				text = string.Empty;
+				typeName = string.Empty;
 			}
 			else
 			{
 				Type type = value.GetType();
-				text = type.AssemblyQualifiedName;
+				typeName = type.AssemblyQualifiedName;
 			}
-			serializer.SerializeElement("Type", text);
+			serializer.SerializeElement("Type", typeName);
 		}
 		else
 		{
-			text = serializer.SerializeElement("Type", text);
+			typeName = serializer.SerializeElement("Type", typeName);
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(typeName))
 		{
 			return null;
 		}
-		Type variableType = Type.GetType(text);
+		Type variableType = Type.GetType(typeName);
 		// On read, a value type needs a default instance for the serializer to fill.
 		if (serializer.Mode == global::Cyrotor.Serialization.Serializer.SerializationMode.Read && variableType.IsValueType)
 		{
