@@ -165,19 +165,19 @@ public class FleetsManagementPanel : GuiPanel
 		{
 			// Every listed garrison is passed on for the leader and faction text, destroyed ones
 			// included.
-			GameEntityGUID[] array = new GameEntityGUID[this.fleetsScreen.Garrisons.Count];
+			GameEntityGUID[] garrisonGuids = new GameEntityGUID[this.fleetsScreen.Garrisons.Count];
 			for (int j = 0; j < this.fleetsScreen.Garrisons.Count; j++)
 			{
-				array[j] = this.fleetsScreen.Garrisons[j].GUID;
+				garrisonGuids[j] = this.fleetsScreen.Garrisons[j].GUID;
 			}
 			if (this.fleetsScreen.Garrisons.Count > 1)
 			{
-				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatPlural", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
+				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatPlural", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(garrisonGuids, Gui.PlayerEmpire, false, true));
 				this.OtherEmpireBanner.AgeTooltip.Content = "%FleetsScreenOtherEmpireFleetsContentDescriptionPlural";
 			}
 			else
 			{
-				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatSingle", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
+				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatSingle", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(garrisonGuids, Gui.PlayerEmpire, false, true));
 				this.OtherEmpireBanner.AgeTooltip.Content = "%FleetsScreenOtherEmpireFleetsContentDescriptionSingle";
 			}
 		}

@@ -31,9 +31,9 @@ namespace Cyrotor.Extensions
         /// </summary>
         public static List<T> Randomize<T>(this IEnumerable<T> source, Cyrotor.Utilities.Random random)
         {
-            List<T> list = new List<T>(source);
-            ListExtension.Shuffle<T>(list, random);
-            return list;
+            List<T> shuffled = new List<T>(source);
+            ListExtension.Shuffle<T>(shuffled, random);
+            return shuffled;
         }
 
         /// <summary>
@@ -60,9 +60,9 @@ namespace Cyrotor.Extensions
         /// </summary>
         public static IEnumerable<T> Shuffle<T>(this IEnumerable<T> source)
         {
-            List<T> list = new List<T>(source);
-            ListExtension.Shuffle<T>(list, null);
-            return list;
+            List<T> shuffled = new List<T>(source);
+            ListExtension.Shuffle<T>(shuffled, null);
+            return shuffled;
         }
 
         /// <summary>
