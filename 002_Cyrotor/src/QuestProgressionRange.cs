@@ -99,20 +99,20 @@ public class QuestProgressionRange : ISerializable
 		{
 			return false;
 		}
-		Dictionary<int, EmpireProgression>.Enumerator enumerator = this.CurrentProgressByEmpire.GetEnumerator();
+		Dictionary<int, EmpireProgression>.Enumerator ownEnumerator = this.CurrentProgressByEmpire.GetEnumerator();
 		Dictionary<int, EmpireProgression>.Enumerator otherEnumerator = questProgressionRange.CurrentProgressByEmpire.GetEnumerator();
-		while (enumerator.MoveNext())
+		while (ownEnumerator.MoveNext())
 		{
 			otherEnumerator.MoveNext();
-			if (enumerator.Current.Key != otherEnumerator.Current.Key)
+			if (ownEnumerator.Current.Key != otherEnumerator.Current.Key)
 			{
 				return false;
 			}
-			if (enumerator.Current.Value.Progress != otherEnumerator.Current.Value.Progress)
+			if (ownEnumerator.Current.Value.Progress != otherEnumerator.Current.Value.Progress)
 			{
 				return false;
 			}
-			if (enumerator.Current.Value.ProgressStart != otherEnumerator.Current.Value.ProgressStart)
+			if (ownEnumerator.Current.Value.ProgressStart != otherEnumerator.Current.Value.ProgressStart)
 			{
 				return false;
 			}
@@ -140,9 +140,9 @@ public class QuestProgressionRange : ISerializable
 		{
 			ownGain = -ownGain;
 		}
-		foreach (KeyValuePair<int, EmpireProgression> keyValuePair in this.CurrentProgressByEmpire)
+		foreach (KeyValuePair<int, EmpireProgression> empireProgress in this.CurrentProgressByEmpire)
 		{
-			int gain = keyValuePair.Value.Progress - keyValuePair.Value.ProgressStart;
+			int gain = empireProgress.Value.Progress - empireProgress.Value.ProgressStart;
 			if (this.ProgressionType == QuestProgressionType.Descending)
 			{
 				gain = -gain;
@@ -218,12 +218,12 @@ public class QuestProgressionRange : ISerializable
 		// Entries are copied into new objects, so later changes to either range do not affect the
 		// other.
 		this.CurrentProgressByEmpire = new Dictionary<int, EmpireProgression>();
-		foreach (KeyValuePair<int, EmpireProgression> keyValuePair in other.CurrentProgressByEmpire)
+		foreach (KeyValuePair<int, EmpireProgression> empireProgress in other.CurrentProgressByEmpire)
 		{
-			this.CurrentProgressByEmpire.Add(keyValuePair.Key, new EmpireProgression
+			this.CurrentProgressByEmpire.Add(empireProgress.Key, new EmpireProgression
 			{
-				Progress = keyValuePair.Value.Progress,
-				ProgressStart = keyValuePair.Value.ProgressStart
+				Progress = empireProgress.Value.Progress,
+				ProgressStart = empireProgress.Value.ProgressStart
 			});
 		}
 		this.ProgressStartValue = other.ProgressStartValue;
@@ -253,12 +253,12 @@ public class QuestProgressionRange : ISerializable
 			Dictionary<int, int> dictionary = new Dictionary<int, int>();
 			dictionary = serializer.SerializeElement<int, int>("CurrentPersonalProgress", dictionary);
 			this.CurrentProgressByEmpire = new Dictionary<int, EmpireProgression>();
-			foreach (KeyValuePair<int, int> keyValuePair in dictionary)
+			foreach (KeyValuePair<int, int> savedProgress in dictionary)
 			{
-				this.CurrentProgressByEmpire[keyValuePair.Key] = new EmpireProgression
+				this.CurrentProgressByEmpire[savedProgress.Key] = new EmpireProgression
 				{
 					ProgressStart = this.ProgressStartValue,
-					Progress = keyValuePair.Value
+					Progress = savedProgress.Value
 				};
 			}
 		}
