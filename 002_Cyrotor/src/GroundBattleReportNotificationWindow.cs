@@ -281,17 +281,17 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 	{
 		Diagnostics.Assert(GroundBattle != null);
 		Diagnostics.Assert(GroundBattle.BattleReport != null);
-		List<GroundBattleBattleReportPopulationCount> list = GroundBattle.BattleReport.DestroyedPopulations;
+		List<GroundBattleBattleReportPopulationCount> destroyedPopulations = GroundBattle.BattleReport.DestroyedPopulations;
 		List<StaticString> destroyedImprovements = GroundBattle.BattleReport.DestroyedImprovements;
 		int populationDeathCount = 0;
 		// This totals all destroyed population counts for the tooltip. An empty list shows 0.
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < destroyedPopulations.Count; i++)
 		{
-			populationDeathCount += list[i].Count;
+			populationDeathCount += destroyedPopulations[i].Count;
 		}
 		PopulationDeathTooltip.Content = Gui.Localize("%NotificationGroundBattleReportPopulationDeathDescription", populationDeathCount.ToString());
-		DestroyedPopulationsTable.ReserveChildren(list.Count, DestroyedPopulationItemPrefab, "DestroyedPopulation");
-		DestroyedPopulationsTable.RefreshChildrenIList(list, RefreshDestroyedPopulation);
+		DestroyedPopulationsTable.ReserveChildren(destroyedPopulations.Count, DestroyedPopulationItemPrefab, "DestroyedPopulation");
+		DestroyedPopulationsTable.RefreshChildrenIList(destroyedPopulations, RefreshDestroyedPopulation);
 		DestroyedPopulationsTable.ArrangeChildren(false);
 		List<IGuiConstructible> destroyedConstructibles = new List<IGuiConstructible>();
 		// Names the repository does not know are skipped, so the tooltip count can be lower than

@@ -323,8 +323,8 @@ public class JoinGameScreen : GuiWindow, IInputHandler
                     if (configuration == RuntimeModuleConfigurationState.Yellow)
                     {
                         FixModsButton.Visible = true;
-                        string text = GuiMod.FormatRequiredMods(this.SelectedLobby.RuntimeConfiguration, true);
-                        FixModsButton.AgeTooltip.Content = Gui.Localize("%ModdingFixModsButtonDescription", text);
+                        string requiredMods = GuiMod.FormatRequiredMods(this.SelectedLobby.RuntimeConfiguration, true);
+                        FixModsButton.AgeTooltip.Content = Gui.Localize("%ModdingFixModsButtonDescription", requiredMods);
                     }
 				}
 			}
