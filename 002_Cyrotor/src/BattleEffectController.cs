@@ -81,13 +81,13 @@ public class BattleEffectController : IDisposable
 				// Effects are indexed once per cancellation prerequisite. Two prerequisites with
 				// the same event type put the effect twice in that list.
 				int eventType = (int)activeBattleEffect.BattleEffectDefinition.CancellationEventPrerequisites[i].EventType;
-				List<BattleEffectApplicationContext> list = null;
-				if (!this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(eventType, out list))
+				List<BattleEffectApplicationContext> effectsForEvent = null;
+				if (!this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(eventType, out effectsForEvent))
 				{
-					list = new List<BattleEffectApplicationContext>();
-					this.activeBattleEffectsByCancellationEventPrerequisites.Add(eventType, list);
+					effectsForEvent = new List<BattleEffectApplicationContext>();
+					this.activeBattleEffectsByCancellationEventPrerequisites.Add(eventType, effectsForEvent);
 				}
-				list.Add(activeBattleEffect);
+				effectsForEvent.Add(activeBattleEffect);
 			}
 		}
 	}
@@ -99,12 +99,12 @@ public class BattleEffectController : IDisposable
 			for (int i = 0; i < activeBattleEffect.BattleEffectDefinition.CancellationEventPrerequisites.Length; i++)
 			{
 				int eventType = (int)activeBattleEffect.BattleEffectDefinition.CancellationEventPrerequisites[i].EventType;
-				List<BattleEffectApplicationContext> list = null;
-				if (this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(eventType, out list))
+				List<BattleEffectApplicationContext> effectsForEvent = null;
+				if (this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(eventType, out effectsForEvent))
 				{
 					// Removes one entry per prerequisite, matching the adds. An emptied list stays
 					// in the dictionary, which is why the handler checks Count.
-					list.Remove(activeBattleEffect);
+					effectsForEvent.Remove(activeBattleEffect);
 				}
 			}
 		}
@@ -171,15 +171,15 @@ public class BattleEffectController : IDisposable
 
 	private void BattleSimulation_EventRaised(object sender, BattleSimulationEventRaisedEventArgs args)
 	{
-		List<BattleEffectApplicationContext> list = null;
+		List<BattleEffectApplicationContext> effectsForEvent = null;
 		int type = (int)args.Event.Type;
 		// Returns early when no active effect lists this event type among its cancellation
 		// prerequisites.
-		if (!this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(type, out list))
+		if (!this.activeBattleEffectsByCancellationEventPrerequisites.TryGetValue(type, out effectsForEvent))
 		{
 			return;
 		}
-		if (list.Count == 0)
+		if (effectsForEvent.Count == 0)
 		{
 			return;
 		}
@@ -200,10 +200,10 @@ public class BattleEffectController : IDisposable
 		}
 		// Goes over a copy because a cancellation removes the context from this same list, once
 		// per matching prerequisite.
-		BattleEffectApplicationContext[] array = list.ToArray();
-		for (int i = array.Length - 1; i >= 0; i--)
+		BattleEffectApplicationContext[] effectsSnapshot = effectsForEvent.ToArray();
+		for (int i = effectsSnapshot.Length - 1; i >= 0; i--)
 		{
-			BattleEffectApplicationContext battleEffectApplicationContext = array[i];
+			BattleEffectApplicationContext battleEffectApplicationContext = effectsSnapshot[i];
 			if (this.finishedBattleEffects.Contains(battleEffectApplicationContext))
 			{
 				continue;

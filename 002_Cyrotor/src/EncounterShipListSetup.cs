@@ -70,7 +70,7 @@ public class EncounterShipListSetup : IDisposable
     {
         IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(gameEntityRepositoryService);
-        EncounterShip[] array = new EncounterShip[this.ShipSetups.Count];
+        EncounterShip[] encounterShips = new EncounterShip[this.ShipSetups.Count];
         for (int i = 0; i < this.ShipSetups.Count; i++)
         {
             // Pushes the slot chosen in setup onto the live ship before the encounter ship is
@@ -81,7 +81,7 @@ public class EncounterShipListSetup : IDisposable
             // repository.
             encounterEntityRepository.Register(encounterShip);
             encounterShip.BuildEncounterShipSections(encounterEntityRepository);
-            array[i] = encounterShip;
+            encounterShips[i] = encounterShip;
             // Parent and its simulation object may both be absent. The ship is then built without
             // a simulation parent.
             if (parent != null && parent.SimulationObject != null)
@@ -90,18 +90,18 @@ public class EncounterShipListSetup : IDisposable
             }
         }
         // The array follows ShipSetups order one to one.
-        return array;
+        return encounterShips;
     }
 
     public EncounterShipInactive[] BuildInactiveEncounterShips()
     {
-        EncounterShipInactive[] array = new EncounterShipInactive[this.ShipSetups.Count];
+        EncounterShipInactive[] inactiveShips = new EncounterShipInactive[this.ShipSetups.Count];
         for (int i = 0; i < this.ShipSetups.Count; i++)
         {
             EncounterShipInactive encounterShipInactive = new EncounterShipInactive(this.ShipSetups[i]);
-            array[i] = encounterShipInactive;
+            inactiveShips[i] = encounterShipInactive;
         }
-        return array;
+        return inactiveShips;
     }
 
     public void Dispose()
