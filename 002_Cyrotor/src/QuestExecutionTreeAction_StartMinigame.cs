@@ -61,8 +61,8 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
-		string text;
-		if (!this.InputMinigameName.TryGetValue<string>(out text))
+		string minigameName;
+		if (!this.InputMinigameName.TryGetValue<string>(out minigameName))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minigame name !", new object[]
 			{
@@ -83,12 +83,12 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 		}
 		// Positions are collected in input order and passed to the order as an array; an empty
 		// node set still starts a minigame with no nodes.
-		List<NodePosition> list = new List<NodePosition>();
+		List<NodePosition> nodePositions = new List<NodePosition>();
 		foreach (GameNode gameNode in enumerable)
 		{
 			// A repeated node position fails the whole step before any GUID is generated or any
 			// order is posted.
-			if (list.Contains(gameNode.NodePosition))
+			if (nodePositions.Contains(gameNode.NodePosition))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has the same node ({2}) multiple times!", new object[]
 				{
@@ -98,7 +98,7 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 				});
 				return QuestExecutionState.Failure;
 			}
-			list.Add(gameNode.NodePosition);
+			nodePositions.Add(gameNode.NodePosition);
 		}
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Diagnostics.AssertNotNull(gameEntityRepositoryService);
@@ -110,7 +110,7 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 			this.OutputMinigameGUID.OutputVariable.Object = (ulong)gameEntityGUID;
 		}
 		// The order carries no empire index and is posted through the "server" controller.
-		Cyrotor.Unity.Game.Orders.Order order = new OrderStartMinigame(gameEntityGUID, text, list.ToArray());
+		Cyrotor.Unity.Game.Orders.Order order = new OrderStartMinigame(gameEntityGUID, minigameName, nodePositions.ToArray());
 		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Diagnostics.AssertNotNull(playerControllerRepositoryControl);
