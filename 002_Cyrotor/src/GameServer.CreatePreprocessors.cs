@@ -333,14 +333,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			ReadOnlyCollection<Fleet> dockedEntities = dock.DockedEntities;
 			int nextAttackerSquadronIndex = 0;
 			int nextDefenderSquadronIndex = 0;
-			List<Fleet> list = new List<Fleet>();
+			List<Fleet> defenderFleets = new List<Fleet>();
 			// When the orbit is not a GameNode the list stays empty and the encounter is refused
 			// below.
 			if (gameNode != null)
 			{
-				gameNode.FillDefenderFleets(fleet, list);
+				gameNode.FillDefenderFleets(fleet, defenderFleets);
 			}
-			if (list == null || list.Count == 0)
+			if (defenderFleets == null || defenderFleets.Count == 0)
 			{
 				Diagnostics.LogWarning((Diagnostics.Flags)128, "There is no valid fleet to attack on the defending side. The encounter can not be instanciated.", new object[0]);
 				// Nothing has been registered yet, so these objects are disposed here rather than
@@ -373,7 +373,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					{
 						// Fleets chosen by FillDefenderFleets are flagged as main. The rest of the
 						// defender's docked fleets get squadron numbers from 0 in dock order.
-						bool isChosenDefenderFleet = list.Contains(dockedFleet);
+						bool isChosenDefenderFleet = defenderFleets.Contains(dockedFleet);
 						int defenderSquadronIndex = 0;
 						if (!isChosenDefenderFleet)
 						{
@@ -423,23 +423,23 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return null;
 		}
 		EncounterArenaDefinition[] values = database.GetValues();
-		List<EncounterArenaDefinition> list = new List<EncounterArenaDefinition>();
+		List<EncounterArenaDefinition> eligibleArenas = new List<EncounterArenaDefinition>();
 		for (int i = 0; i < values.Length; i++)
 		{
 			if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(orbit.EncounterArenaSelectionPrerequisiteContext, values[i]))
 			{
-				list.Add(values[i]);
+				eligibleArenas.Add(values[i]);
 			}
 		}
-		if (list.Count > 0)
+		if (eligibleArenas.Count > 0)
 		{
 			// Seeding with the node index makes the pick repeatable: the same orbit with the same
 			// candidate list in the same order always gets the same arena, whichever server call
 			// makes the choice.
 			Random random = new Random(orbit.NodePosition.NodeIndex);
-			int index = random.Next(list.Count);
-			encounterArenaDefinition = list[index];
-			list.Clear();
+			int index = random.Next(eligibleArenas.Count);
+			encounterArenaDefinition = eligibleArenas[index];
+			eligibleArenas.Clear();
 		}
 		else
 		{

@@ -55,10 +55,10 @@ public class OrderSpawnPirateFleets : Cyrotor.Unity.Game.Orders.Order
 		{
 			writer.Write(true);
 			writer.Write(this.ShipAmountsByGUID.Count);
-			foreach (KeyValuePair<GameEntityGUID, int> keyValuePair in this.ShipAmountsByGUID)
+			foreach (KeyValuePair<GameEntityGUID, int> shipAmountEntry in this.ShipAmountsByGUID)
 			{
-				writer.Write((ulong)keyValuePair.Key);
-				writer.Write(keyValuePair.Value);
+				writer.Write((ulong)shipAmountEntry.Key);
+				writer.Write(shipAmountEntry.Value);
 			}
 			this.PackGUIDs(writer, this.LairGUIDs);
 			this.PackGUIDs(writer, this.FleetGUIDs);
@@ -121,12 +121,12 @@ public class OrderSpawnPirateFleets : Cyrotor.Unity.Game.Orders.Order
 
 	private GameEntityGUID[] UnpackGUIDs(BinaryReader reader)
 	{
-		GameEntityGUID[] array = new GameEntityGUID[OrderSpawnPirateFleets.ReadCount(reader, 8)];
-		for (int i = 0; i < array.Length; i++)
+		GameEntityGUID[] unpackedGuids = new GameEntityGUID[OrderSpawnPirateFleets.ReadCount(reader, 8)];
+		for (int i = 0; i < unpackedGuids.Length; i++)
 		{
-			array[i] = reader.ReadUInt64();
+			unpackedGuids[i] = reader.ReadUInt64();
 		}
-		return array;
+		return unpackedGuids;
 	}
 
 	/// <summary>
