@@ -165,22 +165,22 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         {
             DepartmentOfLabour labour = this.empire.GetAgency<DepartmentOfLabour>();
             Game.AssertNotNull(labour);
-            IEnumerator<PrivateerFleetAction> enumerator = labour.GetEntityActionsType<PrivateerFleetAction>().GetEnumerator();
+            IEnumerator<PrivateerFleetAction> privateerActionEnumerator = labour.GetEntityActionsType<PrivateerFleetAction>().GetEnumerator();
 
             try
             {
-                while (enumerator.MoveNext())
+                while (privateerActionEnumerator.MoveNext())
                 {
-                    EntityAction privateerAction = enumerator.Current;
+                    EntityAction privateerAction = privateerActionEnumerator.Current;
                     Order privateerOrder = new OrderEntityAction(this.empire.Index, privateerAction.Definition.Name, order.DestinationGarrisonGUID);
                     this.empire.PlayerControllers.Server.PostOrder(privateerOrder);
                 }
             }
             finally
             {
-                if (enumerator != null)
+                if (privateerActionEnumerator != null)
                 {
-                    enumerator.Dispose();
+                    privateerActionEnumerator.Dispose();
                 }
             }
         }
@@ -585,7 +585,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     private bool UpgradeStartingShipsPreprocessor(OrderUpgradeStartingShips order)
     {
         Game.AssertNotNull(order);
-        List<OrderUpgradeStartingShips.ShipRetrofitData> list = new List<OrderUpgradeStartingShips.ShipRetrofitData>();
+        List<OrderUpgradeStartingShips.ShipRetrofitData> shipsToRetrofit = new List<OrderUpgradeStartingShips.ShipRetrofitData>();
         for (int i = 0; i < this.Fleets.Count; i++)
         {
             for (int j = 0; j < this.Fleets[i].Ships.Count; j++)
@@ -594,11 +594,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 ShipDesign latestShipDesignOfModel = this.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
                 if (latestShipDesignOfModel != null && latestShipDesignOfModel.Revision > ship.ShipDesign.Revision)
                 {
-                    list.Add(new OrderUpgradeStartingShips.ShipRetrofitData(ship.GUID, latestShipDesignOfModel.GUID));
+                    shipsToRetrofit.Add(new OrderUpgradeStartingShips.ShipRetrofitData(ship.GUID, latestShipDesignOfModel.GUID));
                 }
             }
         }
-        order.ShipsToRetrofit = list.ToArray();
+        order.ShipsToRetrofit = shipsToRetrofit.ToArray();
         return true;
     }
 
@@ -866,25 +866,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
 
         // Update specific play selection counter
-        List<PlaySelectionCounter> list = null;
+        List<PlaySelectionCounter> playSelectionCounters = null;
         if (!this.playSelectionsCountByEmpireIndex.ContainsKey(opponentEmpireIndex))
         {
-            list = new List<PlaySelectionCounter>();
-            this.playSelectionsCountByEmpireIndex.Add(opponentEmpireIndex, list);
+            playSelectionCounters = new List<PlaySelectionCounter>();
+            this.playSelectionsCountByEmpireIndex.Add(opponentEmpireIndex, playSelectionCounters);
         }
         else
         {
-            list = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
+            playSelectionCounters = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
         }
 
         bool counterUpdated = false;
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < playSelectionCounters.Count; i++)
         {
             // The counter is replaced with a new one carrying the incremented count rather than
             // changed in place.
-            if (list[i].PlayName == playName)
+            if (playSelectionCounters[i].PlayName == playName)
             {
-                list[i] = new PlaySelectionCounter(playName, list[i].SelectionsCount + 1);
+                playSelectionCounters[i] = new PlaySelectionCounter(playName, playSelectionCounters[i].SelectionsCount + 1);
                 counterUpdated = true;
                 break;
             }
@@ -892,13 +892,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
         if (!counterUpdated)
         {
-            list.Add(new PlaySelectionCounter(playName));
+            playSelectionCounters.Add(new PlaySelectionCounter(playName));
         }
         // The list is sorted after every update, so it stays ordered by PlaySelectionCounter's own
         // comparison.
-        if (list.Count > 1)
+        if (playSelectionCounters.Count > 1)
         {
-            list.Sort();
+            playSelectionCounters.Sort();
         }
         this.playSelectionsCountOverall++;
     }
