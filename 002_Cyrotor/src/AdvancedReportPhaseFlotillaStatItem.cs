@@ -28,7 +28,7 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 		this.VisualFlotillaIndex = playerFlotilla.Index + 1;
 		Color playerColor = (playerFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
 		Color enemyColor = (enemyFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
-		string text = string.Empty;
+		string rangeName = string.Empty;
 		if (playerFlotilla.AvailableTargetingRanges != null)
 		{
 			for (int i = 0; i < playerFlotilla.AvailableTargetingRanges.Length; i++)
@@ -37,8 +37,8 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 				// previous image and the range name stays empty.
 				if (playerFlotilla.AvailableTargetingRanges[i].PhaseIndex == phaseIndex)
 				{
-					text = playerFlotilla.AvailableTargetingRanges[i].RangeName;
-					this.RangeIcon.Image = Gui.GetTexture("FlotillaRange" + text, Gui.ImageSize.Large, null);
+					rangeName = playerFlotilla.AvailableTargetingRanges[i].RangeName;
+					this.RangeIcon.Image = Gui.GetTexture("FlotillaRange" + rangeName, Gui.ImageSize.Large, null);
 					break;
 				}
 			}
@@ -71,7 +71,7 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 		base.AgeTransform.AgeTooltip.Content = Gui.Localize("%AdvancedReportFlotillaStatDescription", new object[]
 		{
 			this.VisualFlotillaIndex.ToString(),
-			Gui.GetLocalizedTitle("FlotillaRange" + text),
+			Gui.GetLocalizedTitle("FlotillaRange" + rangeName),
 			(this.PhaseItemIndex + 1).ToString(),
 			Mathf.Floor(playerDamage).ToString(),
 			Mathf.Floor(enemyDamage).ToString()

@@ -737,10 +737,10 @@ public class RealizationEventController : MonoBehaviour
 		int typeValue = subEntityIndex / 100000;
 		int index = subEntityIndex - typeValue * 100000;
 		EncounterEntityType key = (EncounterEntityType)typeValue;
-		List<GalaxyEncounterEntity_Debug> list = null;
-		if (subEntities.TryGetValue(key, out list) && 0 <= index && index < list.Count)
+		List<GalaxyEncounterEntity_Debug> subEntitiesOfType = null;
+		if (subEntities.TryGetValue(key, out subEntitiesOfType) && 0 <= index && index < subEntitiesOfType.Count)
 		{
-			return list[index];
+			return subEntitiesOfType[index];
 		}
 		return null;
 	}
@@ -990,17 +990,17 @@ public class RealizationEventController : MonoBehaviour
 		// type picker cycles through, and never duplicated.
 		foreach (GalaxyEncounterEntity_Debug galaxyEncounterEntity_Debug in entity.SubEntities)
 		{
-			List<GalaxyEncounterEntity_Debug> list = null;
-			if (!this.selectedShipSubEntitiesByType.TryGetValue(galaxyEncounterEntity_Debug.Type, out list))
+			List<GalaxyEncounterEntity_Debug> subEntitiesOfType = null;
+			if (!this.selectedShipSubEntitiesByType.TryGetValue(galaxyEncounterEntity_Debug.Type, out subEntitiesOfType))
 			{
-				list = new List<GalaxyEncounterEntity_Debug>();
-				this.selectedShipSubEntitiesByType.Add(galaxyEncounterEntity_Debug.Type, list);
+				subEntitiesOfType = new List<GalaxyEncounterEntity_Debug>();
+				this.selectedShipSubEntitiesByType.Add(galaxyEncounterEntity_Debug.Type, subEntitiesOfType);
 				if (!this.selectedShipSubEntityTypes.Contains(galaxyEncounterEntity_Debug.Type))
 				{
 					this.selectedShipSubEntityTypes.Add(galaxyEncounterEntity_Debug.Type);
 				}
 			}
-			list.Add(galaxyEncounterEntity_Debug);
+			subEntitiesOfType.Add(galaxyEncounterEntity_Debug);
 			this.RegisterSubEntities(galaxyEncounterEntity_Debug);
 		}
 	}
