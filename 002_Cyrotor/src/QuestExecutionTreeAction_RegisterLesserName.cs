@@ -79,10 +79,10 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 		// GUIDs from Entities and from GUIDs are merged into one list without removing duplicates.
 		// For example, two fleets in Entities plus one value in GUIDs make an order for three
 		// GUIDs.
-		List<GameEntityGUID> list = new List<GameEntityGUID>();
+		List<GameEntityGUID> entityGuids = new List<GameEntityGUID>();
 		IEnumerable<IGameEntity> gameEntities = null;
 		IEnumerable<ulong> guidValues = null;
-		string text = null;
+		string lesserName = null;
 		if (this.Entities != null)
 		{
 			if (!this.Entities.TryGetEnumerableValue<IGameEntity>(out gameEntities))
@@ -95,7 +95,7 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 				});
 				return QuestExecutionState.Failure;
 			}
-			list.AddRange(from entity in gameEntities
+			entityGuids.AddRange(from entity in gameEntities
 			select entity.GUID);
 		}
 		if (this.GUIDs != null)
@@ -112,12 +112,12 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 			}
 			// Raw ulong values are cast to GameEntityGUID without checking that a matching entity
 			// exists.
-			list.AddRange(from guid in guidValues
+			entityGuids.AddRange(from guid in guidValues
 			select (GameEntityGUID)guid);
 		}
 		// The name is checked only after both GUID sources are gathered. A name that does not
 		// resolve to a string fails the action before any order is posted.
-		if (!this.Name.TryGetValue<string>(out text))
+		if (!this.Name.TryGetValue<string>(out lesserName))
 		{
 			global::Quest.LogError("[Quests] in quest {0} a {1} node has an invalid name variable {2}!", new object[]
 			{
@@ -129,10 +129,10 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 		}
 		// If neither input is set, or both are empty, the list is empty. The action then logs and
 		// returns Failure instead of posting an order.
-		if (list.Count > 0)
+		if (entityGuids.Count > 0)
 		{
-			GameEntityGUID[] entitiesGUID = list.ToArray();
-			OrderRegisterLesserName order = new OrderRegisterLesserName(entitiesGUID, text);
+			GameEntityGUID[] entitiesGUID = entityGuids.ToArray();
+			OrderRegisterLesserName order = new OrderRegisterLesserName(entitiesGUID, lesserName);
 			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 			Game.AssertNotNull(playerControllerRepositoryControl);

@@ -1043,8 +1043,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             // Counted by hand because non-generic IEnumerable has no Count.
             int count = 0;
 
-            IEnumerator enumerator = enumerable.GetEnumerator();
-            while (enumerator.MoveNext())
+            IEnumerator elementEnumerator = enumerable.GetEnumerator();
+            while (elementEnumerator.MoveNext())
             {
                 ++count;
             }
@@ -1063,7 +1063,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             int count = 0;
             count = serializer.SerializeElement<int>("Count", count);
 
-            List<object> list = new List<object>();
+            List<object> elements = new List<object>();
 
             for (int i = 0; i < count; ++i)
             {
@@ -1072,12 +1072,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 object element = null;
                 element = this.questManagementService.Target.SerializeVariable(serializer, provider, element);
 
-                list.Add(element);
+                elements.Add(element);
             }
 
             // On read, any collection comes back as a List<object>, whatever its original type
             // was. An Empire[] or a List<int> is not rebuilt as such.
-            source = list;
+            source = elements;
         }
 
         return source;
