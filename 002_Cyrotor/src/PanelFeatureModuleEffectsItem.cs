@@ -34,12 +34,12 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 			float effectValue = moduleEffectsProvider.GetPropertyValue(item.Name);
 			if (item.Interval.Contains(effectValue))
 			{
-				string text = string.Format(item.Format, effectValue.ToString(item.DecimalCount, item.IsPercentage, false));
+				string valueText = string.Format(item.Format, effectValue.ToString(item.DecimalCount, item.IsPercentage, false));
 				if (!string.IsNullOrEmpty(item.UnitLocalizationKey))
 				{
-					text += Gui.Localize(item.UnitLocalizationKey);
+					valueText += Gui.Localize(item.UnitLocalizationKey);
 				}
-				this.ValueLabel.Text = text;
+				this.ValueLabel.Text = valueText;
 			}
 		}
 		// Items that end up with no value text are hidden.
@@ -64,28 +64,28 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 		{
 			if (effectValue < 1f)
 			{
-				string text;
+				string rangeText;
 				// Bands are 0 or less optimal, up to 0.25 effective, up to 0.5 average, above that
 				// inadequate; the percent shown is 1 minus the penalty, e.g. 0.3 reads "average
 				// (70%)".
 				if (effectValue <= 0f)
 				{
-					text = PanelFeatureModuleEffectsItem.RangeOptimalKey;
+					rangeText = PanelFeatureModuleEffectsItem.RangeOptimalKey;
 				}
 				else if (effectValue <= 0.25)
 				{
-					text = PanelFeatureModuleEffectsItem.RangeEffectiveKey;
+					rangeText = PanelFeatureModuleEffectsItem.RangeEffectiveKey;
 				}
 				else if (effectValue <= 0.5)
 				{
-					text = PanelFeatureModuleEffectsItem.RangeAverageKey;
+					rangeText = PanelFeatureModuleEffectsItem.RangeAverageKey;
 				}
 				else
 				{
-					text = PanelFeatureModuleEffectsItem.RangeInadequateKey;
+					rangeText = PanelFeatureModuleEffectsItem.RangeInadequateKey;
 				}
-				text = Gui.Localize(text);
-				this.ValueLabel.Text = string.Format("{0} ({1}%)", text, Mathf.RoundToInt((1f - effectValue) * 100f));
+				rangeText = Gui.Localize(rangeText);
+				this.ValueLabel.Text = string.Format("{0} ({1}%)", rangeText, Mathf.RoundToInt((1f - effectValue) * 100f));
 			}
 			return true;
 		}

@@ -45,7 +45,7 @@ public class PlanetTerraformationDefinition : IndustryConstructibleElement
 	/// </summary>
 	public List<SimulationDescriptor> GetDescriptorsToRemoveFromPlanet(Planet planet)
 	{
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+		List<SimulationDescriptor> descriptorsToRemove = new List<SimulationDescriptor>();
 		for (int i = 0; i < this.RemovedTypes.Length; i++)
 		{
 			StaticString type = this.RemovedTypes[i];
@@ -55,13 +55,13 @@ public class PlanetTerraformationDefinition : IndustryConstructibleElement
 			planet.FillDescriptorListFromType(type, ref this.descriptorWorkingList);
 			for (int j = 0; j < this.descriptorWorkingList.Count; j++)
 			{
-				if (!list.Contains(this.descriptorWorkingList[j]))
+				if (!descriptorsToRemove.Contains(this.descriptorWorkingList[j]))
 				{
-					list.Add(this.descriptorWorkingList[j]);
+					descriptorsToRemove.Add(this.descriptorWorkingList[j]);
 				}
 			}
 		}
-		return list;
+		return descriptorsToRemove;
 	}
 	/// <summary>
 	/// Removals run before additions, so a descriptor that is both removed by type and granted here
