@@ -56,13 +56,13 @@ public class MainMenuPostProcess : MonoBehaviour
 				string s = string.Copy(label.Text);
 				// The prefab text is replaced with 10 characters picked at random from it.
 				int labelLength = 10;
-				char[] array = new char[labelLength];
+				char[] labelChars = new char[labelLength];
 				for (int j = 0; j < labelLength; j++)
 				{
 					int index = UnityEngine.Random.Range(0, s.Length - 1);
-					array[j] = s[index];
+					labelChars[j] = s[index];
 				}
-				label.Text = new string(array);
+				label.Text = new string(labelChars);
 				labelTransform.Position = new Rect(UnityEngine.Random.Range(0f, 100f), UnityEngine.Random.Range(0f, 20f), 0f, 0f);
 				this.labels.Add(label);
 			}
@@ -84,13 +84,13 @@ public class MainMenuPostProcess : MonoBehaviour
 			AgePrimitiveLabel label = gameObject.GetComponent<AgePrimitiveLabel>();
 			string s = string.Copy(label.Text);
 			int labelLength = 10;
-			char[] array = new char[labelLength];
+			char[] labelChars = new char[labelLength];
 			for (int j = 0; j < labelLength; j++)
 			{
 				int index = UnityEngine.Random.Range(0, s.Length - 1);
-				array[j] = s[index];
+				labelChars[j] = s[index];
 			}
-			label.Text = new string(array);
+			label.Text = new string(labelChars);
 			labelTransform.Anchored = true;
 			labelTransform.AttachLeft = true;
 			labelTransform.PercentLeft = UnityEngine.Random.Range(0f, 40f);

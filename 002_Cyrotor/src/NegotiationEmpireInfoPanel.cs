@@ -156,11 +156,11 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 	private void BuildEmpireAndRelationStateDatas()
 	{
 		empireAndRelationStateDatas.Clear();
-		using (IEnumerator<MajorEmpire> enumerator = Gui.Game.EnumerableMajorEmpires.GetEnumerator())
+		using (IEnumerator<MajorEmpire> majorEmpireEnumerator = Gui.Game.EnumerableMajorEmpires.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (majorEmpireEnumerator.MoveNext())
 			{
-				Empire empire = enumerator.Current;
+				Empire empire = majorEmpireEnumerator.Current;
 				// The watching and inspected empires are never listed as their own third parties.
 				if (empire.Index == WatchingGuiEmpire.Index || empire.Index == InspectedGuiEmpire.Index)
 				{
@@ -202,11 +202,11 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 		{
 			// Localization key is the prefix plus the personality, e.g. "Aggressive" gives
 			// "PersonalityAggressive".
-			string text = "Personality" + personality;
-			component.Value.Text = Gui.GetLocalizedTitle(text);
+			string personalityKey = "Personality" + personality;
+			component.Value.Text = Gui.GetLocalizedTitle(personalityKey);
 			if (tableItem.AgeTooltip != null)
 			{
-				tableItem.AgeTooltip.Content = Gui.GetLocalizedDescription(text);
+				tableItem.AgeTooltip.Content = Gui.GetLocalizedDescription(personalityKey);
 			}
 		}
 	}
