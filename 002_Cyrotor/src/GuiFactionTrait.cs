@@ -147,13 +147,13 @@ public class GuiFactionTrait : GuiWrapper, IDescriptorEffectProvider, ITechnolog
 
 	public string GetFullTitle(bool withCost = false, bool coloredCost = false)
 	{
-		string text = Gui.Localize(this.Title);
+		string fullTitle = Gui.Localize(this.Title);
 		if (withCost)
 		{
 			// The uncolored branch uses the default float format rather than the zero-decimal one.
-			text += string.Format(" [{0}]", (!coloredCost) ? this.Cost.ToString() : GuiFactionTrait.FormatCost(this.Cost));
+			fullTitle += string.Format(" [{0}]", (!coloredCost) ? this.Cost.ToString() : GuiFactionTrait.FormatCost(this.Cost));
 		}
-		return text;
+		return fullTitle;
 	}
 
 	public override string ToString()

@@ -115,23 +115,23 @@ public class HeroSkillTreeSkillItem : HeroSkillTreeSkillItemBase
 		// skill's pending levels, marking the parent dirty when that removed something.
 		if (base.HeroSkillTreeSkill.RequiredSkills != null && base.HeroSkillTreeSkill.RequiredSkills.Length > 0)
 		{
-			List<ExtendedGuiElement> list = new List<ExtendedGuiElement>();
+			List<ExtendedGuiElement> missingSkills = new List<ExtendedGuiElement>();
 			for (int i = 0; i < base.HeroSkillTreeSkill.RequiredSkills.Length; i++)
 			{
 				if (this.ParentWindow.GetTotalSkillLevel(base.HeroSkillTreeSkill.RequiredSkills[i]) < 0)
 				{
-					list.Add(Gui.GetExtendedGuiElement(base.HeroSkillTreeSkill.RequiredSkills[i].Name));
+					missingSkills.Add(Gui.GetExtendedGuiElement(base.HeroSkillTreeSkill.RequiredSkills[i].Name));
 				}
 			}
-			if (list.Count > 0)
+			if (missingSkills.Count > 0)
 			{
 				base.AgeTransform.Enable = false;
-				string text = Gui.Localize("%NeedTheseSkills");
-				for (int j = 0; j < list.Count; j++)
+				string tooltipText = Gui.Localize("%NeedTheseSkills");
+				for (int j = 0; j < missingSkills.Count; j++)
 				{
-					text = text + "\n\r - " + Gui.Localize(list[j].Title);
+					tooltipText = tooltipText + "\n\r - " + Gui.Localize(missingSkills[j].Title);
 				}
-				this.Tooltip.Content = text;
+				this.Tooltip.Content = tooltipText;
 				if (this.ParentWindow.UnlevelSkillDefinition(base.HeroSkillDefinition))
 				{
 					this.ParentWindow.Dirty = true;
