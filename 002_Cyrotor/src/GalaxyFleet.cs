@@ -622,10 +622,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 }
                 IFleetTrajectoryComputingService trajectoryService = Services.GetService<IFleetTrajectoryComputingService>();
                 Game.AssertNotNull(trajectoryService);
-                List<Vector3> list = trajectoryService.ComputeControlPointsForArcAroundNode(startNodePosition, currentPosition, currentPositionForPath, rotation, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+                List<Vector3> arcControlPoints = trajectoryService.ComputeControlPointsForArcAroundNode(startNodePosition, currentPosition, currentPositionForPath, rotation, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
                 // Current and start position are the same here, so the path position starts at 0
                 // with no run-up.
-                this.StartTransition(GalaxyFleet.TransitionType.TransitionToLaneStart, time, transitionEndTime, currentPosition, currentPosition, rotation, currentPositionForPath, endOrientationForPath, list, overrideTransition);
+                this.StartTransition(GalaxyFleet.TransitionType.TransitionToLaneStart, time, transitionEndTime, currentPosition, currentPosition, rotation, currentPositionForPath, endOrientationForPath, arcControlPoints, overrideTransition);
             }
             else if (this.IsTransitionFinished)
             {
@@ -774,18 +774,18 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         IPositioningService positioningService = Services.GetService<IPositioningService>();
         Game.AssertNotNull(positioningService);
         // Control points are ordered start, then the computed arc points, then end.
-        List<SerializableVector3> list = new List<SerializableVector3>();
-        list.Add(new SerializableVector3(startPosition));
+        List<SerializableVector3> pathControlPoints = new List<SerializableVector3>();
+        pathControlPoints.Add(new SerializableVector3(startPosition));
         if (additionalControlPoints != null)
         {
             for (int i = 0; i < additionalControlPoints.Count; i++)
             {
-                list.Add(new SerializableVector3(additionalControlPoints[i]));
+                pathControlPoints.Add(new SerializableVector3(additionalControlPoints[i]));
             }
         }
-        list.Add(new SerializableVector3(endPosition));
+        pathControlPoints.Add(new SerializableVector3(endPosition));
         BezierPathDetailedInterpolation bezierPathDetailedInterpolation = new BezierPathDetailedInterpolation();
-        bezierPathDetailedInterpolation.SetConstructionParameters(list, GalaxyFleet.BezierPathPrecision, startOrientation, endOrientation);
+        bezierPathDetailedInterpolation.SetConstructionParameters(pathControlPoints, GalaxyFleet.BezierPathPrecision, startOrientation, endOrientation);
         View.Assert(bezierPathDetailedInterpolation.AreConstructionParametersValid);
         bezierPathDetailedInterpolation.BuildCurve();
         // A run-up shorter than MovePrecision is ignored, so the ship starts straight on the

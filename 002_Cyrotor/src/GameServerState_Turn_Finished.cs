@@ -114,10 +114,10 @@ public class GameServerState_Turn_Finished : GameServerState<GameServerState_Tur
             return;
         }
 
-        var enumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
-        while (enumerator.MoveNext())
+        var encounterEnumerator = this.ServerEncounterRepositoryService.Target.GetEnumerator();
+        while (encounterEnumerator.MoveNext())
         {
-            ServerEncounter serverEncounter = enumerator.Current;
+            ServerEncounter serverEncounter = encounterEnumerator.Current;
             serverEncounter.Update();
         }
     }
@@ -131,10 +131,10 @@ public class GameServerState_Turn_Finished : GameServerState<GameServerState_Tur
 
         if (this.ServerGroundBattleRepositoryService.Target.ServerGroundBattlesCount > 0)
         {
-            var enumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
-            while (enumerator.MoveNext())
+            var groundBattleEnumerator = this.ServerGroundBattleRepositoryService.Target.GetEnumerator();
+            while (groundBattleEnumerator.MoveNext())
             {
-                ServerGroundBattle battle = enumerator.Current;
+                ServerGroundBattle battle = groundBattleEnumerator.Current;
                 battle.Update();
             }
         }
