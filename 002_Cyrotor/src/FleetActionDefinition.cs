@@ -81,11 +81,11 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 		switch (cost.Location)
 		{
 		case ExtraCostLocation.AllShips:
-			using (IEnumerator<Ship> enumerator = fleet.ShipsIncludingHero.GetEnumerator())
+			using (IEnumerator<Ship> shipEnumerator = fleet.ShipsIncludingHero.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (shipEnumerator.MoveNext())
 				{
-					Ship ship = enumerator.Current;
+					Ship ship = shipEnumerator.Current;
 					if (!this.PayOrCheckCost(departmentOfTheTreasury, ship.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						if (cost.Flags == null)
@@ -107,11 +107,11 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 			return true;
 		case ExtraCostLocation.OneShip:
 		{
-			using (IEnumerator<Ship> enumerator = fleet.ShipsIncludingHero.GetEnumerator())
+			using (IEnumerator<Ship> shipEnumerator = fleet.ShipsIncludingHero.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (shipEnumerator.MoveNext())
 				{
-					Ship ship = enumerator.Current;
+					Ship ship = shipEnumerator.Current;
 					if (this.PayOrCheckCost(departmentOfTheTreasury, ship.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						return true;
