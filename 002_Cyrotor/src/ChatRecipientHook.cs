@@ -48,7 +48,7 @@ public class ChatRecipientHook : IChatMessageHook
 			}
 
 			message.To = steamIDMember;
-			message.Option &= ~ChatMessageOption.FilterScope;
+			message.Option &= ~ChatMessageOption.FilterRecipient;
 			message.Option |= ChatMessageOption.RecipientWhisper;
 			message.Text = string.Join(" ", strArray, 2, strArray.Length - 2);
 		}

@@ -96,6 +96,23 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A whisper typed in the lobby's chat as the global tab posts it (recipient global) goes to its member alone: whisper, not global.
+		[Fact]
+		public void AWhisperInTheLobbyChatIsAWhisperAlone()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				Click(MainMenu(ref frames), "MainMenuNewGame");
+				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				IChatClientService chat = Services.GetService<IChatClientService>();
+				Assert.True(chat.PostMessage(new ChatMessage("/w DefaultPlayerName hello", ChatMessageOption.RecipientGlobal)));
+				Assert.Equal("hello", chat.ReadOnlyMessages.Last().Text);
+				Assert.Equal(ChatMessageOption.RecipientWhisper, chat.ReadOnlyMessages.Last().Option & ChatMessageOption.FilterRecipient);
+			}
+		}
+
 		// Credits, join game (joining disabled: Steam is not running), mods and resources export show their screens in the menu's place,
 		// and each one's back leaves the menu alone on screen; exit asks, then quits.
 		[Fact]
