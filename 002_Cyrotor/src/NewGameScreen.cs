@@ -587,7 +587,7 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		{
 			string[] messageParts = e.Message.Substring(3).Split(Cyrotor.String.ExtendedSeparators);
 			Gui.Assert(messageParts.Length == 2);
-			if (string.CompareOrdinal(this.Session.SteamIDUser.ToString(), messageParts[0]) == 0)
+			if (e.SteamIDUser == this.Session.LobbyOwnerSteamID && string.CompareOrdinal(this.Session.SteamIDUser.ToString(), messageParts[0]) == 0)
 			{
 				string kickDescription;
 				if (!Gui.TryLocalize(messageParts[1], out kickDescription))
