@@ -324,6 +324,8 @@ public class AgePrimitiveCurvedLabel : AgePrimitiveMesh
         // sampled correctly.
         if (font.DistanceField)
             meshInfo.RenderingMode = AgeMeshInfo.MeshRenderingMode.DistanceField;
+        else
+            meshInfo.RenderingMode = AgeMeshInfo.MeshRenderingMode.Standard;
 
         ResetDirtyStructure();
     }

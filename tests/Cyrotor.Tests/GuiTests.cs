@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -230,6 +231,25 @@ namespace Cyrotor.Tests
 			Assert.Equal(1600f, panel.Width);
 			Assert.Equal(1540f, item.X);
 			Assert.Equal(1740f, item.GetGlobalPosition().x);
+		}
+
+		// A curved label's mesh is drawn in the mode of its font: a distance-field one, then a regular one.
+		[Fact]
+		public void CurvedLabelMeshFollowsItsFontsRenderingMode()
+		{
+			AgePrimitiveCurvedLabel label = Create("Label", null, typeof(AgePrimitiveCurvedLabel)).GetComponent<AgePrimitiveCurvedLabel>();
+			MethodInfo computeMesh = typeof(AgePrimitiveCurvedLabel).GetMethod("ComputeMesh", BindingFlags.Instance | BindingFlags.NonPublic);
+			FieldInfo meshInfo = typeof(AgePrimitiveMesh).GetField("meshInfo", BindingFlags.Instance | BindingFlags.NonPublic);
+			AgeFont distanceFieldFont = ScriptableObject.CreateInstance<AgeFont>();
+			distanceFieldFont.DistanceField = true;
+
+			label.Font = distanceFieldFont;
+			computeMesh.Invoke(label, null);
+			Assert.Equal(AgeMeshInfo.MeshRenderingMode.DistanceField, ((AgeMeshInfo)meshInfo.GetValue(label)).RenderingMode);
+			label.Font = ScriptableObject.CreateInstance<AgeFont>();
+			computeMesh.Invoke(label, null);
+			Assert.Equal(AgeMeshInfo.MeshRenderingMode.Standard, ((AgeMeshInfo)meshInfo.GetValue(label)).RenderingMode);
+			Object.Destroy(label.gameObject);
 		}
 	}
 }

@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
 using Host;
+using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -49,6 +52,20 @@ namespace Cyrotor.Tests
 			{
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
+		}
+
+		[Fact]
+		public void EachLogoMovieIsPlayedByANewPlayerAfterThePreviousOneIsDestroyed()
+		{
+			var bootstrapper = new GameObject("Bootstrapper").AddComponent<BackgroundAVProMovieBootstrapper>();
+			bootstrapper.PlayerPrefab = new GameObject("Player", typeof(MediaPlayer));
+			typeof(BackgroundMovieBootstrapper).GetField("backgroundMovies", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bootstrapper, new[] { "Logo.mp4", "Intro.mp4" });
+			var play = (IEnumerator)typeof(BackgroundAVProMovieBootstrapper).GetMethod("Play", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bootstrapper, null);
+
+			// No movie opens here: each one's player is destroyed after its failed open, and the next movie needs another.
+			Assert.Null(Record.Exception(() => { while (play.MoveNext()) { } }));
+			UnityEngine.Object.DestroyImmediate(bootstrapper.PlayerPrefab);
+			UnityEngine.Object.DestroyImmediate(bootstrapper.gameObject);
 		}
 	}
 }

@@ -92,20 +92,20 @@ namespace Cyrotor.Unity.Framework
                 yield break;
             }
 
-            // The player is destroyed after each movie, so a new one is created from the prefab
-            // whenever it is missing.
-            if (moviePlayer == null)
-            {
-                var gameObject = Instantiate(PlayerPrefab);
-                moviePlayer = gameObject.GetComponent<MediaPlayer>();
-            }
-
             for (var index = 0; index < backgroundMovies.Length; ++index)
             {
                 var movieName = backgroundMovies[index];
                 if (string.IsNullOrEmpty(movieName))
                 {
                     continue;
+                }
+
+                // The player is destroyed after each movie, so a new one is created from the prefab
+                // whenever it is missing.
+                if (moviePlayer == null)
+                {
+                    var gameObject = Instantiate(PlayerPrefab);
+                    moviePlayer = gameObject.GetComponent<MediaPlayer>();
                 }
 
                 // The last argument asks the player to start playing on its own once the file has

@@ -108,6 +108,9 @@ namespace Cyrotor.Unity.Graphics
 
 		private readonly IntPtr library = IntPtr.Zero;
 		private IntPtr currentFace = IntPtr.Zero;
+		// FreeType reads a memory face from its buffer for as long as the face lives, so the buffer
+		// stays pinned until the face is released.
+		private GCHandle currentFaceData;
 
 		/// <summary>
 		/// Pen position carried between callbacks; each segment starts where the previous one
@@ -181,10 +184,12 @@ namespace Cyrotor.Unity.Graphics
 			}
 
 			IntPtr face = IntPtr.Zero;
+			GCHandle faceData = GCHandle.Alloc(stream, GCHandleType.Pinned);
 			// A null stream throws here before reaching FreeType.
 			int error = FreeType.FT_New_Memory_Face(library, stream, stream.Length, 0, out face);
 			if(error != 0)
 			{
+				faceData.Free();
 				Cyrotor.Diagnostics.LogError("Failed to load font '{0}' from memory (error: {1}).", fontNameForDebug, error);
 				return false;
 			}
@@ -194,6 +199,7 @@ namespace Cyrotor.Unity.Graphics
 			ReleaseFont();
 
 			currentFace = face;
+			currentFaceData = faceData;
 			FreeType.FT_FaceRec faceRec = FaceRec(currentFace);
 			emSize = faceRec.units_per_EM;
 			this.fontNameForDebug = fontNameForDebug;
@@ -207,6 +213,11 @@ namespace Cyrotor.Unity.Graphics
 			{
 				FreeType.FT_Done_Face(currentFace);
 				currentFace = IntPtr.Zero;
+			}
+
+			if(currentFaceData.IsAllocated)
+			{
+				currentFaceData.Free();
 			}
 
 			emSize = 0u;

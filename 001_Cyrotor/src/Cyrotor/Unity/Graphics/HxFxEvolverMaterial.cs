@@ -625,9 +625,9 @@ namespace Cyrotor.Unity.Graphics {
                         Type valueType = property.GetAssetType();
                         var evolverContentManager = hxFxSystemManager.GetHxFxSystemAssetContentManager(valueType);
                         if (evolverContentManager != null) {
-                            // This reads the layer from Assets[assetPropertyIndex]. When the value
-                            // came from the descriptor default, assetPropertyIndex is -1.
-                            value = evolverContentManager.GetAssetIndex(assetValue, Assets[assetPropertyIndex].Layer);
+                            // The layer comes from the saved property, or from the descriptor
+                            // default when the value did.
+                            value = evolverContentManager.GetAssetIndex(assetValue, assetPropertyIndex >= 0 ? Assets[assetPropertyIndex].Layer : property.DefaultLayer);
                         }
                     }
                     materialProperties.SetShort(property.Index, property.HighBits, (uint)value);
