@@ -31,5 +31,23 @@ namespace Cyrotor.Tests
 				ai.Release();
 			}
 		}
+
+		// An agent's parameter is read and written as the data files hold it, whatever the machine's culture.
+		[Fact]
+		public void AnAgentParameterKeepsItsNumberUnderACommaDecimalCulture()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Cyrotor.Unity.AI.Amas.AgentDefinition.Parameter parameter = new Cyrotor.Unity.AI.Amas.AgentDefinition.Parameter { XmlSerializableValue = "0.5" };
+				Assert.Equal(0.5f, parameter.Value);
+				Assert.Equal("0.5", parameter.XmlSerializableValue);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
 	}
 }

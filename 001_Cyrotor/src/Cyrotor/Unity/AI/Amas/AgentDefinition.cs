@@ -1,5 +1,6 @@
 namespace Cyrotor.Unity.AI.Amas
 {
+    using System.Globalization;
     using System.Xml.Serialization;
 
     using Cyrotor.Unity.AI.Amas.Simulation;
@@ -142,15 +143,15 @@ namespace Cyrotor.Unity.AI.Amas
             {
                 get
                 {
-                    return this.Value != null ? this.Value.ToString() : string.Empty;
+                    return this.Value != null ? System.Convert.ToString(this.Value, CultureInfo.InvariantCulture) : string.Empty;
                 }
 
                 set
                 {
                     float @float;
                     // A number is tried first, so "1" is stored as a float and never as a bool;
-                    // parsing follows the current culture.
-                    if (float.TryParse(value, out @float))
+                    // parsing follows the invariant culture that the data files are written in.
+                    if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out @float))
                     {
                         this.Value = @float;
                     }
