@@ -80,6 +80,25 @@ namespace Cyrotor.Tests
 			Assert.Equal(15f, empire.GetPropertyValue("Production"));
 		}
 
+		// A count modifier whose multiplier reads another property follows it.
+		[Fact]
+		public void ACountModifierFollowsItsMultiplierProperty()
+		{
+			SimulationObject empire = new SimulationObject("Empire");
+			CountSimulationModifierDescriptor count = Set(Set(new CountSimulationModifierDescriptor(), "Multiplier", "$(Bonus)"), "CountPath", "ClassEmpire/ClassPlanet");
+			count.TargetProperty = "Science";
+			count.Operation = SimulationModifierDescriptor.ModifierOperation.Addition;
+			empire.AddDescriptor(Descriptor("ClassEmpire", new[] { Property("Production", 10f), Property("Science", 0f), Property("Bonus", 2f) }, count));
+			Planet(empire, "First");
+			Planet(empire, "Second");
+			empire.Refresh();
+			Assert.Equal(4f, empire.GetPropertyValue("Science"));
+
+			empire.SetPropertyBaseValue("Bonus", 3f);
+			empire.Refresh();
+			Assert.Equal(6f, empire.GetPropertyValue("Science"));
+		}
+
 		[Fact]
 		public void PrerequisitesHoldOrFailOnTheObject()
 		{

@@ -122,8 +122,8 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 
 		internal override void UpdatePropertyDependence(SimulationObject targetPropertyContext, SimulationObject sourcePropertyContext, SimulationProperty simulationProperty, bool add, SimulationModifierProvider provider)
 		{
-			// Only counts tag-refreshing modifiers on the property, and registers no dependency on
-			// the multiplier reference. Every add must be paired with a remove, or the count
+			// Counts tag-refreshing modifiers on the property, and registers a dependency on the
+			// multiplier reference. Every add must be paired with a remove, or the count
 			// drifts.
 			if (add)
 			{
@@ -132,6 +132,10 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 			else
 			{
 				simulationProperty.ModifierWithTagRefreshCount--;
+			}
+			if (valuePropertyNameHandle != 0)
+			{
+				sourcePropertyContext.Unsafe_UpdatePropertyDependency(valuePropertyNameHandle, targetPropertyContext, simulationProperty, add, provider);
 			}
 		}
 	}
