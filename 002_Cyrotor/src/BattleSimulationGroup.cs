@@ -350,10 +350,8 @@ public class BattleSimulationGroup : BattleSimulationEntity
       EncounterPlayStatusModifierDefinition playModifier = this.activePlayStatusModifiers[index];
       if (playModifier.MustBeEndedAfterPhase(phaseIndex) == true)
       {
-        if ((playModifier.ScopeTags & EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup) == EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup)
-        {
-          this.DeactivatePlayStatusModifier(simulation, playModifier);
-        }
+        // Every modifier in the list is applied to this group, whichever group pushed it here.
+        this.DeactivatePlayStatusModifier(simulation, playModifier);
 
         if ((playModifier.ScopeTags & EncounterPlayStatusModifierDefinition.ApplicationScopeTags.OtherGroups) == EncounterPlayStatusModifierDefinition.ApplicationScopeTags.OtherGroups)
         {

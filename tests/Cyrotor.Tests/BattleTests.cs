@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Xunit;
 
@@ -371,6 +373,38 @@ namespace Cyrotor.Tests
 			PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
 			Assert.True(setup.Visible);
 			return (fleet, enemyShip, war, encounter, setup);
+		}
+
+		// A play's status modifier for the other groups alone: pushed onto them as its phase starts, it leaves them after its end phase.
+		[Fact]
+		public void APlayModifierForTheOtherGroupsLeavesThemAfterItsEndPhase()
+		{
+			EncounterPlayStatusModifierDefinition modifier = new EncounterPlayStatusModifierDefinition { EndPhaseIndex = 1, ScopeTags = EncounterPlayStatusModifierDefinition.ApplicationScopeTags.OtherGroups };
+			// The descriptor that its reference names, as the database gives it.
+			typeof(EncounterPlayStatusModifierDefinition).GetField("descriptors", BindingFlags.Instance | BindingFlags.NonPublic)
+				.SetValue(modifier, new[] { new SimulationDescriptor { XmlSerializableName = "PlayBonus", SimulationModifierDescriptors = new SimulationModifierDescriptor[0] } });
+			BattleSimulation simulation = new BattleSimulation(0.1);
+			BattleSimulationGroup source = Group(new EncounterPlayDefinition { StatusModifiers = new[] { modifier } });
+			BattleSimulationGroup other = Group(null);
+			typeof(BattleSimulation).GetProperty("Groups").SetValue(simulation, new[] { source, other });
+			source.ActivatePlayStatusModifierForPhase(simulation, 0);
+			other.ActivatePlayStatusModifierForPhase(simulation, 0);
+			Assert.True(other.SimulationObject.Tags.Contains("PlayBonus"));
+			Assert.False(source.SimulationObject.Tags.Contains("PlayBonus"));
+			source.DeactivatePlayStatusModifierAfterPhase(simulation, 1);
+			other.DeactivatePlayStatusModifierAfterPhase(simulation, 1);
+			Assert.False(other.SimulationObject.Tags.Contains("PlayBonus"));
+		}
+
+		// A group as its ignition leaves it: its object, no flotilla, and its play.
+		static BattleSimulationGroup Group(EncounterPlayDefinition play)
+		{
+			BattleSimulationGroup group = new BattleSimulationGroup();
+			typeof(BattleSimulationEntity).GetProperty("SimulationObject").SetValue(group, new SimulationObject("Group"));
+			typeof(BattleSimulationEntity).GetProperty("BattleActions").SetValue(group, new List<BattleActionDefinition>());
+			typeof(BattleSimulationGroup).GetProperty("Flotillas").SetValue(group, new BattleSimulationFlotilla[0]);
+			typeof(BattleSimulationGroup).GetProperty("PlayDefinition").SetValue(group, play);
+			return group;
 		}
 
 		// The battle's report, which its notification shows.
