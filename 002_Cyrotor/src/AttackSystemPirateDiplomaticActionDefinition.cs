@@ -103,17 +103,26 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			{
 				return result;
 			}
-			// The interpreter context is shared by all diplomatic action definitions, so
-			// registration and execution must happen together under its lock.
+			// The interpreter context is shared by every call on this definition, so registration,
+			// execution and clearing must happen together under its lock.
 			lock (this.interpreterContext)
 			{
-				// These four names are the only variables this method registers for the cancel
-				// cost formula.
-				this.interpreterContext.Register("MarkRemainingTurns", action.RemainingTurns);
-				this.interpreterContext.Register("PirateEmpire", action.PirateEmpire.SimulationObject);
-				this.interpreterContext.Register("EmpireWhoPlacedMark", action.Empire.SimulationObject);
-				this.interpreterContext.Register("TargetEmpire", targetColony.Empire.SimulationObject);
-				result = (float)Cyrotor.Unity.Framework.Interpreter.Execute(this.CancelCostTokens, this.interpreterContext);
+				try
+				{
+					// These four names are the only variables this method registers for the cancel
+					// cost formula.
+					this.interpreterContext.Register("MarkRemainingTurns", action.RemainingTurns);
+					this.interpreterContext.Register("PirateEmpire", action.PirateEmpire.SimulationObject);
+					this.interpreterContext.Register("EmpireWhoPlacedMark", action.Empire.SimulationObject);
+					this.interpreterContext.Register("TargetEmpire", targetColony.Empire.SimulationObject);
+					result = (float)Cyrotor.Unity.Framework.Interpreter.Execute(this.CancelCostTokens, this.interpreterContext);
+				}
+				finally
+				{
+					// Reached after evaluation or on an error, so the registered variables do not
+					// carry over to the next use of the shared context.
+					this.interpreterContext.Clear();
+				}
 			}
 		}
 		catch (Exception e)
@@ -125,9 +134,6 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			});
 			Game.LogException(e);
 		}
-		// Reached after evaluation or after a caught error, so the registered variables do not
-		// carry over to the next use of the shared context.
-		this.interpreterContext.Clear();
 		return result;
 	}
 	/// <summary>

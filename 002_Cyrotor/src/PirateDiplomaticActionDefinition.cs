@@ -187,8 +187,8 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 				});
 				Game.LogException(e);
 			}
+			this.interpreterContext.Clear();
 		}
-		this.interpreterContext.Clear();
 		return result;
 	}
 

@@ -116,8 +116,8 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 				});
 				Game.LogException(e);
 			}
+			this.interpreterContext.Clear();
 		}
-		this.interpreterContext.Clear();
 		return result;
 	}
 
