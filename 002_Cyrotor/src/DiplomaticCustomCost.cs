@@ -158,7 +158,7 @@ public class DiplomaticCustomCost : IDiplomaticCost, IBinarySerializable
 			throw new ArgumentNullException("diplomaticTerm");
 		}
 
-		// Register variables
+		// Register variables; the lock is held until GetValue has run the formula on them.
 		var departmentOfScience = referenceEmpire.GetAgency<DepartmentOfScience>();
 		Game.Assert(departmentOfScience != null);
 		Game.Assert(this.interpreterContext != null);
@@ -181,41 +181,41 @@ public class DiplomaticCustomCost : IDiplomaticCost, IBinarySerializable
                 // ResourceAmount is registered only for resource exchange terms.
                 this.interpreterContext.Register(new StaticString("ResourceAmount"), resourceExchangeTerm.Amount);
             }
-		}
 
-		// All three empires must be set; the index comparisons below dereference them.
-		Game.Assert(diplomaticTerm.EmpireWhichProposes != null && diplomaticTerm.EmpireWhichProvides != null && diplomaticTerm.EmpireWhichReceives != null);
-		var otherEmpire = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
+			// All three empires must be set; the index comparisons below dereference them.
+			Game.Assert(diplomaticTerm.EmpireWhichProposes != null && diplomaticTerm.EmpireWhichProvides != null && diplomaticTerm.EmpireWhichReceives != null);
+			var otherEmpire = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
 
-		var departmentOfForeignAffairs = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.Assert(departmentOfForeignAffairs != null);
-		var diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(otherEmpire);
-		float value = 0f;
-		if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == diplomaticTerm.EmpireWhichProposes.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
-		else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
-		else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == diplomaticTerm.EmpireWhichReceives.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
+			var departmentOfForeignAffairs = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.Assert(departmentOfForeignAffairs != null);
+			var diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(otherEmpire);
+			float value = 0f;
+			if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == diplomaticTerm.EmpireWhichProposes.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
+			else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
+			else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == diplomaticTerm.EmpireWhichReceives.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
 
-        // The reduction property is looked up by the other empire's index and scales the cost. For
-        // example, a value of 100 with a property of -0.2 gives 80; a property at or below -1
-        // brings it to 0 after the clamp.
-        if (value > 0)
-        {
-            // Diplomatic cost reduction from empire
-            StaticString empireReductionBonus = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[otherEmpire.Index];
-            float empireReductionValue = value * referenceEmpire.GetPropertyValue(empireReductionBonus);
-            value += empireReductionValue;
-        }
+            // The reduction property is looked up by the other empire's index and scales the cost. For
+            // example, a value of 100 with a property of -0.2 gives 80; a property at or below -1
+            // brings it to 0 after the clamp.
+            if (value > 0)
+            {
+                // Diplomatic cost reduction from empire
+                StaticString empireReductionBonus = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[otherEmpire.Index];
+                float empireReductionValue = value * referenceEmpire.GetPropertyValue(empireReductionBonus);
+                value += empireReductionValue;
+            }
 
-		return Math.Max(0f, value);
+			return Math.Max(0f, value);
+		}
 	}
 
 	/// <summary>
@@ -249,31 +249,31 @@ public class DiplomaticCustomCost : IDiplomaticCost, IBinarySerializable
 			{
 				this.interpreterContext.Register(new StaticString("EmpireWhichReceives"), empireWhichReceives.SimulationObject);
 			}
-		}
 
-		float value = 0f;
-		if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == empireWhichProposes.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
-		else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == empireWhichProvides.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
-		else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == empireWhichReceives.Index)
-		{
-			value = GetValue(diplomaticRelation);
-		}
+			float value = 0f;
+			if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == empireWhichProposes.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
+			else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == empireWhichProvides.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
+			else if (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == empireWhichReceives.Index)
+			{
+				value = GetValue(diplomaticRelation);
+			}
 
-        if (value > 0)
-        {
-            // Diplomatic cost reduction from empire
-            StaticString empireReductionBonus = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[otherEmpire.Index];
-            float empireReductionValue = value * referenceEmpire.GetPropertyValue(empireReductionBonus);
-            value += empireReductionValue;
-        }
+            if (value > 0)
+            {
+                // Diplomatic cost reduction from empire
+                StaticString empireReductionBonus = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[otherEmpire.Index];
+                float empireReductionValue = value * referenceEmpire.GetPropertyValue(empireReductionBonus);
+                value += empireReductionValue;
+            }
 
-		return Math.Max(0f, value);
+			return Math.Max(0f, value);
+		}
 	}
 
 	public void Serialize(BinaryWriter writer)
