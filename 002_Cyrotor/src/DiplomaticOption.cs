@@ -79,6 +79,7 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 				if (index < 0)
 				{
 					Game.LogError("Can't find index for term {0}.", diplomaticTermChange.Index);
+					break;
 				}
 
 				diplomaticTermChange.Term.Index = diplomaticTermChange.Index;

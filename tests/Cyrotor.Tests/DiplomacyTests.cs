@@ -316,6 +316,9 @@ namespace Cyrotor.Tests
 				DiplomaticContract demand = new DiplomaticContract((GameEntityGUID)11UL, first, second, 1);
 				demand.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(new DiplomaticTermResourceExchange(exchange, first, second, first, "EmpireMoney", 20f)));
 				Assert.Empty(demand.Options[0].Terms);
+				// A refresh of a term that the contract doesn't hold changes nothing.
+				demand.ApplyDiplomaticTermChange(DiplomaticTermChange.Refresh(new DiplomaticTermResourceExchange(exchange, first, first, second, "EmpireMoney", 1f), 5));
+				Assert.Empty(demand.Options[0].Terms);
 			}
 			finally
 			{
