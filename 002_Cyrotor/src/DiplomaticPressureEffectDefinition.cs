@@ -111,8 +111,8 @@ public abstract class DiplomaticPressureEffectDefinition : DatatableElement
     /// <summary>
     /// Only a SingleSimulationModifierDescriptor with a nonzero value on
     /// ContextualDiplomacyPressureBonus counts, and the first such modifier decides. An addition of
-    /// -2 gives Negative and +2 gives Positive. Any nonzero multiplication, for example x1.5, gives
-    /// Negative.
+    /// -2 gives Negative and +2 gives Positive; a multiplication by a factor below 1, for example
+    /// x0.5, gives Negative and by a factor above 1, for example x1.5, gives Positive.
     /// </summary>
     private EffectType GetPressureEffectType(SimulationDescriptor descriptor)
     {
@@ -141,7 +141,7 @@ public abstract class DiplomaticPressureEffectDefinition : DatatableElement
             }
 
             // Negative is tested first, so a negative multiplier such as x-1 is classed Negative.
-            if (singleSimulationModifierDescriptor.ValueAsFloat < 0 || (singleSimulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Multiplication && singleSimulationModifierDescriptor.ValueAsFloat > 0))
+            if (singleSimulationModifierDescriptor.ValueAsFloat < 0 || (singleSimulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Multiplication && singleSimulationModifierDescriptor.ValueAsFloat < 1))
             {
                 return EffectType.Negative;
             }

@@ -327,6 +327,30 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A pressure effect that multiplies the pressure bonus by more than one raises it, and one that multiplies it by less lowers it.
+		[Fact]
+		public void APressureBonusFactorAboveOneIsPositive()
+		{
+			int revision = Databases.CurrentRevision;
+			try
+			{
+				foreach ((string name, string factor) in new[] { ("PressureRaised", "1.5"), ("PressureLowered", "0.5") })
+				{
+					Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor modifier = new Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor { Value = factor, TargetProperty = "ContextualDiplomacyPressureBonus", Operation = SimulationModifierDescriptor.ModifierOperation.Multiplication };
+					Databases.GetDatabase<SimulationDescriptor>(true).Add(Assign(new SimulationDescriptor { SimulationModifierDescriptors = new SimulationModifierDescriptor[] { modifier } }, "Name", name));
+				}
+				Databases.Commit();
+				DiplomaticPressureEffectDefinition_Turns effect = new DiplomaticPressureEffectDefinition_Turns { XmlSerializableSimulationDescriptorReferencesOnInitiator = new[] { new SimulationDescriptorReference("PressureRaised") }, XmlSerializableSimulationDescriptorReferencesOnTarget = new[] { new SimulationDescriptorReference("PressureLowered") } };
+				effect.GetPressureEffectTypes(out DiplomaticPressureEffectDefinition.EffectType onInitiator, out DiplomaticPressureEffectDefinition.EffectType onTarget);
+				Assert.Equal(DiplomaticPressureEffectDefinition.EffectType.Positive, onInitiator);
+				Assert.Equal(DiplomaticPressureEffectDefinition.EffectType.Negative, onTarget);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
+		}
+
 		// An empire with its treasury and a stock of 10 money.
 		private static Empire Treasury(int index)
 		{
