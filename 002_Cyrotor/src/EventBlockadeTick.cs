@@ -49,7 +49,7 @@ public class EventBlockadeTick : EmpireEvent, IWarPointsProvider
 					{
 						DepartmentOfTheInterior opponentInterior = opponentEmpire.GetAgency<DepartmentOfTheInterior>();
 						Game.AssertNotNull(opponentInterior);
-						float warPoints = warPointsRewardDefinition.ComputeValue("OpponentTotalSystems");
+						float warPoints = warPointsRewardDefinition.ComputeValue("OpponentTotalSystems", opponentInterior.ColonizedStarSystems.Count);
 						// Values within float.Epsilon of zero count as no gain: nothing is
 						// transferred and the result is not set.
 						if (!(Math.Abs(warPoints) < float.Epsilon))
