@@ -185,9 +185,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     public float PlanetRevolutionSpeedMultiplier
     {
-        // The serialized speed plus the sun's own multiplier, or plus 1 without a sun. 2.5 with no
-        // sun gives 3.5.
-        get { return this.planetRevolutionSpeedMultiplier + (this.sunRenderer != null ? this.sunRenderer.PlanetRevolutionSpeedMultiplier : 1.0f); }
+        // The serialized speed times the sun's own multiplier, or times 1 without a sun. 2.5 with no
+        // sun gives 2.5.
+        get { return this.planetRevolutionSpeedMultiplier * (this.sunRenderer != null ? this.sunRenderer.PlanetRevolutionSpeedMultiplier : 1.0f); }
     }
 
     public int PlanetoidQualityLevel

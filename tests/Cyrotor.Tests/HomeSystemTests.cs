@@ -59,5 +59,26 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// On the galaxy a planet revolves about its star at 1 / distance^1.5 degrees a second, times its system's multiplier: the
+		// prefab's 2.5 times its sun's, or times 1 without a sun, as here.
+		[Fact]
+		public void APlanetRevolvesAtItsSystemsSpeed()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames);
+				GalaxyPlanet planet = Object.FindObjectsOfType<GalaxyPlanet>().First(item => item.PlayRevolutionAnimation);
+				Transform orbit = planet.transform.parent;
+				Quaternion start = orbit.localRotation;
+				float expected = 0f;
+				for (int frame = 0; frame < 60; frame++)
+				{
+					PlayerLoop.RunFrame();
+					expected += 2.5f / Mathf.Pow(planet.OrbitDistance, 1.5f) * Time.deltaTime;
+				}
+				Assert.InRange(Quaternion.Angle(start, orbit.localRotation), expected * 0.95f, expected * 1.05f);
+			}
+		}
 	}
 }
