@@ -125,9 +125,9 @@ public class GalaxyEncounterModule : GalaxyEncounterEntity, IEncounterEntityModu
 
     /// <summary>
     /// Carries the module's current offset from its ship over to the ship's pose at the given time.
-    /// The position offset is added without rotation: a module at (10,0,0) beside a ship at the
-    /// origin stays 10 along world x even when the ship has turned. Without a ship, the current
-    /// pose is returned.
+    /// The position offset is kept in the ship's frame: a module at (10,0,0) beside an unturned ship
+    /// at the origin is at (0,0,-10) once the ship has turned 90 degrees about y. Without a ship, the
+    /// current pose is returned.
     /// </summary>
     public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation, bool ignoreAlterations = false, uint actionId = 0)
     {
@@ -136,10 +136,10 @@ public class GalaxyEncounterModule : GalaxyEncounterEntity, IEncounterEntityModu
 
         if (galaxyEncounterShipSection != null && galaxyEncounterShipSection.GalaxyEncounterShip != null)
         {
-            Vector3 offset = Position - galaxyEncounterShipSection.GalaxyEncounterShip.Position;
+            Vector3 offset = Quaternion.Inverse(galaxyEncounterShipSection.GalaxyEncounterShip.Rotation) * (Position - galaxyEncounterShipSection.GalaxyEncounterShip.Position);
             Quaternion offsetRotation = Quaternion.Inverse(galaxyEncounterShipSection.GalaxyEncounterShip.Rotation) * Rotation;
             galaxyEncounterShipSection.GalaxyEncounterShip.GetPositionAndRotationAtTime(time, out position, out rotation, ignoreAlterations);
-            position += offset;
+            position += rotation * offset;
             rotation *= offsetRotation;
         }
     }

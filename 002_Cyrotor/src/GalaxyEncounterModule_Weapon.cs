@@ -119,13 +119,13 @@ public class GalaxyEncounterModule_Weapon : GalaxyEncounterModule, IAnimatorsHan
 
         if (galaxyEncounterShipSection.GalaxyEncounterShip != null)
         {
-            // The offset is taken from current world positions. It is not rotated by the ship's
-            // rotation at the requested time.
-            Vector3 turretOffset = turretTransform.position - galaxyEncounterShipSection.GalaxyEncounterShip.Position;
+            // The offset is taken from current world positions into the ship's frame, then turned
+            // by the ship's rotation at the requested time.
+            Vector3 turretOffset = Quaternion.Inverse(galaxyEncounterShipSection.GalaxyEncounterShip.Rotation) * (turretTransform.position - galaxyEncounterShipSection.GalaxyEncounterShip.Position);
 
             galaxyEncounterShipSection.GalaxyEncounterShip.GetPositionAndRotationAtTime(time, out position, out rotation, ignoreAlterations, actionId);
 
-            position += turretOffset;
+            position += rotation * turretOffset;
             // The line of sight direction is applied on top of the ship's rotation.
             rotation *= turretLocalRotation;
         }

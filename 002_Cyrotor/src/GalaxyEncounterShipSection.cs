@@ -193,7 +193,7 @@ public class GalaxyEncounterShipSection : GalaxyEncounterEntity, IEncounterEntit
 	}
 	/// <summary>
 	/// Keeps the section's current offset from the ship and reapplies it to the ship's pose at the
-	/// given time. The position offset is added in world space and is not turned by the ship's
+	/// given time. The position offset is kept in the ship's frame, so it turns with the ship's
 	/// rotation at that time. The actionId is not forwarded.
 	/// </summary>
 	public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation, bool ignoreAlterations = false, uint actionId = 0u)
@@ -202,10 +202,10 @@ public class GalaxyEncounterShipSection : GalaxyEncounterEntity, IEncounterEntit
 		rotation = this.Rotation;
 		if (this.galaxyEncounterShip != null)
 		{
-			Vector3 deltaPosition = this.Position - this.galaxyEncounterShip.Position;
+			Vector3 deltaPosition = Quaternion.Inverse(this.galaxyEncounterShip.Rotation) * (this.Position - this.galaxyEncounterShip.Position);
 			Quaternion deltaRotation = Quaternion.Inverse(this.galaxyEncounterShip.Rotation) * this.Rotation;
 			this.galaxyEncounterShip.GetPositionAndRotationAtTime(time, out position, out rotation, ignoreAlterations, 0u);
-			position += deltaPosition;
+			position += rotation * deltaPosition;
 			rotation *= deltaRotation;
 		}
 	}

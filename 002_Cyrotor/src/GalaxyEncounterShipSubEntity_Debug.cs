@@ -7,8 +7,8 @@ public class GalaxyEncounterShipSubEntity_Debug : GalaxyEncounterEntity_Debug
 
     /// <summary>
     /// Keeps the current offset from the owning ship and applies it to the ship's pose at the given
-    /// time. The position offset is added in world axes, while the rotation offset is composed
-    /// relative to the ship. Without a ship, returns its own pose.
+    /// time. The position offset and the rotation offset are both kept relative to the ship.
+    /// Without a ship, returns its own pose.
     /// </summary>
     public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation, bool ignoreAlteration = false, uint actionId = 0u)
     {
@@ -16,10 +16,10 @@ public class GalaxyEncounterShipSubEntity_Debug : GalaxyEncounterEntity_Debug
         rotation = this.Rotation;
         if (this.GalaxyEncounterShip != null)
         {
-            Vector3 offsetFromShip = this.Position - this.GalaxyEncounterShip.Position;
+            Vector3 offsetFromShip = Quaternion.Inverse(this.GalaxyEncounterShip.Rotation) * (this.Position - this.GalaxyEncounterShip.Position);
             Quaternion quaternion = Quaternion.Inverse(this.GalaxyEncounterShip.Rotation) * this.Rotation;
             this.GalaxyEncounterShip.GetPositionAndRotationAtTime(time, out position, out rotation, ignoreAlteration, 0u);
-            position += offsetFromShip;
+            position += rotation * offsetFromShip;
             rotation *= quaternion;
         }
     }
