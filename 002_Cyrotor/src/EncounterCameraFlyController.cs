@@ -244,6 +244,10 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 				this.inputBindingsRight = inputOptionsService.InputBindingsEncounterCameraRight;
 				this.inputBindingsElevationUp = inputOptionsService.InputBindingsEncounterCameraElevationUp;
 				this.inputBindingsElevationDown = inputOptionsService.InputBindingsEncounterCameraElevationDown;
+				this.inputBindingsMousePan = inputOptionsService.InputBindingsRightClick;
+				this.inputBindingsMouseAltPan = inputOptionsService.InputBindingsForceFreeMovement;
+				this.inputBindingsZoomIn = inputOptionsService.InputBindingsZoomIn;
+				this.inputBindingsZoomOut = inputOptionsService.InputBindingsZoomOut;
 				this.inputsInitialized = true;
 			}
 			else
