@@ -64,11 +64,13 @@ public class ConstructionCost : ICost
 	}
 
 	/// <summary>
-	/// Fields must be read in the order Serialize writes them: Instant, resource name, then value.
+	/// Fields must be read in the order Serialize writes them: Instant, InstantOnCompletion,
+	/// resource name, then value.
 	/// </summary>
 	public void Deserialize(BinaryReader reader)
 	{
 		this.Instant = reader.ReadBoolean();
+		this.InstantOnCompletion = reader.ReadBoolean();
 		// Goes through the string property so the name is converted to a StaticString.
 		this.XmlSerializableResourceName = reader.ReadString();
 		this.Value = reader.ReadSingle();
@@ -77,6 +79,7 @@ public class ConstructionCost : ICost
 	public void Serialize(BinaryWriter writer)
 	{
 		writer.Write(this.Instant);
+		writer.Write(this.InstantOnCompletion);
 		writer.Write(this.XmlSerializableResourceName);
 		writer.Write(this.Value);
 	}

@@ -115,11 +115,13 @@ public class CustomConstructionCost : ICost
 	}
 
 	/// <summary>
-	/// Reads in the same order Serialize writes: Instant, resource name, formula text.
+	/// Reads in the same order Serialize writes: Instant, InstantOnCompletion, resource name,
+	/// formula text.
 	/// </summary>
 	public void Deserialize(BinaryReader reader)
 	{
 		this.Instant = reader.ReadBoolean();
+		this.InstantOnCompletion = reader.ReadBoolean();
 		this.XmlSerializableResourceName = reader.ReadString();
 		this.XmlSerializableInterperterValue = reader.ReadString();
 	}
@@ -127,6 +129,7 @@ public class CustomConstructionCost : ICost
 	public void Serialize(BinaryWriter writer)
 	{
 		writer.Write(this.Instant);
+		writer.Write(this.InstantOnCompletion);
 		writer.Write(this.XmlSerializableResourceName);
 		writer.Write(this.XmlSerializableInterperterValue);
 	}

@@ -64,7 +64,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		this.colonizedStarSystemRepository.Target.Unregister(colonizedStarSystem);
 		this.gameEntityRepository.Target.Unregister(colonizedStarSystem);
 		colonizedStarSystem.Node.NotifyColonizationChanged();
-		colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
+		colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Remove, colonizedStarSystem);
 		colonizedStarSystem.Release();
 		colonizedStarSystem.Dispose();
 		this.empire.Refresh(false);

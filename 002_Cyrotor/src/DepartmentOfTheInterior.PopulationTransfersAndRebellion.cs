@@ -384,8 +384,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     /// </summary>
 	private bool AddPopulationOnStarSystem(ColonizedStarSystem starSystem, StaticString affinity, int populationToAddCount, ColonizedPlanet planet = null, bool addPopulationSurplusOnOtherPlanets = true, bool silent = false)
 	{
-		int notAddedCount = starSystem.AddPopulation(affinity, populationToAddCount, planet, addPopulationSurplusOnOtherPlanets, silent);
 		int previousPopulationCount = starSystem.PopulationCount;
+		int notAddedCount = starSystem.AddPopulation(affinity, populationToAddCount, planet, addPopulationSurplusOnOtherPlanets, silent);
 		// The call returns the count that could not be added. The add succeeds only if at least
 		// one pop was placed, so a request of 0 returns false.
 		if (notAddedCount != populationToAddCount)

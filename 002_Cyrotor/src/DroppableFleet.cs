@@ -233,6 +233,9 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
 		this.ShipDesignNames = serializer.SerializeElement<string>("ShipDesignNames", this.ShipDesignNames);
+		// Optional, as saves written before the hero name was kept lack it: they read as a fleet
+		// without a hero.
+		this.XmlSerializableHeroDefinitionName = serializer.SerializeElement<string>("HeroDefinitionName", this.XmlSerializableHeroDefinitionName, SerializationOption.Optional);
 	}
 
 	public override void ComputeToolTipContent(AgeTooltip tooltip, Empire empire)

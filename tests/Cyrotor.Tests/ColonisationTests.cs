@@ -130,6 +130,14 @@ namespace Cyrotor.Tests
 					Assert.Same(target, window.OutpostToColonyNotification.GameNode));
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Empty(errors);
+
+				// The colony given up (the order that its decolonisation posts) leaves its node's orbit: the node's listeners hear it
+				// removed.
+				ColonizedStarSystem colony = planet.ColonizedPlanet.ColonizedStarSystem;
+				System.Collections.Generic.List<System.ComponentModel.CollectionChangeAction> changes = new System.Collections.Generic.List<System.ComponentModel.CollectionChangeAction>();
+				target.OnOrbitEntitiesCollectionChanged += (sender, e) => { if (e.Element == colony) changes.Add(e.Action); };
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderDecolonize(empire.Index, colony.GUID, false, false)));
+				Assert.Equal(System.ComponentModel.CollectionChangeAction.Remove, Assert.Single(changes));
 			}
 		}
 

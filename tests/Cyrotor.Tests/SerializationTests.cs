@@ -156,6 +156,30 @@ namespace Cyrotor.Tests
 			Assert.Equal(("Énergie", -1.25f), (cost.ResourceName.ToString(), cost.Value));
 		}
 
+		// A cost's flag that pays it at completion, in its binary form, and the hero that leads a quest's fleet reward, in a save's
+		// binary and XML forms, come back as they were written.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void CostsKeepTheirCompletionFlagAndAFleetRewardItsHero(bool xml)
+		{
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(stream);
+			new ConstructionCost(new StaticString("Dust"), 5f, false, true).Serialize(writer);
+			new CustomConstructionCost { XmlSerializableResourceName = "Dust", XmlSerializableInterperterValue = "2", InstantOnCompletion = true }.Serialize(writer);
+			stream.Position = 0;
+			BinaryReader reader = new BinaryReader(stream);
+			ConstructionCost cost = new ConstructionCost();
+			cost.Deserialize(reader);
+			CustomConstructionCost customCost = new CustomConstructionCost();
+			customCost.Deserialize(reader);
+
+			Assert.Equal(("Dust", 5f, false, true), (cost.ResourceName.ToString(), cost.Value, cost.Instant, cost.InstantOnCompletion));
+			Assert.Equal(("Dust", "2", false, true), (customCost.ResourceName.ToString(), customCost.XmlSerializableInterperterValue, customCost.Instant, customCost.InstantOnCompletion));
+			DroppableFleet fleet = Read<DroppableFleet>(Write("Fleet", new DroppableFleet { XmlSerializableHeroDefinitionName = "Hero", ShipDesignNames = new[] { "Design" } }, xml), "Fleet", xml);
+			Assert.Equal(("Hero", "Design"), (fleet.HeroDefinitionName.ToString(), Assert.Single(fleet.ShipDesignNames)));
+		}
+
 		[Fact]
 		public void ArchiveGivesBackEachEntryByItsName()
 		{
