@@ -1122,11 +1122,11 @@ public class DiskRendererManager : GalaxyViewTechniqueAncillary
 		int lMaxVertCount = (65000);
 		while (lTargetSector < this.diskMapUpscaledSubdivision)
 		{
-			// Grows the band one row at a time while the rows already taken, times subdivision,
-			// times 4 vertices stay under 65000. Each band spans the full width. With 64
+			// Grows the band one row at a time while the rows with the next one added, times
+			// subdivision, times 4 vertices stay under 65000. Each band spans the full width. With 64
 			// subdivisions, 64 rows take 16384 vertices, so one mesh holds the whole grid. The
 			// subdivision must stay under 16250, or no row fits and the outer loop never advances.
-			for (; ((lTargetSector - lcurrSector) * this.diskMapUpscaledSubdivision * 4) < lMaxVertCount && lTargetSector < this.diskMapUpscaledSubdivision; ++lTargetSector) ;
+			for (; ((lTargetSector - lcurrSector + 1) * this.diskMapUpscaledSubdivision * 4) < lMaxVertCount && lTargetSector < this.diskMapUpscaledSubdivision; ++lTargetSector) ;
 
 			lPlanes.Add(this.CreateUnityMesh(0, lcurrSector, this.diskMapUpscaledSubdivision, lTargetSector));
 			lcurrSector = lTargetSector;

@@ -219,7 +219,7 @@ public class GalaxyViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposabl
 		if (ancillaries != null)
 		{
 			// Unloads in reverse order and unbinds services only for GalaxyViewTechniqueAncillary.
-			// The array is dropped afterwards, so a later Release finds nothing to release.
+			// The array is kept, so a later Release releases every ancillary.
 			for (int i = ancillaries.Length - 1; i >= 0; i--)
 			{
                 if (ancillaries[i] is GalaxyViewTechniqueAncillary)
@@ -229,7 +229,6 @@ public class GalaxyViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposabl
 					ancillaries[i].UnbindServices(this);
                 }
 			}
-			ancillaries = null;
 		}
         Diagnostics.Log(string.Format("In Technique {0}, ancillaries unloaded.", Name));
     }

@@ -251,7 +251,7 @@ public class HxFxParticleShooter : HxFxAbstractParticleShooter
             // Same encoding as the fade-in branch, but with the fade-out material index.
             if (particleType == ParticleType.fadeOut)
             {
-                projectileEvolver                   = fadeInMaterial.Evolver;
+                projectileEvolver                   = fadeOutMaterial.Evolver;
 
                 particleToAdd.TargetId              = particleToAdd.EvolverMaterialIndex;
                 particleToAdd.EvolverMaterialIndex  = fadeOutMaterial.Index;

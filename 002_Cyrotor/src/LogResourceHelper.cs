@@ -466,13 +466,13 @@ public static class LogResourceHelper
 	}
 
 	/// <summary>
-	/// The loop runs mipmapCount + 1 times and halves both sides each pass. For example, 4x4 with
-	/// mipmapCount 1 gives 16 + 4 = 20.
+	/// The loop runs mipmapCount times and halves both sides each pass. For example, 4x4 with
+	/// mipmapCount 2 gives 16 + 4 = 20.
 	/// </summary>
 	static int GetPixelCount(int width, int height, int mipmapCount)
 	{
 		int totalPixelCount = 0;
-		for (int i = 0; i <= mipmapCount; i++)
+		for (int i = 0; i < mipmapCount; i++)
 		{
 			totalPixelCount += width * height;
 			width /= 2;
@@ -483,12 +483,12 @@ public static class LogResourceHelper
 	}
 
 	/// <summary>
-	/// Counts one level for size 4 and one more per doubling above it. For example, 16 gives 4 and
-	/// 2 gives 1.
+	/// Counts one level for size 1 and one more per doubling above it. For example, 16 gives 5 and
+	/// 2 gives 2.
 	/// </summary>
 	static int GetBaseMipmapCount(int size)
 	{
-		int startSize = 4;
+		int startSize = 2;
 		int mipmapCount = 1;
 		for (int i = startSize; i <= size; i *= 2)
 		{

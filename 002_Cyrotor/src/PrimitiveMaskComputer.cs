@@ -72,7 +72,6 @@ public class PrimitiveMaskComputer : GalaxyViewTechniqueAncillary, IPrimitiveMas
 				yield return null;
 			}
 		}
-		this.galaxyCameraPreRenderHookHandler.OnPreCullHook += this.OnPreCullHook;
 
 		// Look for the view service
 		while (this.viewService == null)
@@ -85,6 +84,7 @@ public class PrimitiveMaskComputer : GalaxyViewTechniqueAncillary, IPrimitiveMas
 		}
 
 		this.galaxyLayerController = this.GetComponent<GalaxyLayerController>();
+		this.galaxyCameraPreRenderHookHandler.OnPreCullHook += this.OnPreCullHook;
 
 		ulong knownMask = 0;
 
