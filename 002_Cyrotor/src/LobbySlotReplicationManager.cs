@@ -133,15 +133,17 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 					case SessionMode.Friend:
 					#region SessionMode.SkirmishLobby + SessionMode.Multiplayer + SessionMode.MultiplayerLobby
 
-						if (!this.bondOnMessageReceived)
+						if (this.bondOnMessageReceived)
 						{
 							if (this.steamClientService != null && this.steamNetworkingService.Target != null)
 							{
-								this.steamNetworkingService.Target.MessageReceived += this.ISteamNetworkingService_MessageReceived;
+								this.steamNetworkingService.Target.MessageReceived -= this.ISteamNetworkingService_MessageReceived;
 							}
 
-							this.bondOnMessageReceived = true;
+							this.bondOnMessageReceived = false;
 						}
+
+						this.DisconnectAllPeers();
 
 						break;
 
@@ -172,17 +174,15 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 					case SessionMode.Friend:
 					#region SessionMode.SkirmishLobby + SessionMode.Multiplayer + SessionMode.MultiplayerLobby
 
-						if (this.bondOnMessageReceived)
+						if (!this.bondOnMessageReceived)
 						{
 							if (this.steamClientService != null && this.steamNetworkingService.Target != null)
 							{
-								this.steamNetworkingService.Target.MessageReceived -= this.ISteamNetworkingService_MessageReceived;
+								this.steamNetworkingService.Target.MessageReceived += this.ISteamNetworkingService_MessageReceived;
 							}
 
-							this.bondOnMessageReceived = false;
+							this.bondOnMessageReceived = true;
 						}
-
-						this.DisconnectAllPeers();
 
 						break;
 

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public class OrderStandByServerGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
-	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderDestroyServerGroundBattle";
+	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderStandByServerGroundBattle";
 
 	public OrderStandByServerGroundBattle(GameEntityGUID serverGroundBattleGUID)
 	{
