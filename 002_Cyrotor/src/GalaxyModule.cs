@@ -191,8 +191,10 @@ public class GalaxyModule : MonoBehaviour, IGalaxyModule
 	private IEnumerator TemporaryUpdateCoroutine()
 	{
 		this.lastUpdateRenderedFrameCount = Time.renderedFrameCount;
+		yield return null;
 
-		// TemporaryUpdate runs once immediately, then once per frame while it returns true.
+		// The callers have just made this frame's check themselves, so TemporaryUpdate runs from the
+		// next frame on, once per frame while it returns true.
 		while (this.TemporaryUpdate())
 		{
 			yield return null;
