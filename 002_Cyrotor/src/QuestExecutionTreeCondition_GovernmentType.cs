@@ -49,7 +49,7 @@ public class QuestExecutionTreeCondition_GovernmentType : QuestExecutionTreeCond
 
 	/// <summary>
 	/// Fails with a logged error when the empire cannot be read as an Empire or the government type
-	/// as a string; otherwise succeeds.
+	/// as a string; otherwise succeeds only when the empire's government is of that type.
 	/// </summary>
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
@@ -71,6 +71,11 @@ public class QuestExecutionTreeCondition_GovernmentType : QuestExecutionTreeCond
 				context.QuestDefinition.Name,
 				base.GetType().ToString()
 			});
+			return QuestExecutionState.Failure;
+		}
+		Senate senate = empire.GetSenat();
+		if (senate == null || senate.Government.Definition.Name != governmentType)
+		{
 			return QuestExecutionState.Failure;
 		}
 		return QuestExecutionState.Success;

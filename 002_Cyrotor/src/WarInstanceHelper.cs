@@ -222,8 +222,8 @@ public static class WarInstanceHelper
 				OrderCreateWarInstance orderCreateWarInstance = new OrderCreateWarInstance
 				{
 					OverrideDuration = warInstance.Duration,
-					OverrideAttackerForceTruceCooldown = warInstance.AttackerGroup.ForceTruceCooldown,
-					OverrideDefenderForceTruceCooldown = warInstance.DefenderGroup.ForceTruceCooldown,
+					OverrideAttackerForceTruceCooldown = ownGroup.ForceTruceCooldown,
+					OverrideDefenderForceTruceCooldown = enemyGroup.ForceTruceCooldown,
 					InitialWarExhaustValue = initialWarExhaustValue,
 					InitialWarExhaustGroup = WarGroup.Role.Attacker
 				};
@@ -292,8 +292,8 @@ public static class WarInstanceHelper
 			OrderCreateWarInstance remainingOrder = new OrderCreateWarInstance
 			{
 				OverrideDuration = warInstance.Duration,
-				OverrideAttackerForceTruceCooldown = warInstance.AttackerGroup.ForceTruceCooldown,
-				OverrideDefenderForceTruceCooldown = warInstance.DefenderGroup.ForceTruceCooldown,
+				OverrideAttackerForceTruceCooldown = ownGroup.ForceTruceCooldown,
+				OverrideDefenderForceTruceCooldown = enemyGroup.ForceTruceCooldown,
 				InitialWarExhaustValue = remainingWarExhaustValue,
 				InitialWarExhaustGroup = WarGroup.Role.Attacker
 			};

@@ -29,19 +29,19 @@ public class WarPointsRewardDefinition : DatatableElement
 		{
 			formulaInterpreterContext = new InterpreterContext();
 		}
-		try
-		{
-			// Tokenized on every call because the token field is shared with every other
-			// definition.
-			formulaTokens = Interpreter.TokenizeToReversePolishNotation(Formula);
-		}
-		catch (Exception ex)
-		{
-			Cyrotor.Diagnostics.LogError("An exception has been raised while parsing the WarPointsRewardDefinition: {0}", ex.ToString());
-		}
 		float result = 0f;
 		lock (formulaInterpreterContext)
 		{
+			try
+			{
+				// Tokenized on every call, under the lock, because the token field is shared with
+				// every other definition.
+				formulaTokens = Interpreter.TokenizeToReversePolishNotation(Formula);
+			}
+			catch (Exception ex)
+			{
+				Cyrotor.Diagnostics.LogError("An exception has been raised while parsing the WarPointsRewardDefinition: {0}", ex.ToString());
+			}
 			// Defaults GroupFromWarPoints to 0. A caller pair with that name is registered
 			// afterwards and overrides it.
 			formulaInterpreterContext.Register("GroupFromWarPoints", 0);

@@ -71,6 +71,24 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A quest's government condition holds for the empire's own government only.
+		[Fact]
+		public void TheGovernmentConditionHoldsForTheEmpiresGovernmentOnly()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				string government = empire.GetSenat().Government.Definition.Name;
+				string other = government == "GovernmentDemocracy" ? "GovernmentDictatorship" : "GovernmentDemocracy";
+				QuestExecutionTreeCondition_GovernmentType condition = new QuestExecutionTreeCondition_GovernmentType { Empire = new QuestInputArgument("$Empire", new QuestVariable("$Empire", empire)) };
+				condition.GovernmentType = new QuestInputArgument("$Government", new QuestVariable("$Government", government));
+				Assert.Equal(QuestExecutionState.Success, condition.Execute(null, null));
+				condition.GovernmentType = new QuestInputArgument("$Government", new QuestVariable("$Government", other));
+				Assert.Equal(QuestExecutionState.Failure, condition.Execute(null, null));
+			}
+		}
+
 		static void EndTurn(GameClient client, int turn)
 		{
 			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
