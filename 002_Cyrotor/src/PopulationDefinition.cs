@@ -15,10 +15,11 @@ using UnityEngine;
 using String = Cyrotor.String;
 
 /// <summary>
-/// Version 2 adds the UniqueId attribute to saves. Version 0 saves keep political, modifier and
-/// collection-bonus traits in separate elements, and SerializeElements merges them.
+/// Version 2 adds the UniqueId attribute to saves, version 3 the Desires element to the current
+/// layout. Version 0 saves keep political, modifier and collection-bonus traits in separate
+/// elements, and SerializeElements merges them.
 /// </summary>
-[SerializationVersion(2u)]
+[SerializationVersion(3u)]
 public class PopulationDefinition : ISerializable, IDatatableElement, ISupervisorGainProvider, ICustomizableElement
 {
 	public class PopulationPoliticsDefinition : ISerializable
@@ -643,6 +644,11 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			SupervisorGains = serializer.SerializeElement("SupervisorGains", SupervisorGains);
 			DefaultPolitics = serializer.SerializeElement("DefaultPolitics", DefaultPolitics);
 			XmlSerializableTraits = serializer.SerializeElement("Traits", XmlSerializableTraits);
+			// Saves of versions 1 and 2 carry no desires, so Desires keeps its current value.
+			if (versionNumber >= 3)
+			{
+				Desires = serializer.SerializeElement("Desires", Desires);
+			}
 			Wills = serializer.SerializeElement("Wills", Wills);
 			PopulationPlanetScoreFormulae = serializer.SerializeElement("PlanetScoreFormulae", PopulationPlanetScoreFormulae);
 			LocalizedName = serializer.SerializeElement("LocalizedName", LocalizedName);

@@ -62,9 +62,7 @@ public class TradableHero : Tradable
 			this.Hero = null;
 			return true;
 		}
-		// The reference is dropped even when no agency exists, so Dispose will not dispose this
-		// hero afterwards.
-		this.Hero = null;
+		// Without an education agency the hero stays with the listing, so Dispose still disposes it.
 		return false;
 	}
 

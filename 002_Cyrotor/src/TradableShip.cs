@@ -83,9 +83,7 @@ public class TradableShip : Tradable
 			this.Ship = null;
 			return true;
 		}
-		// The reference is dropped when no defense agency exists, so Dispose will not dispose this
-		// ship afterwards.
-		this.Ship = null;
+		// Without a defense agency the ship stays with the listing, so Dispose still disposes it.
 		return false;
 	}
 

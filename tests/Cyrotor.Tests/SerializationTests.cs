@@ -180,6 +180,34 @@ namespace Cyrotor.Tests
 			Assert.Equal(("Hero", "Design"), (fleet.HeroDefinitionName.ToString(), Assert.Single(fleet.ShipDesignNames)));
 		}
 
+		// A custom population's definition as a save keeps it: its desires come back, and one that a version-2 build wrote, which
+		// held none, still reads. Each is read into a definition whose localized name is set, as the test has no localization.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PopulationDefinitionKeepsItsDesires(bool xml)
+		{
+			PopulationDefinition written = new PopulationDefinition { XmlSerializableName = "Custom", LocalizedName = "Custom", Desires = new[] { new Cyrotor.Unity.Xml.XmlNamedReference("Desire") }, Wills = new[] { new Cyrotor.Unity.Xml.XmlNamedReference("Will") } };
+			PopulationDefinition read = ReadPopulation(Write("Population", written, xml), xml);
+			Assert.Equal(("Desire", "Will"), (Assert.Single(read.Desires).Name.ToString(), Assert.Single(read.Wills).Name.ToString()));
+
+			if (xml)
+			{
+				string save = "<Root><Population Version.PopulationDefinition=\"2\" AffinityName=\"Custom\" UniqueId=\"3\"><AffinityMapping Null=\"true\" /><SupervisorGains Null=\"true\" />"
+					+ "<DefaultPolitics Null=\"true\" /><Traits Null=\"true\" /><Wills Count=\"1\"><WillsItem Name=\"Will\" /></Wills><PlanetScoreFormulae Null=\"true\" /><LocalizedName>Custom</LocalizedName></Population></Root>";
+				PopulationDefinition old = ReadPopulation(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(save)), true);
+				Assert.Equal((3, true, "Will"), (old.UniquePopulationId, old.Desires == null, Assert.Single(old.Wills).Name.ToString()));
+			}
+		}
+
+		private static PopulationDefinition ReadPopulation(Stream stream, bool xml)
+		{
+			using (Serializer serializer = Create(stream, Serializer.SerializationMode.Read, xml))
+			{
+				return serializer.SerializeElement("Population", new PopulationDefinition { LocalizedName = "Custom" });
+			}
+		}
+
 		[Fact]
 		public void ArchiveGivesBackEachEntryByItsName()
 		{
