@@ -43,9 +43,12 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 		Dirty = true;
 		base.Visible = true;
 		Color = color;
+		// A rebind without Unbind first drops the handler from the card bound before.
+		if (Card3D != null)
+		{
+			Card3D.OnShipListChanged -= EncounterPlayFlotillaCard3D_OnShipListChanged;
+		}
 		Card3D = card3D;
-		// Each Bind adds a handler, and only Unbind removes it. Pair the calls, or the handler
-		// fires twice or keeps firing from an old card.
 		Card3D.OnShipListChanged += EncounterPlayFlotillaCard3D_OnShipListChanged;
 		AnchorPoint = Card3D.AnchorPoint;
 		// Centred horizontally on the anchor, with the bottom edge on it. Example: anchor x 400

@@ -37,7 +37,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
         get
         {
             QuestStep currentStep = this.Quest.GetCurrentStep();
-            return currentStep != null ? QuestGuiElement.GetStepGuiElementByName(currentStep.Name) : null;
+            return currentStep != null && this.questGuiElement != null ? QuestGuiElement.GetStepGuiElementByName(currentStep.Name) : null;
         }
     }
 

@@ -374,7 +374,8 @@ public class GuiValueField : GuiBehaviour
     }
 
     /// <summary>
-    /// In static mode, previous equals target, so the label jumps with no animation. Otherwise an
+    /// In static mode, previous equals target, so the label jumps with no animation and the
+    /// completion event fires at once. Otherwise an
     /// animation starts only when the formatted text differs. For example, 1.02 to 1.04 with 0
     /// decimals reads "1" both times, so it is just redrawn.
     /// </summary>
@@ -388,6 +389,10 @@ public class GuiValueField : GuiBehaviour
             this.targetDelta = delta;
             this.currentTime = 0f;
             this.UpdateValue();
+            if (this.OnAnimationCompleted != null)
+            {
+                this.OnAnimationCompleted();
+            }
         }
         else
         {
@@ -456,7 +461,7 @@ public class GuiValueField : GuiBehaviour
     /// <summary>
     /// Steps by frame time until the duration is reached. The final draw runs with time at or past
     /// the duration, so the factor clamps to 1 and the exact target shows. Previous values then
-    /// catch up to the targets.
+    /// catch up to the targets, and the completion event fires once.
     /// </summary>
     private IEnumerator UpdateCoroutine(float updateDuration)
     {
@@ -472,6 +477,10 @@ public class GuiValueField : GuiBehaviour
         this.previousValue = this.targetValue;
         this.previousDelta = this.targetDelta;
         this.animationCoroutine = null;
+        if (this.OnAnimationCompleted != null)
+        {
+            this.OnAnimationCompleted();
+        }
     }
 
     private void UpdateValue()
@@ -570,10 +579,6 @@ public class GuiValueField : GuiBehaviour
         else
         {
             this.Label.Text = valueText + deltaText;
-        }
-        if (this.OnAnimationCompleted != null)
-        {
-            this.OnAnimationCompleted();
         }
     }
 }

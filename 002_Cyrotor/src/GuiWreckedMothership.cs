@@ -62,9 +62,9 @@ public class GuiWreckedMothership : GuiShip, IFinalCostsProvider, IDescriptorEff
 			Gui.AssertNotNull(Definition);
 			if (onGoing)
 			{
-				return Gui.GetLocalizedDescription(Definition.Name);
+				return Gui.GetLocalizedDescription("OnGoing" + Definition.Name);
 			}
-			return Gui.GetLocalizedDescription("OnGoing" + Definition.Name);
+			return Gui.GetLocalizedDescription(Definition.Name);
 		}
 	}
 

@@ -497,9 +497,9 @@ public class LabelMetaModifier : GuiBehaviour
             return;
         }
         
-        // Only lists of properties flagged in Awake are scaled; lists for unflagged properties
-        // keep their authored values. Every entry in a flagged list is scaled, one entry per
-        // layer.
+        // Only pixel lists of properties flagged in Awake are scaled; lists for unflagged
+        // properties, and percent anchors, which do not depend on resolution, keep their authored
+        // values. Every entry in a flagged list is scaled, one entry per layer.
         if (this.hasChangingX)
         {
             for (int i = 0; i < this.TargetPositionsX.Count; i++)
@@ -529,13 +529,6 @@ public class LabelMetaModifier : GuiBehaviour
             }
         }
 
-        if (this.hasChangingLeftPercent)
-        {
-            for (int i = 0; i < this.TargetAnchorsLeftPercent.Count; i++)
-            {
-                this.TargetAnchorsLeftPercent[i] = Mathf.Round(scale * this.TargetAnchorsLeftPercent[i]);
-            }
-        }
         if (this.hasChangingLeftMargin)
         {
             for (int i = 0; i < this.TargetAnchorsLeftMargin.Count; i++)
@@ -548,13 +541,6 @@ public class LabelMetaModifier : GuiBehaviour
             for (int i = 0; i < this.TargetAnchorsLeftOffset.Count; i++)
             {
                 this.TargetAnchorsLeftOffset[i] = Mathf.Round(scale * this.TargetAnchorsLeftOffset[i]);
-            }
-        }
-        if (this.hasChangingRightPercent)
-        {
-            for (int i = 0; i < this.TargetAnchorsRightPercent.Count; i++)
-            {
-                this.TargetAnchorsRightPercent[i] = Mathf.Round(scale * this.TargetAnchorsRightPercent[i]);
             }
         }
         if (this.hasChangingRightMargin)
@@ -571,13 +557,6 @@ public class LabelMetaModifier : GuiBehaviour
                 this.TargetAnchorsRightOffset[i] = Mathf.Round(scale * this.TargetAnchorsRightOffset[i]);
             }
         }
-        if (this.hasChangingTopPercent)
-        {
-            for (int i = 0; i < this.TargetAnchorsTopPercent.Count; i++)
-            {
-                this.TargetAnchorsTopPercent[i] = Mathf.Round(scale * this.TargetAnchorsTopPercent[i]);
-            }
-        }
         if (this.hasChangingTopMargin)
         {
             for (int i = 0; i < this.TargetAnchorsTopMargin.Count; i++)
@@ -590,13 +569,6 @@ public class LabelMetaModifier : GuiBehaviour
             for (int i = 0; i < this.TargetAnchorsTopOffset.Count; i++)
             {
                 this.TargetAnchorsTopOffset[i] = Mathf.Round(scale * this.TargetAnchorsTopOffset[i]);
-            }
-        }
-        if (this.hasChangingBottomPercent)
-        {
-            for (int i = 0; i < this.TargetAnchorsBottomPercent.Count; i++)
-            {
-                this.TargetAnchorsBottomPercent[i] = Mathf.Round(scale * this.TargetAnchorsBottomPercent[i]);
             }
         }
         if (this.hasChangingBottomMargin)

@@ -233,7 +233,7 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 			if (this.Quest.GetCurrentStep().ForcedChoice)
 			{
 				// For a forced choice the title tooltip carries the reason, coloured red.
-				string name = this.GuiQuest.CurrentStepGuiElement.ObjectivesSets[firstStep.ChosenObjectiveSetIndex].OnlyChoiceTooltipKey;
+				string name = this.GuiQuest.CurrentStepGuiElement == null ? null : this.GuiQuest.CurrentStepGuiElement.ObjectivesSets[firstStep.ChosenObjectiveSetIndex].OnlyChoiceTooltipKey;
 				ChoiceTitle.Text = "%NotificationNarrativeEventBegunChoiceForcedTitle";
 				ChoiceTitle.AgeTransform.AgeTooltip.Content = Gui.ColorizeText(this.Quest.Localize(name), "#E73C3C#");
 			}

@@ -440,7 +440,7 @@ public class QuestBegunNotificationWindow : QuestNotificationWindow
         {
             objectiveStatusText = coopetitive ? TeamForcedChosenLocalization : ForcedChosenLocalization;
 
-            string tooltipKeyOnlyForChosenObjective =
+            string tooltipKeyOnlyForChosenObjective = this.GuiQuest.CurrentStepGuiElement == null ? null :
                 this.GuiQuest.CurrentStepGuiElement.ObjectivesSets[chosenObjectiveSetIndex].OnlyChoiceTooltipKey;
 
             if (!string.IsNullOrEmpty(tooltipKeyOnlyForChosenObjective))

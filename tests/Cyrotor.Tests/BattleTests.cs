@@ -396,6 +396,37 @@ namespace Cyrotor.Tests
 			Assert.False(other.SimulationObject.Tags.Contains("PlayBonus"));
 		}
 
+		// A flotilla's 2D card that its container binds again, at each refresh, listens to its 3D card's ship list once, and
+		// no longer to the 3D card that it was bound to before.
+		[Fact]
+		public void AFlotillaCardBoundAgainListensToItsShipCardOnce()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				PlayerLoop.Run(() => Services.GetService<Cyrotor.Unity.Gui.IGuiService>()?.GetWindow<MainMenuScreen>(false)?.Visible == true || ++frames > MaximumFrames);
+				GameObject screen = new GameObject("Screen", typeof(AgeTransform), typeof(AgeScreen));
+				EncounterPlayFlotillaCard3D first = Card3D(screen), second = Card3D(screen);
+				EncounterPlayFlotillaCard2D card = new GameObject("FlotillaCard2D", typeof(AgeTransform)).AddComponent<EncounterPlayFlotillaCard2D>();
+				card.transform.SetParent(screen.transform);
+
+				card.Bind(null, first, Color.white, 0, null);
+				card.Bind(null, first, Color.white, 0, null);
+				Assert.Single(first.OnShipListChanged.GetInvocationList());
+				card.Bind(null, second, Color.white, 0, null);
+				Assert.Null(first.OnShipListChanged);
+				Assert.Single(second.OnShipListChanged.GetInvocationList());
+			}
+		}
+
+		static EncounterPlayFlotillaCard3D Card3D(GameObject screen)
+		{
+			EncounterPlayFlotillaCard3D card = new GameObject("FlotillaCard3D", typeof(AgeTransform)).AddComponent<EncounterPlayFlotillaCard3D>();
+			card.transform.SetParent(screen.transform);
+			card.AnchorFor2DCard = card.AgeTransform;
+			return card;
+		}
+
 		// A group as its ignition leaves it: its object, no flotilla, and its play.
 		static BattleSimulationGroup Group(EncounterPlayDefinition play)
 		{

@@ -251,5 +251,99 @@ namespace Cyrotor.Tests
 			Assert.Equal(AgeMeshInfo.MeshRenderingMode.Standard, ((AgeMeshInfo)meshInfo.GetValue(label)).RenderingMode);
 			Object.Destroy(label.gameObject);
 		}
+
+		// A value field tells its completion once, when its animation to a new value ends, and not at each frame or redraw.
+		[Fact]
+		public void ValueFieldTellsItsCompletionOnceWhenItsAnimationEnds()
+		{
+			GuiValueField field = Create("Field", null, typeof(GuiValueField)).GetComponent<GuiValueField>();
+			int completions = 0;
+			field.OnAnimationCompleted += () => completions++;
+			field.Duration = 0.1f;
+			Time.captureFramerate = 30;
+			try
+			{
+				field.SetValueAndDelta(100f, 5f);
+				int frames = 0;
+				PlayerLoop.Run(() => !field.AnimationInProgress || ++frames > 100);
+				Assert.Equal("100", field.Label.Text);
+				field.SetValueAndDelta(100f, 5f);
+				Assert.Equal(1, completions);
+			}
+			finally
+			{
+				Time.captureFramerate = 0;
+				Object.Destroy(field.gameObject);
+			}
+		}
+
+		// A wrecked mothership whose reclaim has not begun shows the reclaim's plain description.
+		[Fact]
+		public void AWreckedMothershipNotYetReclaimedShowsThePlainDescription()
+		{
+			int revision = Databases.CurrentRevision;
+			AgeLocalizer localizer = AgeLocalizer.Instance;
+			try
+			{
+				AgeLocalizer.Instance = new AgeLocalizer();
+				IDatabase<GuiElement> elements = Databases.GetDatabase<GuiElement>(true);
+				elements.Add(Definitions.Assign(new GuiElement { Description = "Reclaim the wreck" }, "Name", "ReclaimMothershipFleetAction"));
+				elements.Add(Definitions.Assign(new GuiElement { Description = "The wreck is being reclaimed" }, "Name", "OnGoingReclaimMothershipFleetAction"));
+				Databases.Commit();
+				ReclaimMothershipFleetActionDefinition definition = Definitions.Assign(new ReclaimMothershipFleetActionDefinition(), "Name", "ReclaimMothershipFleetAction");
+				Mothership mothership = (Mothership)System.Activator.CreateInstance(typeof(Mothership), true);
+
+				Assert.Equal("Reclaim the wreck", new GuiWreckedMothership(definition, mothership, null).Description);
+			}
+			finally
+			{
+				AgeLocalizer.Instance = localizer;
+				Databases.RollbackTo(revision);
+			}
+		}
+
+		// A quest whose GUI element is missing has no GUI element for its current step, as its other texts fall back.
+		[Fact]
+		public void AQuestWithoutItsGuiElementHasNoCurrentStepGuiElement()
+		{
+			QuestStepDefinition step = Definitions.Assign(new QuestStepDefinition { ObjectiveSets = new QuestObjectiveSetDefinition[0] }, "Name", "Step");
+			QuestDefinition definition = Definitions.Assign(new QuestDefinition { Steps = new[] { step } }, "Name", "QuestWithoutGuiElement");
+			Quest quest = new Quest((GameEntityGUID)100UL, definition, "QuestWithoutGuiElement", 1UL, (GameEntityGUID)0UL);
+			quest.StepHistory.Add(step.Name);
+
+			Assert.Null(new GuiQuest(quest).CurrentStepGuiElement);
+		}
+
+		// At an upscale factor, a meta modifier's pixel anchors are scaled and its percent anchors kept.
+		[Fact]
+		public void AMetaModifierKeepsItsPercentAnchorsAtAnUpscale()
+		{
+			bool highDefinition = AgeUtils.HighDefinition;
+			AgeUtils.DefinitionMode mode = AgeUtils.CurrentDefinitionMode;
+			GameObject label = new GameObject("Label");
+			try
+			{
+				AgeUtils.HighDefinition = true;
+				AgeUtils.CurrentDefinitionMode = AgeUtils.DefinitionMode.Hd;
+				label.SetActive(false);
+				label.AddComponent<AgeTransform>();
+				AgeModifierAnchor anchor = label.AddComponent<AgeModifierAnchor>();
+				anchor.AnimateLeft = true;
+				anchor.AnimateLeftMargin = true;
+				LabelMetaModifier modifier = label.AddComponent<LabelMetaModifier>();
+				modifier.TargetAnchorsLeftPercent = new System.Collections.Generic.List<float> { 12.5f };
+				modifier.TargetAnchorsLeftMargin = new System.Collections.Generic.List<float> { 5f };
+				label.SetActive(true);
+
+				Assert.Equal(12.5f, modifier.TargetAnchorsLeftPercent[0]);
+				Assert.Equal(10f, modifier.TargetAnchorsLeftMargin[0]);
+			}
+			finally
+			{
+				AgeUtils.HighDefinition = highDefinition;
+				AgeUtils.CurrentDefinitionMode = mode;
+				Object.Destroy(label);
+			}
+		}
 	}
 }
