@@ -377,7 +377,7 @@ public class PlanetoidRenderer : AbstractPlanetoidRenderer
 							{
 								baseMaterial = PlanetoidRendererService.GetMaterialFromQualityLevel(MaterialTypeIndex, qualityLevel, anomalyOptionMask);
 							}
-							anomalyTexture = baseMaterial.GetTexture(sourcePropertyId);
+							anomalyTexture = baseMaterial.GetTexture(targetPropertyId);
 						}
 						else
 						{
