@@ -61,7 +61,10 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 
 	public void Unbind()
 	{
-		Card3D.OnShipListChanged -= EncounterPlayFlotillaCard3D_OnShipListChanged;
+		if (Card3D != null)
+		{
+			Card3D.OnShipListChanged -= EncounterPlayFlotillaCard3D_OnShipListChanged;
+		}
 		Card3D = null;
 		FlotillaData = null;
 		CurrentDraggedShipItem = null;

@@ -36,6 +36,7 @@ public class GuiBlurManager : Manager, IService
             : base(blurData, null)
         {
             Enable = true;
+            Name = blurData.Name;
         }
 
         /// <summary>

@@ -430,12 +430,12 @@ public static class LogResourceHelper
 				break;
 			case TextureFormat.DXT1:
 				{
-					byteSize = (GetPixelCount(width / 4, height / 4, mipmapCount)) * 4;
+					byteSize = (GetPixelCount(width / 4, height / 4, mipmapCount)) * 8;
 				}
 				break;
 			case TextureFormat.DXT5:
 				{
-					byteSize = (GetPixelCount(width / 4, height / 4, mipmapCount)) * 8;
+					byteSize = (GetPixelCount(width / 4, height / 4, mipmapCount)) * 16;
 				}
 				break;
 		}

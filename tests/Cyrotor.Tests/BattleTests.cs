@@ -419,6 +419,26 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A flotilla's 2D card that its container's hide unbinds once more, with no 3D card bound as for a card never bound, unbinds without error.
+		[Fact]
+		public void AFlotillaCardUnboundAgainUnbindsQuietly()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				PlayerLoop.Run(() => Services.GetService<Cyrotor.Unity.Gui.IGuiService>()?.GetWindow<MainMenuScreen>(false)?.Visible == true || ++frames > MaximumFrames);
+				GameObject screen = new GameObject("Screen", typeof(AgeTransform), typeof(AgeScreen));
+				EncounterPlayFlotillaCard3D first = Card3D(screen);
+				EncounterPlayFlotillaCard2D card = new GameObject("FlotillaCard2D", typeof(AgeTransform)).AddComponent<EncounterPlayFlotillaCard2D>();
+				card.transform.SetParent(screen.transform);
+
+				card.Bind(null, first, Color.white, 0, null);
+				card.Unbind();
+				card.Unbind();
+				Assert.Null(first.OnShipListChanged);
+			}
+		}
+
 		static EncounterPlayFlotillaCard3D Card3D(GameObject screen)
 		{
 			EncounterPlayFlotillaCard3D card = new GameObject("FlotillaCard3D", typeof(AgeTransform)).AddComponent<EncounterPlayFlotillaCard3D>();

@@ -252,6 +252,32 @@ namespace Cyrotor.Tests
 			Object.Destroy(label.gameObject);
 		}
 
+		// A blur is found by the name that its serialized data gives it.
+		[Fact]
+		public void TheBlurManagerFindsABlurByItsName()
+		{
+			GameObject gameObject = new GameObject("GuiBlurManager");
+			gameObject.SetActive(false);
+			GuiBlurManager manager = gameObject.AddComponent<GuiBlurManager>();
+			typeof(GuiBlurManager).GetField("blurData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, new[] { new GuiBlur.BlurData { Name = "Background" }, new GuiBlur.BlurData { Name = "Panel" } });
+			typeof(GuiBlurManager).GetMethod("BuildBlurList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
+
+			Assert.Equal(1, manager.GetBlurIndex("Panel"));
+			Object.Destroy(gameObject);
+		}
+
+		// A compressed texture's logged size counts 8 bytes a 4x4 block in DXT1 and 16 in DXT5.
+		[Fact]
+		public void TheResourceLogCountsACompressedTexturesBlocksAtTheirSize()
+		{
+			StringWriter writer = new StringWriter();
+			LogResourceHelper.LogTexture2D(writer, new object[] { new Texture2D(8, 8, TextureFormat.DXT1, false), new Texture2D(8, 8, TextureFormat.DXT5, false) }, false, null, null);
+
+			string[] lines = writer.ToString().Split(new[] { '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries);
+			Assert.Contains(";DXT1;32;", lines[0]);
+			Assert.Contains(";DXT5;64;", lines[1]);
+		}
+
 		// A value field tells its completion once, when its animation to a new value ends, and not at each frame or redraw.
 		[Fact]
 		public void ValueFieldTellsItsCompletionOnceWhenItsAnimationEnds()
