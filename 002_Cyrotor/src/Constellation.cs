@@ -230,7 +230,7 @@ public class Constellation : Serialization.ISerializable, IGameEntity, IGalaxyEn
 	public void Discover(Empire empire)
 	{
 		this.DiscoverEmpire = empire;
-		this.DiscoverTurn = 0;
+		this.DiscoverTurn = (Services.GetService<IGameService>().Game as Game).Turn;
 	}
 
 	/// <summary>

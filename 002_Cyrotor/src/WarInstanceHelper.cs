@@ -213,7 +213,7 @@ public static class WarInstanceHelper
 				// points, gives 10.
 				if (ownGroup.WarExhaust > 0f)
 				{
-					initialWarExhaustValue = ownGroup.WarExhaust * (warEmpire.WarPoints / ownGroup.WarPoints);
+					initialWarExhaustValue = ownGroup.WarExhaust * ((ownGroup.WarPoints != 0f) ? (warEmpire.WarPoints / ownGroup.WarPoints) : (1f / ownGroup.EmpireCount));
 				}
 				else
 				{
@@ -283,7 +283,7 @@ public static class WarInstanceHelper
 						remainingWarPoints += groupWarEmpire.WarPoints;
 					}
 				}
-				remainingWarExhaustValue = ownGroup.WarExhaust * (remainingWarPoints / ownGroup.WarPoints);
+				remainingWarExhaustValue = ownGroup.WarExhaust * ((ownGroup.WarPoints != 0f) ? (remainingWarPoints / ownGroup.WarPoints) : ((ownGroup.EmpireCount - 1) / (float)ownGroup.EmpireCount));
 			}
 			else
 			{

@@ -20,7 +20,7 @@ namespace Cyrotor.Tests
 		// The player meets the AI empire, opens the diplomacy screen from the control banner and negotiates with it from its sector:
 		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; a deal
 		// whose amounts are set in the window moves them; an alliance is signed and created, its window offers no war on the ally, and
-		// it is left, which splits the third empire's war on both allies with each side's truce cooldown kept; a declaration of war is signed as it is made, sets both empires at war and creates their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
+		// it is left, which splits the third empire's war on both allies with each side's truce cooldown and share of exhaust kept; a declaration of war is signed as it is made, sets both empires at war and creates their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
 		// whose tribute the loser pays the winner; an alliance with the third empire is joined by the other. The alliance's and the
 		// truce's notifications show in their windows, the alliance's with its description.
 		[Fact]
@@ -116,8 +116,9 @@ namespace Cyrotor.Tests
 				Assert.Equal("The alliance Concord is created.", allianceWindow.transform.Find("NotificationDescription").GetComponent<AgePrimitiveLabel>().Text);
 				Gui.GuiNotificationService.ToggleGuiNotification(allianceCreated);
 				PlayerLoop.Run(() => !allianceWindow.Visible || ++frames > MaximumFrames);
-				// The third empire's war on both allies, as its order creates it, its side's forced truce on cooldown for two turns.
-				OrderCreateWarInstance allianceWarDeclaration = new OrderCreateWarInstance { OverrideAttackerForceTruceCooldown = 2 };
+				// The third empire's war on both allies, as its order creates it, its side's forced truce on cooldown for two turns, the allies'
+				// side with 10 war exhaust and no war points yet.
+				OrderCreateWarInstance allianceWarDeclaration = new OrderCreateWarInstance { OverrideAttackerForceTruceCooldown = 2, InitialWarExhaustValue = 10f, InitialWarExhaustGroup = WarGroup.Role.Defender };
 				allianceWarDeclaration.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(third.Index));
 				allianceWarDeclaration.DefenderEmpireDescriptors.AddRange(new[] { new WarEmpireDescriptor(player.Index), new WarEmpireDescriptor(ai.Index) });
 				Assert.Equal(PostOrderResponse.Processed, Post(third.PlayerControllers.Server, allianceWarDeclaration, MaximumFrames));
@@ -127,13 +128,14 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => alliances.FindAllianceOf(player) == null || ++frames > MaximumFrames);
 				Assert.Null(alliances.FindAllianceOf(player));
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
-				// Leaving splits the war: the player's war of its own attacks the third empire, each side keeping its cooldown; the wars
-				// with the third empire then end, as their orders end them.
+				// Leaving splits the war: the player's war of its own attacks the third empire, each side keeping its cooldown, the player
+				// with its even share of its side's exhaust; the wars with the third empire then end, as their orders end them.
 				PlayerLoop.Run(() => !warRepository.TryGetWarInstance(allianceWar.GUID, out _) || ++frames > MaximumFrames);
 				Assert.True(warRepository.TryGetWarInstanceOpposingEmpires(player, third, out WarInstance ownWar));
 				Assert.Equal(WarGroup.Role.Attacker, ownWar.GetRole(player));
 				Assert.Equal(0, ownWar.GetWarGroup(player.Index).ForceTruceCooldown);
 				Assert.Equal(2, ownWar.GetWarGroup(third.Index).ForceTruceCooldown);
+				Assert.Equal(5f, ownWar.GetWarGroup(player.Index).WarExhaust);
 				foreach (WarInstance thirdWar in warRepository.Where(item => item.Contains(third)).ToArray())
 				{
 					Assert.Equal(PostOrderResponse.Processed, Post(third.PlayerControllers.Server, new OrderDestroyWarInstance(thirdWar.GUID), MaximumFrames));

@@ -9,7 +9,7 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// A game saved while it runs, and loaded as the player loads it in the game: the running game is released and the saved one launched,
-	// its pirates' lairs in place.
+	// its pirates' lairs in place and its constellation's discoverer and discovery turn kept.
 	[Collection("Unity frame loop")]
 	public class SavedGameTests
 	{
@@ -32,6 +32,12 @@ namespace Cyrotor.Tests
 					Func<IEnumerable<(int, int)>> lairs = () => Services.GetService<IPiratesManagementService>().Lairs.Select(lair => (lair.EmpireIndex, lair.TargetEmpireIndex)).OrderBy(lair => lair.Item2);
 					(int, int)[] before = lairs().ToArray();
 					Assert.NotEmpty(before);
+					// The player's empire reveals the whole constellation on this turn, as a quest's reveal action orders it.
+					Empire discoverer = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+					Constellation constellation = Assert.Single(((global::Game)client.Game).Galaxy.Constellations);
+					Assert.Equal(PostOrderResponse.Processed, Definitions.Post(discoverer.PlayerControllers.Server, new OrderRevealEntities(new[] { discoverer.Index }, EntityExploration.State.Revealed, constellation.GameNodes.Where(node => node.Exploration.GetState(discoverer) < EntityExploration.State.Revealed).Select(node => node.GUID).ToArray()), MaximumFrames));
+					Assert.Same(discoverer, constellation.DiscoverEmpire);
+					Assert.Equal(1, constellation.DiscoverTurn);
 					IGameSerializationService saves = Services.GetService<IGameSerializationService>();
 					Exception failure = null;
 					saves.SaveGame("Saved game", "Saved game " + Guid.NewGuid().ToString("N"), GameSaveOptions.None, saved => path = saved, exception => failure = exception);
@@ -51,6 +57,9 @@ namespace Cyrotor.Tests
 					// The lairs load back as lairs, the pirates', each near the empire it was near, and no star system is corrupted.
 					Assert.Equal(before, lairs());
 					Assert.DoesNotContain(errors, message => message.Contains("corrupted"));
+					constellation = Assert.Single(((global::Game)program.Client.Game).Galaxy.Constellations);
+					Assert.Equal(discoverer.Index, constellation.DiscoverEmpire.Index);
+					Assert.Equal(1, constellation.DiscoverTurn);
 				}
 			}
 			finally
