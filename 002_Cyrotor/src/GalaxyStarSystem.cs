@@ -1105,16 +1105,19 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         if (this.manPowerAndGuardFeedbackFirstSlotIndex != -1)
         {
             this.colorEvolutionService.FreeColorSlot(this.manPowerAndGuardFeedbackFirstSlotIndex);
+            this.manPowerAndGuardFeedbackFirstSlotIndex = -1;
         }
 
         if (this.siegeFeedbackFirstSlotIndex != -1)
         {
             this.colorEvolutionService.FreeColorSlot(this.siegeFeedbackFirstSlotIndex);
+            this.siegeFeedbackFirstSlotIndex = -1;
         }
 
         if (this.ownershipFeedbackFirstSlotIndex != -1)
         {
             this.colorEvolutionService.FreeColorSlot(this.ownershipFeedbackFirstSlotIndex);
+            this.ownershipFeedbackFirstSlotIndex = -1;
         }
 
         base.ReleaseFeedbacks();
@@ -1581,7 +1584,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.curvedLineRendererService.ReleaseLine(this.diplomaticCurvedLineToRenders[index]);
             }
 
-            this.diplomaticCurvedLineToRenders = null;
+            this.diplomaticCurvedLineToRenders.Clear();
         }
 
         if (this.departmentOfIntelligenceWhereEmpirePositionChangedIsRegistered != null)
@@ -1731,7 +1734,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
         foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystems)
         {
-            Vector3 otherPosition = Vector3.zero;
+            EmpirePosition otherEmpirePosition = null;
 
             bool isMyColonizedStarSystem = false;
 
@@ -1740,8 +1743,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             MajorEmpire majorEmpire = colonizedStarSystem.Empire as MajorEmpire;
             if (majorEmpire != null)
             {
-                // We need the position of other empire to create the link.
-                otherPosition = (Vector3)departmentOfIntelligence.GetEmpirePosition(majorEmpire).GalaxyPosition;
+                // We need the position of other empire to create the link. Without an active
+                // player there is none.
+                otherEmpirePosition = departmentOfIntelligence != null ? departmentOfIntelligence.GetEmpirePosition(majorEmpire) : null;
 
                 DepartmentOfTheInterior departmentOfTheInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
                 ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
@@ -1770,14 +1774,15 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.contentForDiplomaticScanViewForHomeSystem = null;
             }
 
-            if (nodeExplorationState < EntityExploration.State.Revealed)
+            // Unknown or null positions get no link and use no line slot.
+            if (nodeExplorationState < EntityExploration.State.Revealed || otherEmpirePosition == null || !otherEmpirePosition.Known)
             {
                 continue;
             }
 
             // We need start and end positions for the bezier.
             Vector3 startPosition = base.transform.position;
-            Vector3 endPosition = otherPosition;
+            Vector3 endPosition = (Vector3)otherEmpirePosition.GalaxyPosition;
 
             Vector3 positionDiff = endPosition - startPosition;
             // Swapping x and z and negating the new x turns the start-to-end vector a quarter turn
