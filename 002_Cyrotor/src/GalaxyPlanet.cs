@@ -845,7 +845,20 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             }
 
             DepartmentOfIntelligence departmentOfIntelligence = player.GetAgency<DepartmentOfIntelligence>();
-            this.empireDiplomaticCenter = (Vector3)departmentOfIntelligence.GetEmpirePosition(empire).GalaxyPosition;
+            EmpirePosition empirePosition = departmentOfIntelligence.GetEmpirePosition(empire);
+            // An unknown or null position gets no link. A shown one is hidden until the position
+            // is known.
+            if (empirePosition == null || !empirePosition.Known)
+            {
+                if (this.diplomaticCurvedLineToRender != null && this.diplomaticCurvedLineToRender.Visible)
+                {
+                    this.curvedLineRendererService.HideLine(this.diplomaticCurvedLineToRender);
+                }
+
+                break;
+            }
+
+            this.empireDiplomaticCenter = (Vector3)empirePosition.GalaxyPosition;
 
             bool isSameAsHome = false;
             DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
