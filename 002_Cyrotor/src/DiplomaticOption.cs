@@ -36,6 +36,7 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 		DiplomaticOption diplomaticOption = new DiplomaticOption();
 		diplomaticOption.diplomaticContract = contractClone;
 		diplomaticOption.Index = this.Index;
+		diplomaticOption.diplomaticTermNextIndex = this.diplomaticTermNextIndex;
 		diplomaticOption.terms = new List<DiplomaticTerm>(this.terms.Count);
 		diplomaticOption.Terms = diplomaticOption.terms.AsReadOnly();
 

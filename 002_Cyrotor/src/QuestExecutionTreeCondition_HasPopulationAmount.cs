@@ -129,7 +129,11 @@ public class QuestExecutionTreeCondition_HasPopulationAmount : QuestExecutionTre
 				}
 				else if(planet != null)
 				{
-					populationOwner = planet.ColonizedPlanet;
+					// Only a planet that this empire colonized counts, as only its own systems do.
+					if (planet.ColonizedPlanet != null && planet.ColonizedPlanet.Empire == empire)
+					{
+						populationOwner = planet.ColonizedPlanet;
+					}
 				}
 				else
 				{

@@ -97,7 +97,11 @@ public class QuestExecutionTreeCondition_HasPopulationDiversity : QuestExecution
 				}
 				else if(planet != null)
 				{
-					populationOwner = planet.ColonizedPlanet;
+					// Only a planet that this empire colonized counts, as only its own systems do.
+					if (planet.ColonizedPlanet != null && planet.ColonizedPlanet.Empire == empire)
+					{
+						populationOwner = planet.ColonizedPlanet;
+					}
 				}
 				else
 				{

@@ -30,8 +30,17 @@ public class TutorialDefinition : QuestDefinition
 		{
 			return true;
 		}
-		// Early exit compares only array lengths, not key counts.
-		if (keys.Length < this.StartKeys.Length)
+		// Early exit compares the keys' length with the number of start keys that are not
+		// inverted, not with their counts: an inverted key asks for a key that is absent.
+		int requiredKeyCount = 0;
+		for (int i = 0; i < this.StartKeys.Length; i++)
+		{
+			if (!this.StartKeys[i].Inverted)
+			{
+				requiredKeyCount++;
+			}
+		}
+		if (keys.Length < requiredKeyCount)
 		{
 			return false;
 		}

@@ -347,6 +347,38 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A term added to a clone of a contract (the server's trial of a negotiation's changes) takes an index of its own, so that
+		// removing the contract's first term from the clone leaves it.
+		[Fact]
+		public void ATermAddedToACloneOfAContractTakesAnIndexOfItsOwn()
+		{
+			int revision = Databases.CurrentRevision;
+			Services.AddService<IEndTurnService>(new UnityEngine.GameObject("EndTurn").AddComponent<EndTurnManager>());
+			try
+			{
+				ResourceLocationDefinition location = new ResourceLocationDefinition { LocationPath = new SimulationPath("ClassEmpire"), XmlSerializableName = "EmpireMoney" };
+				Databases.GetDatabase<ResourceDefinition>(true).Add(Assign(new ResourceDefinition { ResourceLocationDefinitions = new[] { location } }, "Name", "EmpireMoney"));
+				DiplomaticTermResourceExchangeDefinition exchange = Assign(new DiplomaticTermResourceExchangeDefinition { PropositionMethod = DiplomaticTerm.PropositionMethod.Negotiation, ApplicationMethod = DiplomaticTerm.ApplicationMethod.ProviderToReceiver }, "Name", "MoneyExchange");
+				Databases.Commit();
+				Empire first = Treasury(0);
+				Empire second = Treasury(1);
+				DiplomaticContract contract = new DiplomaticContract((GameEntityGUID)10UL, first, second, 1);
+				contract.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(new DiplomaticTermResourceExchange(exchange, first, first, second, "EmpireMoney", 5f)));
+
+				DiplomaticContract clone = contract.Clone();
+				DiplomaticTermResourceExchange added = new DiplomaticTermResourceExchange(exchange, first, second, first, "EmpireMoney", 3f);
+				clone.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(added));
+				clone.ApplyDiplomaticTermChange(DiplomaticTermChange.Remove(contract.Options[0].Terms[0].Index));
+				Assert.Same(added, Assert.Single(clone.Options[0].Terms));
+				Assert.Single(contract.Options[0].Terms);
+			}
+			finally
+			{
+				Services.RemoveService<IEndTurnService>();
+				Databases.RollbackTo(revision);
+			}
+		}
+
 		// A pressure effect that multiplies the pressure bonus by more than one raises it, and one that multiplies it by less lowers it.
 		[Fact]
 		public void APressureBonusFactorAboveOneIsPositive()

@@ -89,6 +89,27 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A quest's population conditions on a planet count its population for the empire that colonized it only.
+		[Fact]
+		public void ThePopulationConditionsOnAPlanetHoldForTheEmpireThatColonizedItOnly()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				Empire[] majors = client.Game.Empires.OfType<MajorEmpire>().ToArray();
+				QuestInputArgument planet = new QuestInputArgument("$Planet", new QuestVariable("$Planet", majors[0].GetAgency<DepartmentOfTheInterior>().HomeSystem.PlanetsColonized[0].Planet));
+				QuestInputArgument minimum = new QuestInputArgument("$Minimum", new QuestVariable("$Minimum", 1));
+				QuestExecutable quest = new QuestExecutable(1UL, Databases.GetDatabase<QuestDefinition>(false).GetValue("QuestFirstCharter"), majors, majors[0], null, new Empire[0], new Quest[0], new QuestVariable[0], new QuestVariable[0], new QuestInstruction[0]);
+				foreach (Empire empire in majors)
+				{
+					QuestInputArgument owner = new QuestInputArgument("$Empire", new QuestVariable("$Empire", empire));
+					QuestExecutionState expected = empire == majors[0] ? QuestExecutionState.Success : QuestExecutionState.Failure;
+					Assert.Equal(expected, new QuestExecutionTreeCondition_HasPopulationDiversity { Empire = owner, MinimumAmount = minimum, Location = planet }.Execute(quest, null));
+					Assert.Equal(expected, new QuestExecutionTreeCondition_HasPopulationAmount { Empire = owner, MinimumAmount = minimum, Location = planet }.Execute(quest, null));
+				}
+			}
+		}
+
 		static void EndTurn(GameClient client, int turn)
 		{
 			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());

@@ -56,6 +56,30 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A tutorial's inverted start key asks for a key that is not active: the first tutorial, given one, still pops up in a game
+		// whose tutorial keys are none.
+		[Fact]
+		public void ATutorialWhoseStartKeyIsInvertedPopsUpWhileThatKeyIsNotActive()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, false);
+				int frames = 0;
+				MainMenuTests.Click(MainMenuTests.MainMenu(ref frames), "MainMenuNewGame");
+				((TutorialDefinition)Databases.GetDatabase<QuestDefinition>(false).GetValue("TutorialWelcome")).StartKeys = new[] { new TutorialKey("TutorialKeyNotActive", 1) { Inverted = true } };
+				TutorialSelectionModalWindow selection = Gui.GuiService.GetWindow<TutorialSelectionModalWindow>();
+				PlayerLoop.Run(() => selection.Visible || ++frames > MaximumFrames);
+				selection.SendMessage("OnToggleAdvancedCb", null);
+				selection.SendMessage("OnValidateCb");
+				Gui.GuiService.GetWindow<NewGameScreen>().SendMessage("OnClickStartCb");
+				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				TutorialPopupPanel popup = Gui.GuiService.GetWindow<TutorialWindow>().TutorialPopupPanel;
+				frames = 0;
+				PlayerLoop.Run(() => (popup.IsBound && popup.Visible) || ++frames > PopupFrames);
+				Assert.Equal("%TutorialWelcomeTitle", popup.TitleLabel.Text);
+			}
+		}
+
 		// The beginner's tutorial is a game of its own: chosen on the new game screen, its saved game (Public/Tutorials) is loaded
 		// in place of a new one, at the beginner's level, and its first tutorial pops up and goes once its step is done.
 		[Fact]
